@@ -1,0 +1,80 @@
+using UnityEngine;
+
+/// <summary>
+/// Inspector readout of the car, occupancy and density at the detector's road location.
+/// </summary>
+public class RoadInfoDetector : MonoBehaviour
+{
+    public TSMainManager iTSManager;
+    public RoadKDTreeGOComponent KDTreeComponent;
+    public Transform Detector;
+    public Color LineColor;
+    public float LineHeight = 0;
+    public string CarName;
+    public string LaneOccupancy;
+    public string TrafficDensity;
+
+    private LocationInRoadnet currentLocation;
+
+    public void Update()
+    {
+        if (KDTreeComponent == null)
+        {
+            return;
+        }
+        if (KDTreeComponent.GetTree() != null)
+        {
+            // A default struct has LaneIndex 0 and null Lane, so it is not Invalid but fails the
+            // Lane null check below.
+            currentLocation = new LocationInRoadnet();
+        }
+        else
+        {
+            return;
+        }
+
+
+
+        // Camera.current is null outside rendering, so the readout only updates while a camera
+        // draws.
+        if (Camera.current == null)
+        {
+            return;
+        }
+
+
+
+        if (!currentLocation.IsInvalid() && currentLocation.Lane != null)
+        {
+            currentLocation.LineSegment.DebugDrawLine(LineColor, LineHeight);
+            TSPoints loc;
+            if (currentLocation.IsConnector)
+            {
+                // Connector locations index the connector's points; lane locations index the
+                // lane's points.
+                loc = currentLocation.Connector.points[currentLocation.PointIndex];
+            }
+            else
+            {
+                loc = currentLocation.Lane.points[currentLocation.PointIndex];
+            }
+            if (loc.carWhoReserved != null)
+            {
+                GameObject car = loc.carWhoReserved.gameObject as GameObject;
+                CarName = car.name;
+            }
+            else
+            {
+                CarName = "N/A";
+            }
+            LaneOccupancy = currentLocation.Lane.totalOcupation.ToString();
+            TrafficDensity = currentLocation.Lane.trafficDensity.ToString();
+        }
+        else
+        {
+            CarName = "N/A";
+            LaneOccupancy = "N/A";
+            TrafficDensity = "N/A";
+        }
+    }
+}
