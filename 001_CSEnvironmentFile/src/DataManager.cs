@@ -742,7 +742,7 @@ public class DataManager : MonoBehaviour {
 						    Vector3.Dot(lastLaneForIntersection.EndVec - player.transform.position, player.transform.forward) > 0 &&
 						    Vector3.Distance(lastLaneForIntersection.EndVec, player.transform.position) < 50 &&
 						    Vector3.Distance(lastLaneForIntersection.EndVec, player.transform.position) > 49.5 && 
-						    playerVehicle.Engine.data.Get(Vehicle.Channel.RPM, 1) > 100) {
+						    playerVehicle.Engine.data.Get(Channel.Vehicle, VehicleData.EngineRpm) > 100) {
 						}
 						if (closeToIntersectionUpdate != null) {
 							closeToIntersectionUpdate(this, new NearIntersectionUpdatePkg(playerAgent, lastLaneForIntersection));

@@ -70,7 +70,7 @@ public class HandleTrafficLights : Plan
             if (distanceToStopLine < distanceToOther)//Is there anyone near us?
             {
                 //If the traffic light is red    
-                if (trafficLight.Color != Color.Green)
+                if (trafficLight.Color != TrafficLightColor.Green)
                 {
                     if (distanceToStopLine <= belief.Vehicle.MinBrakingDistance)
                     {//no one in front
@@ -110,7 +110,7 @@ public class HandleTrafficLights : Plan
             }
             else
             {
-                if (trafficLight.Color != Color.Green && distanceToStopLine <= belief.Vehicle.MinBrakingDistance)
+                if (trafficLight.Color != TrafficLightColor.Green && distanceToStopLine <= belief.Vehicle.MinBrakingDistance)
                 {
                     routeAction.Throttle = 0;
                     routeAction.Brake = 1;

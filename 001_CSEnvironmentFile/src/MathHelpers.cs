@@ -350,4 +350,35 @@ public static class MathHelpers {
     }
 
 
+    /// <summary>
+    /// Where the circle round (cx, cy) crosses the infinite line through point1 and point2; returns
+    /// 0, 1 or 2 and fills that many outputs, in the order point1 to point2 (unused ones are NaN).
+    /// Callers keep hits on the segment themselves with pointIsOnLine. Example: radius 1 round the
+    /// origin and the line y = 0 give (-1, 0) and (1, 0).
+    /// </summary>
+    public static int FindLineCircleIntersections(float cx, float cy, float radius, Vector2 point1, Vector2 point2, out Vector2 intersection1, out Vector2 intersection2) {
+        float dx = point2.x - point1.x;
+        float dy = point2.y - point1.y;
+        float A = dx * dx + dy * dy;
+        float B = 2 * (dx * (point1.x - cx) + dy * (point1.y - cy));
+        float C = (point1.x - cx) * (point1.x - cx) + (point1.y - cy) * (point1.y - cy) - radius * radius;
+        float det = B * B - 4 * A * C;
+
+        intersection1 = new Vector2(float.NaN, float.NaN);
+        intersection2 = new Vector2(float.NaN, float.NaN);
+        if (A <= 0.0000001f || det < 0) {
+            return 0;
+        }
+        if (det == 0) {
+            float t = -B / (2 * A);
+            intersection1 = new Vector2(point1.x + t * dx, point1.y + t * dy);
+            return 1;
+        }
+        float t1 = (-B - Mathf.Sqrt(det)) / (2 * A);
+        float t2 = (-B + Mathf.Sqrt(det)) / (2 * A);
+        intersection1 = new Vector2(point1.x + t1 * dx, point1.y + t1 * dy);
+        intersection2 = new Vector2(point1.x + t2 * dx, point1.y + t2 * dy);
+        return 2;
+    }
+
 }

@@ -1,11 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using VacuumShaders.CurvedWorld;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using IL.scripts.SceneManagers;
-using IL.scripts;
 
 public class Player : MonoBehaviour
 {

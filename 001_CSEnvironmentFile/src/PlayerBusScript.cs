@@ -165,7 +165,7 @@ public sealed class PlayerBusScript : Player
             
             // Speed from the vehicle data is divided by 1000 and compared with 0.1, so a raw value
             // of 80 gives 0.08 and counts as standing still; ToggleDoors uses the same threshold.
-            if (lastBusStop != null && vehicleInstance.data.Get(VehicleData.Offset.SPEED, 0) / 1000f <= 0.1f)
+            if (lastBusStop != null && vehicleInstance.data.Get(Channel.Vehicle, VehicleData.Speed) / 1000f <= 0.1f)
             {
                 stoodStillAtStop = true;
 
@@ -464,7 +464,7 @@ public sealed class PlayerBusScript : Player
     /// </summary>
     public void ToggleDoors()
     {
-        if (vehicleInstance.data.Get(VehicleData.Offset.SPEED, 0)/1000f > 0.1f) { return; }
+        if (vehicleInstance.data.Get(Channel.Vehicle, VehicleData.Speed)/1000f > 0.1f) { return; }
 
         doorsOpen = !doorsOpen;
         OpenDoors(doorsOpen);

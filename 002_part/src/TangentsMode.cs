@@ -1,0 +1,8 @@
+// C#
+/// <summary>
+/// How an IxberelPath computes its tangents.
+/// </summary>
+public enum TangentsMode {
+	Cardinal,
+	TCB
+}

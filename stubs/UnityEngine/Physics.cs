@@ -1,0 +1,294 @@
+// Stand-in of Unity's physics (not rebuilt): colliders have box bounds; once per fixed step a
+// non-kinematic Rigidbody moves its transform by its velocity, then overlapping pairs where one
+// has a Rigidbody get OnTriggerEnter/Stay/Exit (one is a trigger) or OnCollisionEnter/Stay/Exit
+// (neither is). Raycast, OverlapSphere and CheckSphere test the same bounds with layer masks.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum RigidbodyConstraints { None, FreezeAll = 126 }
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public bool isKinematic { get; set; }
+        public bool useGravity { get; set; } = true;
+        public float mass { get; set; } = 1;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public float maxAngularVelocity { get; set; } = 7;
+        public Vector3 centerOfMass { get; set; }
+        public RigidbodyConstraints constraints { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public void MovePosition(Vector3 p) => transform.position = p;
+        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
+        {
+            if (isKinematic) return;
+            velocity += mode switch
+            {
+                ForceMode.Force => force / mass * Time.fixedDeltaTime,
+                ForceMode.Acceleration => force * Time.fixedDeltaTime,
+                ForceMode.Impulse => force / mass,
+                _ => force,
+            };
+        }
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
+        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
+        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
+        public void Sleep() => velocity = angularVelocity = Vector3.zero;
+        public void WakeUp() { }
+        public Vector3 GetPointVelocity(Vector3 p) => velocity;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public PhysicMaterial material { get; set; }
+        public Rigidbody attachedRigidbody => transform.GetComponentsInParent<Rigidbody>(true).FirstOrDefault();
+        /// <summary>The world-space box around the collider's local shape.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                var (c, half) = LocalBox();
+                var b = new Bounds(transform.TransformPoint(c), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                    b.Encapsulate(transform.TransformPoint(c + new Vector3(
+                        (i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z)));
+                return b;
+            }
+        }
+        internal virtual (Vector3 center, Vector3 halfSize) LocalBox() => (Vector3.zero, Vector3.one * 0.5f);
+        public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
+        public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
+    }
+
+    public class PhysicMaterial : Object
+    {
+        public float dynamicFriction { get; set; } = 0.6f;
+        public float staticFriction { get; set; } = 0.6f;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        internal override (Vector3, Vector3) LocalBox() => (center, size * 0.5f);
+    }
+
+    public class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        internal override (Vector3, Vector3) LocalBox() => (center, Vector3.one * radius);
+    }
+
+    public class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2;
+        internal override (Vector3, Vector3) LocalBox() => (center, new Vector3(radius, Math.Max(height * 0.5f, radius), radius));
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        internal override (Vector3, Vector3) LocalBox()
+        {
+            var m = sharedMesh ?? GetComponent<MeshFilter>()?.sharedMesh;
+            return m == null || m.vertices.Length == 0 ? base.LocalBox() : (m.bounds.center, m.bounds.extents);
+        }
+    }
+
+    public struct WheelHit
+    {
+        public Vector3 point;
+        public Vector3 normal;
+        public Collider collider;
+        public float forwardSlip, sidewaysSlip;
+    }
+
+    /// <summary>A wheel: its torques and steer angle are read by the vehicle model that owns it; the ground is the plane y = 0 or a collider below.</summary>
+    public class WheelCollider : Collider
+    {
+        public float radius { get; set; } = 0.5f;
+        public float suspensionDistance { get; set; } = 0.3f;
+        public float motorTorque { get; set; }
+        public float brakeTorque { get; set; }
+        public float steerAngle { get; set; }
+        public float rpm { get; set; }
+        public float mass { get; set; } = 20;
+        public Vector3 center { get; set; }
+        public bool isGrounded => GetGroundHit(out _);
+        internal override (Vector3, Vector3) LocalBox() => (center, new Vector3(0.1f, radius, radius));
+        public bool GetGroundHit(out WheelHit hit)
+        {
+            Vector3 p = transform.TransformPoint(center);
+            float reach = radius + suspensionDistance;
+            hit = new WheelHit { normal = Vector3.up };
+            if (Physics.Raycast(p, Vector3.down, out RaycastHit rh, reach, ~0, this))
+            {
+                hit.point = rh.point; hit.collider = rh.collider;
+                return true;
+            }
+            if (p.y >= 0 && p.y - reach <= 0) { hit.point = new Vector3(p.x, 0, p.z); return true; }
+            return false;
+        }
+        public void GetWorldPose(out Vector3 pos, out Quaternion quat)
+        {
+            pos = transform.TransformPoint(center);
+            quat = transform.rotation * Quaternion.Euler(0, steerAngle, 0);
+        }
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point, normal;
+        public Collider thisCollider, otherCollider;
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+        public GameObject gameObject => collider?.gameObject;
+        public Transform transform => collider?.transform;
+        public Vector3 relativeVelocity { get; internal set; }
+        public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point, normal;
+        public float distance;
+        public Collider collider;
+        public Transform transform => collider?.transform;
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+    }
+
+    public static class Physics
+    {
+        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+        public const int DefaultRaycastLayers = ~4;
+        static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        internal static void Reset() => touching.Clear();
+
+        static IEnumerable<Collider> Active() =>
+            Host.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Collider>()).Where(c => c.enabled && !c.destroyed);
+
+        internal static void Simulate(float dt)
+        {
+            foreach (var rb in Host.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
+                if (!rb.isKinematic && rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * dt;
+
+            var cols = Active().Select(c => (c, b: c.bounds, rb: c.attachedRigidbody)).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < cols.Count; i++)
+                for (int j = i + 1; j < cols.Count; j++)
+                {
+                    var (a, ba, ra) = cols[i];
+                    var (b, bb, rbb) = cols[j];
+                    if (ra == null && rbb == null || ra != null && ra == rbb) continue;
+                    if (!a.isTrigger && !b.isTrigger && (ra == null || ra.isKinematic) && (rbb == null || rbb.isKinematic)) continue;
+                    if (!ba.Intersects(bb)) continue;
+                    now.Add((a, b));
+                }
+            foreach (var pair in now)
+                Notify(pair, touching.Contains(pair) ? "Stay" : "Enter");
+            foreach (var pair in touching.Where(p => !now.Contains(p)).ToList())
+                if (!pair.Item1.destroyed && !pair.Item2.destroyed) Notify(pair, "Exit");
+            touching.Clear();
+            touching.UnionWith(now);
+        }
+
+        static void Notify((Collider a, Collider b) pair, string phase)
+        {
+            var (a, b) = pair;
+            bool trigger = a.isTrigger || b.isTrigger;
+            Send(a, b, trigger ? "OnTrigger" + phase : "OnCollision" + phase, trigger);
+            Send(b, a, trigger ? "OnTrigger" + phase : "OnCollision" + phase, trigger);
+        }
+
+        static void Send(Collider self, Collider other, string message, bool trigger)
+        {
+            object arg = other;
+            if (!trigger)
+            {
+                var va = self.attachedRigidbody?.velocity ?? Vector3.zero;
+                var vb = other.attachedRigidbody?.velocity ?? Vector3.zero;
+                var point = other.bounds.ClosestPoint(self.bounds.center);
+                arg = new Collision
+                {
+                    collider = other,
+                    relativeVelocity = vb - va,
+                    contacts = new[] { new ContactPoint { point = point, normal = Vector3.Normalize(self.bounds.center - point), thisCollider = self, otherCollider = other } },
+                };
+            }
+            var targets = new List<GameObject> { self.gameObject };
+            var rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
+            foreach (var go in targets)
+                foreach (var mb in go.components.OfType<MonoBehaviour>().ToList())
+                    if (mb.isActiveAndEnabled && !mb.destroyed) Messages.Call(mb, message, arg);
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(origin, direction, out _, maxDistance, layerMask);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(origin, direction, out hit, maxDistance, layerMask, null);
+        public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+            Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
+
+        internal static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask, Collider skip)
+        {
+            hit = default;
+            Vector3 d = Vector3.Normalize(direction);
+            float best = maxDistance;
+            bool found = false;
+            foreach (var c in Active())
+            {
+                if (c == skip || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+                if (RayBox(origin, d, c.bounds, out float t) && t <= best)
+                {
+                    best = t; found = true;
+                    hit = new RaycastHit { collider = c, distance = t, point = origin + d * t, normal = -d };
+                }
+            }
+            return found;
+        }
+
+        static bool RayBox(Vector3 o, Vector3 d, Bounds b, out float t)
+        {
+            float tmin = 0, tmax = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float lo = b.min[i], hi = b.max[i];
+                if (Math.Abs(d[i]) < 1e-8f) { if (o[i] < lo || o[i] > hi) { t = 0; return false; } continue; }
+                float t1 = (lo - o[i]) / d[i], t2 = (hi - o[i]) / d[i];
+                if (t1 > t2) (t1, t2) = (t2, t1);
+                tmin = Math.Max(tmin, t1); tmax = Math.Min(tmax, t2);
+                if (tmin > tmax) { t = 0; return false; }
+            }
+            t = tmin;
+            return true;
+        }
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0) =>
+            Active().Where(c => (layerMask & (1 << c.gameObject.layer)) != 0 && (c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask = ~0) => OverlapSphere(position, radius, layerMask).Length > 0;
+    }
+}

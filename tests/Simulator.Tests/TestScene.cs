@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one global player loop: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Runs a scene of the example (or objects a test builds) and collects what it prints.</summary>
+public static class TestScene
+{
+    public static List<string> Lines { get; } = new List<string>();
+
+    public static void Start(string scene)
+    {
+        Scenes.RegisterAll();
+        Lines.Clear();
+        Host.Output = Lines.Add;
+        Runner.Start(scene);
+    }
+
+    /// <summary>An empty scene; the test builds its objects with Host.Build.</summary>
+    public static void Empty()
+    {
+        Host.RegisterScene("Test", () => { });
+        Lines.Clear();
+        Host.Output = Lines.Add;
+        Runner.Start("Test");
+    }
+}
