@@ -66,7 +66,7 @@ namespace UnityEngine
         }
 
         static bool Serialized(FieldInfo f, bool engineType) =>
-            !f.IsStatic && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType) &&
+            !f.IsStatic && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !typeof(Delegate).IsAssignableFrom(f.FieldType) &&
             !typeof(Events.UnityEvent).IsAssignableFrom(f.FieldType) &&
             (engineType || f.IsPublic || f.GetCustomAttribute<SerializeField>() != null);
 
@@ -107,7 +107,7 @@ namespace UnityEngine
                 foreach (var item in (IList)v) list.Add(Copy(item, map, depth, engine));
                 return list;
             }
-            if (!engine && type.IsSerializable && depth < 8 && type.GetConstructor(Type.EmptyTypes) != null)
+            if (!engine && (type.Attributes & TypeAttributes.Serializable) != 0 && depth < 8 && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 var copy = Activator.CreateInstance(type);
                 CopyFields(v, copy, map, depth + 1);
