@@ -20,10 +20,29 @@ public static partial class Scenes
         Host.RegisterLayer("Agent", 8);
         Host.RegisterLayer("Pylons", 9);
         Register("Menu", Menu);
+        foreach (var module in Modules) Register(module, () => { });
+    }
+
+    /// <summary>The module scenes of the menu, in the order of SceneSelect's bundle switch.</summary>
+    public static readonly string[] Modules = { "Vitaliteit", "Afleiding", "Gevaarherkenning" };
+
+    /// <summary>A UI object: it has a RectTransform, so its shown and hidden states print.</summary>
+    static GameObject Ui(string name, Transform parent = null)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go;
     }
 
     /// <summary>Module select: SceneSelect with the three module scenes and its status text.</summary>
     static void Menu()
     {
+        var canvas = Ui("Canvas");
+        var select = new GameObject("SceneSelect").AddComponent<SceneSelect>();
+        select.Scenes = Modules;
+        select.Topleft = new Vector2(20, 20);
+        select.ButtonWidth = 200;
+        select.ButtonHeight = 30;
+        select.Text = Ui("Status", canvas.transform).AddComponent<UnityEngine.UI.Text>();
     }
 }

@@ -22,6 +22,7 @@ namespace UnityEngine
         static int deferDepth;
         static string pendingScene;
         static float nextTrace = 1;
+        static bool focused;
 
         /// <summary>Where printed lines go; standard output unless a test collects them.</summary>
         public static Action<string> Output = Console.WriteLine;
@@ -54,9 +55,9 @@ namespace UnityEngine
             foreach (var go in Objects.ToList()) go.destroyed = true;
             Objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
             traced.Clear(); pendingAwake.Clear(); deferDepth = 0; pendingScene = null; nextTrace = 1;
-            FrameCount = 0; SceneName = "";
+            FrameCount = 0; SceneName = ""; focused = false;
             Time.Reset(); Input.Reset(); Random.InitState(seed); GUI.Reset(); Physics.Reset();
-            AudioListener.pause = false; Application.quitting = false;
+            AudioListener.pause = false; Application.quitting = false; Caching.CleanCache();
         }
 
         public static void RegisterScene(string name, Action builder) => scenes[name] = builder;
@@ -218,6 +219,7 @@ namespace UnityEngine
                     b.started = true;
                     Messages.Call(b, "Start");
                 }
+            if (!focused) { focused = true; Focus(true); }
 
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
             {

@@ -61,7 +61,7 @@ namespace UnityEngine
             string path = url.StartsWith("file://") ? url.Substring("file://".Length) : url;
             if (path.StartsWith("///")) path = path.Substring(2);
             if (!Path.IsPathRooted(path)) path = Path.Combine(Host.DataRoot, path);
-            path = path.Replace('\\', '/');
+            path = Path.GetFullPath(path.Replace('\\', '/'));
             if (File.Exists(path)) bytes = File.ReadAllBytes(path);
             else error = $"Couldn't open file {path}";
         }
