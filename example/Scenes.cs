@@ -20,8 +20,26 @@ public static partial class Scenes
         Host.RegisterLayer("Agent", 8);
         Host.RegisterLayer("Pylons", 9);
         Register("Menu", Menu);
-        foreach (var module in Modules) Register(module, () => { });
+        Register("Vitaliteit", () => { });
+        Register("Afleiding", Afleiding);
+        Register("Gevaarherkenning", Gevaarherkenning);
     }
+
+    static void Afleiding()
+    {
+        Scenery();
+    }
+
+    static void Gevaarherkenning()
+    {
+        Crowd();
+    }
+
+    /// <summary>The spline mover, chase camera, triggers and legacy vehicles (Scenes.Scenery.cs).</summary>
+    static partial void Scenery();
+
+    /// <summary>The pedestrian crowd and the walkable-area export (Scenes.Crowd.cs).</summary>
+    static partial void Crowd();
 
     /// <summary>The module scenes of the menu, in the order of SceneSelect's bundle switch.</summary>
     public static readonly string[] Modules = { "Vitaliteit", "Afleiding", "Gevaarherkenning" };
