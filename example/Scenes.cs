@@ -20,6 +20,8 @@ public static partial class Scenes
         Host.RegisterLayer("Agent", 8);
         Host.RegisterLayer("Pylons", 9);
         Register("Menu", Menu);
+        Register("BusRoute", BusRoute);
+        Register("BusIntroductie", BusRoute);
         Register("Vitaliteit", () => { });
         Register("Afleiding", Afleiding);
         Register("Gevaarherkenning", Gevaarherkenning);

@@ -88,7 +88,9 @@ public class VPVehicleController : MonoBehaviour
     public VPSteering steering = new VPSteering();
     public VehicleTireFriction tireFriction = new VehicleTireFriction();
     public float wheelbase = 4f;
-    public float maxAcceleration = 2.5f;
+    public float maxAcceleration = 2f;
+    /// <summary>Air and rolling resistance: deceleration = dragCoefficient x speed squared + 0.05.</summary>
+    public float dragCoefficient = 0.015f;
     public float maxBrakeDeceleration = 7f;
     public float maxSpeed = 25f;
     public float idleRpm = 800f;
@@ -118,7 +120,7 @@ public class VPVehicleController : MonoBehaviour
         float direction = !keyOn ? 0f : gear == 4 ? 1f : gear == 2 ? -1f : 0f;
 
         speed += throttle * maxAcceleration * direction * dt;
-        float slowing = (brake * maxBrakeDeceleration + 0.05f) * dt;
+        float slowing = (brake * maxBrakeDeceleration + dragCoefficient * speed * speed + 0.05f) * dt;
         speed = Mathf.Abs(speed) <= slowing ? 0f : speed - Mathf.Sign(speed) * slowing;
         speed = Mathf.Clamp(speed, -maxSpeed * 0.3f, maxSpeed);
 

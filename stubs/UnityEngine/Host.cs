@@ -84,6 +84,9 @@ namespace UnityEngine
             if (deferDepth == 0) WakePending();
         }
 
+        /// <summary>True while a builder or Instantiate creates objects: their first states are not events.</summary>
+        internal static bool Building => deferDepth > 0;
+
         internal static void RequestScene(string name) => pendingScene = name;
 
         static void WakePending()
@@ -114,6 +117,10 @@ namespace UnityEngine
         internal static void ActiveChanged(GameObject go, bool active)
         {
             foreach (var t in Subtree(go.transform).ToList())
+            {
+                foreach (var audio in t.gameObject.components.OfType<AudioSource>())
+                    if (!active) audio.Stop();
+                    else if (audio.enabled && audio.playOnAwake && audio.clip != null) audio.Play();
                 foreach (var mb in t.gameObject.components.OfType<MonoBehaviour>().ToList())
                 {
                     if (active)
@@ -127,6 +134,7 @@ namespace UnityEngine
                         if (mb.enabled && mb.awoken) Messages.Call(mb, "OnDisable");
                     }
                 }
+            }
         }
 
         static IEnumerable<Transform> Subtree(Transform t)

@@ -101,7 +101,7 @@ namespace UnityEngine
             active = value;
             bool after = activeInHierarchy;
             if (before != after) Host.ActiveChanged(this, after);
-            if (transform is RectTransform) Host.Print($"panel {name} {(value ? "shown" : "hidden")}");
+            if (transform is RectTransform && !Host.Building) Host.Print($"panel {name} {(value ? "shown" : "hidden")}");
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

@@ -159,9 +159,15 @@ namespace UnityEngine
     public enum CursorMode { Auto, ForceSoftware }
     public static class Cursor
     {
+        static Texture2D current;
         public static bool visible { get; set; } = true;
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode) =>
+        /// <summary>Prints a `cursor` line when the texture changes.</summary>
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode)
+        {
+            if (texture == current) return;
+            current = texture;
             Host.Print($"cursor {(texture == null ? "default" : texture.name)}");
+        }
     }
 
     /// <summary>Loads the files under the checkout's Resources/ folder; null where none is found.</summary>

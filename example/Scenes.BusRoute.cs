@@ -1,0 +1,328 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>
+/// The bus lesson on the road: a square loop of two-way roads (400 m a side) with bends, an equal
+/// intersection, a biased one, traffic lights and a roundabout, each with side roads; the bus,
+/// and the lesson's interface (menu, overlay, touch controls, report).
+/// </summary>
+public static partial class Scenes
+{
+    /// <summary>The directions the route takes: the equal and the biased intersection straight on, left at the lights, straight over the roundabout.</summary>
+    static readonly Direction[] BusRouteDirections = { Direction.Straight, Direction.Straight, Direction.Left, Direction.Straight };
+
+    static GameObject Obj(string name, Transform parent = null, Vector3 localPosition = default)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        go.transform.localPosition = localPosition;
+        return go;
+    }
+
+    static T Add<T>(GameObject go) where T : Component => go.AddComponent<T>();
+
+    static Text Label(string name, Transform parent, bool active = true)
+    {
+        var text = Add<Text>(Ui(name, parent));
+        text.gameObject.SetActive(active);
+        return text;
+    }
+
+    static Button UiButton(string name, Transform parent, UnityAction onClick = null)
+    {
+        var button = Add<Button>(Ui(name, parent));
+        if (onClick != null) button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    static AudioSource Sound(string name, Transform parent, bool loop = false)
+    {
+        var source = Add<AudioSource>(Obj(name, parent));
+        source.clip = new AudioClip { name = name };
+        source.loop = loop;
+        source.playOnAwake = false;
+        return source;
+    }
+
+    /// <summary>The road network of the lessons, under RoadNetMainManager.</summary>
+    static RoadNetMainManager RoadNetwork()
+    {
+        var roads = new RoadBuilder();
+        var giveWay = new List<TrafficSigns> { TrafficSigns.GiveWay };
+        var stop = new List<TrafficSigns> { TrafficSigns.Stop };
+        var major = new List<TrafficSigns> { TrafficSigns.MajorRoad };
+        Vector3 P(float x, float z) => new Vector3(x, 0, z);
+
+        // The loop, anticlockwise: south edge east, east edge north, north edge west, west edge
+        // south; intersection arms end 20 m from the centre, bends take 40 m.
+        var south1 = roads.Road(P(40, 0), P(180, 0));
+        var south2 = roads.Road(P(220, 0), P(360, 0));
+        var east1 = roads.Road(P(400, 40), P(400, 180), 50, major);
+        var east2 = roads.Road(P(400, 220), P(400, 380), 50, null, major);
+        var north1 = roads.Road(P(380, 400), P(234, 400));
+        var north2 = roads.Road(P(166, 400), P(40, 400));
+        var west = roads.Road(P(0, 360), P(0, 40));
+        roads.Corner(south2, east1, 25);
+        roads.Corner(north2, west, 25);
+        roads.Corner(west, south1, 25);
+
+        var equalNorth = roads.Road(P(200, 20), P(200, 120));
+        var equalSouth = roads.Road(P(200, -20), P(200, -120));
+        roads.Crossing(P(200, 0), IntersectionType.Equal, south1.AtB, south2.AtA, equalNorth.AtA, equalSouth.AtA);
+
+        var biasedEast = roads.Road(P(520, 200), P(420, 200), 50, stop);
+        var biasedWest = roads.Road(P(280, 200), P(380, 200), 50, giveWay);
+        roads.Crossing(P(400, 200), IntersectionType.Biased, east1.AtB, east2.AtA, biasedEast.AtB, biasedWest.AtB);
+
+        var lightsNorth = roads.Road(P(400, 420), P(400, 520));
+        var lightsEast = roads.Road(P(420, 400), P(520, 400));
+        var lights = roads.Crossing(P(400, 400), IntersectionType.Lights, east2.AtB, north1.AtA, lightsNorth.AtA, lightsEast.AtA);
+
+        var roundNorth = roads.Road(P(200, 434), P(200, 520));
+        var roundSouth = roads.Road(P(200, 366), P(200, 280));
+        roads.Roundabout(P(200, 400), 24, north1.AtB, north2.AtA, roundNorth.AtA, roundSouth.AtA);
+
+        var manager = Add<RoadNetMainManager>(Obj("RoadNetMainManager"));
+        manager.Lanes = roads.Lanes;
+        manager.Intersections = roads.Intersections;
+
+        var controller = Add<TrafficLightController>(Obj("TrafficLightController", manager.transform, lights.CenterPosition));
+        controller.Intersection = lights;
+        lights.TrafficLightController = controller;
+        foreach (var arm in new[] { P(0, -1), P(-1, 0), P(0, 1), P(1, 0) })
+        {
+            var pole = Obj("TrafficLightPole", controller.transform, arm * 20 + RoadBuilder.Right(-arm) * 4);
+            Obj("RedLight", pole.transform, new Vector3(0, 4, 0));
+            Obj("OrangeLight", pole.transform, new Vector3(0, 3.6f, 0));
+            Obj("GreenLight", pole.transform, new Vector3(0, 3.2f, 0));
+        }
+        return manager;
+    }
+
+    /// <summary>The driver's bus: PlayerBusScript with its agent, input and steer assist on the root, the bus body as child 0.</summary>
+    static PlayerBusScript Bus(Vector3 position, Quaternion rotation)
+    {
+        var root = Obj("PlayerBus");
+        root.transform.position = position;
+        root.transform.rotation = rotation;
+
+        var body = Obj("BusBody", root.transform, new Vector3(0, 1.5f, 0));
+        body.tag = "Player";
+        body.layer = LayerMask.NameToLayer("Agent");
+        var vehicle = Add<VPVehicleController>(body);
+        vehicle.wheelbase = 6f;
+        vehicle.steering.maxSteerAngle = 45f;
+        vehicle.centerOfMass = Obj("CenterOfMass", body.transform).transform;
+        var rigidbody = Add<Rigidbody>(body);
+        rigidbody.mass = 12000;
+        Add<BoxCollider>(body).size = new Vector3(2.5f, 3, 12);
+        Obj("TurnLightLeft", body.transform, new Vector3(-1.2f, 0, 6)).SetActive(false);
+        Obj("TurnLightRight", body.transform, new Vector3(1.2f, 0, 6)).SetActive(false);
+        Obj("BrakeLights", body.transform, new Vector3(0, 0, -6)).SetActive(false);
+        var headlights = Obj("Headlights", body.transform, new Vector3(0, 0, 6));
+
+        var camera = Obj("MainCamera", body.transform, new Vector3(-0.8f, 1, 5));
+        camera.tag = "MainCamera";
+        Add<Camera>(camera);
+        Add<AudioListener>(camera);
+        var follow = Add<SmoothFollow>(camera);
+
+        var mirrors = Obj("Mirrors", body.transform);
+        var mirrorManager = Add<MirrorManager>(mirrors);
+        Camera MirrorCamera(string name) => Add<Camera>(Obj(name, mirrors.transform));
+        mirrorManager.leftMirrorCam = MirrorCamera("LeftMirrorCam");
+        mirrorManager.rightMirrorCam = MirrorCamera("RightMirrorCam");
+        mirrorManager.leftSideViewCam = MirrorCamera("LeftSideViewCam");
+        mirrorManager.rightSideViewCam = MirrorCamera("RightSideViewCam");
+        mirrorManager.rearViewCam = MirrorCamera("RearViewCam");
+        mirrorManager.LeftMirrorGeometry = Obj("LeftMirrorGeometry", mirrors.transform);
+        mirrorManager.RightMirrorGeometry = Obj("RightMirrorGeometry", mirrors.transform);
+        mirrorManager.RearMirrorGeometry = Obj("RearMirrorGeometry", mirrors.transform);
+
+        var dashboard = Obj("Dashboard", body.transform, new Vector3(-0.8f, 0.5f, 5.5f));
+        var dash = Add<Dashboard>(dashboard);
+        var reverseBeep = Sound("ReverseBeep", dashboard.transform, true);
+        reverseBeep.playOnAwake = true;
+        reverseBeep.gameObject.SetActive(false);
+        Set(dash, "RPMNeedle", Obj("RPMNeedle", dashboard.transform));
+        Set(dash, "SpeedNeedle", Obj("SpeedNeedle", dashboard.transform));
+        Set(dash, "SteeringWheel", Obj("SteeringWheel", dashboard.transform));
+        Set(dash, "_startEngineSound", Sound("StartEngine", dashboard.transform));
+        Set(dash, "_stationaryEngineSound", Sound("EngineIdle", dashboard.transform, true));
+        dash._reverseBeep = reverseBeep;
+
+        var seatRows = Obj("SeatRows", body.transform, new Vector3(0, 0, 2));
+        for (int row = 0; row < 3; row++)
+        {
+            var seatRow = Obj("Row" + row, seatRows.transform, new Vector3(0, 0, -2f * row));
+            Obj("SeatLeft", seatRow.transform, new Vector3(-0.8f, 0, 0));
+            Obj("SeatRight", seatRow.transform, new Vector3(0.8f, 0, 0));
+        }
+        var boarding = Obj("BoardingWayPoints", body.transform);
+        Obj("Door", boarding.transform, new Vector3(1.2f, -1, 4.5f));
+        Obj("Hallway", boarding.transform, new Vector3(0, -1, 3.5f));
+
+        // Player.Start reads the Belief that VPPAgent.Start makes, and PassengerManager.Start must
+        // come before the passengers': components start in the order they are added.
+        var agent = Add<VPPAgent>(root);
+        var input = Add<KeyboardMouseInput>(root);
+        Add<SteerAssistant>(root);
+        var passengers = Add<PassengerManager>(root);
+        var bus = Add<PlayerBusScript>(root);
+        agent.Engine = vehicle;
+        agent.Human = true;
+        agent.VehicleType = VehicleTypes.Bus;
+        agent.LeftIndicator = body.transform.Find("TurnLightLeft").gameObject;
+        agent.RightIndicator = body.transform.Find("TurnLightRight").gameObject;
+        agent.BrakeLights = body.transform.Find("BrakeLights").gameObject;
+
+        input.paused = false;
+        input.SteerFollowSpeed = 1f;
+        input.parkingBrakeLight = Obj("ParkingBrakeLamp", dashboard.transform);
+        Set(input, "_camera", camera.GetComponent<Camera>());
+        Set(input, "_indicatorAudio", Sound("Indicator", dashboard.transform, true));
+        Set(input, "_openWindowAudio", Sound("OpenWindow", body.transform));
+
+        passengers.boardingWayPoints = boarding;
+        passengers.seats = seatRows;
+        passengers.busStops = Obj("BusStops");
+
+        var errorTracker = Add<PlayerErrorTracker>(root);
+        errorTracker.enabled = false;
+        Set(bus, "player", body);
+        Set(bus, "ErrorTracker", errorTracker);
+        Set(bus, "_skidAudio", Sound("Skid", body.transform));
+        Set(bus, "_dragAudio", Sound("Drag", body.transform, true));
+        Set(bus, "_tireAudio", Sound("Tires", body.transform, true));
+        Set(bus, "_collisionAudio", Sound("Crash", body.transform));
+        Set(bus, "PlayerCameraFollowScript", follow);
+        Set(bus, "Lights", new[] { headlights });
+        Set(bus, "leftSideViewCamera", mirrorManager.leftSideViewCam.gameObject);
+        Set(bus, "rightSideViewCamera", mirrorManager.rightSideViewCam.gameObject);
+        bus.leftMirror = Obj("LeftMirror", body.transform, new Vector3(-1.4f, 1, 5.8f));
+        bus.rightMirror = Obj("RightMirror", body.transform, new Vector3(1.4f, 1, 5.8f));
+        Set(bus, "leftHinge", Obj("LeftHinge", body.transform, new Vector3(-1.3f, 1, 5.8f)));
+        Set(bus, "rightHinge", Obj("RightHinge", body.transform, new Vector3(1.3f, 1, 5.8f)));
+        bus.DoorsFront = Add<Animator>(Obj("DoorsFront", body.transform, new Vector3(1.25f, 0, 4.5f)));
+        bus.MovementSpeed = 1.5f;
+        bus.EnteringSpeed = 2f;
+        return bus;
+    }
+
+    /// <summary>Sets a field the inspector would set, private ones included.</summary>
+    static void Set(object target, string field, object value)
+    {
+        for (var type = target.GetType(); type != null; type = type.BaseType)
+        {
+            var info = type.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+            if (info != null) { info.SetValue(target, value); return; }
+        }
+        throw new System.ArgumentException(field);
+    }
+
+    /// <summary>
+    /// The lesson's interface under the DataManager (named as the hosting page addresses it):
+    /// menu with its tabs and report, overlay, touch controls, and the level's bundle loader.
+    /// </summary>
+    static DataManager LessonUi(GameObject playerBody, string bundle, bool touchControls)
+    {
+        var ui = Ui("DataManager");
+        var data = Add<DataManager>(ui);
+        data.player = playerBody;
+        data.NavigationRoute = new List<Direction>(BusRouteDirections);
+        data.SpeedText = Label("SpeedText", ui.transform);
+        data.navDirection = Add<Image>(Ui("NavigationArrow", ui.transform));
+        Set(data, "_audioSource", Sound("Warnings", ui.transform));
+        Set(data, "_tooFastAudio", new AudioClip { name = "TooFast" });
+        Set(data, "_sharpCornerAudio", new AudioClip { name = "SharpCorner" });
+        Set(data, "_reverseBeepAudio", new AudioClip { name = "ReverseBeep" });
+
+        var loader = Add<DownloadAssetBundle>(Ui("Loading", ui.transform));
+        loader.BundleURL = "./AssetBundles/" + bundle;
+        Set(loader, "downloadingFeedback", Label("LoadingText", loader.transform));
+
+        var overlay = Ui("Overlay", ui.transform);
+        var overlayManager = Add<OverlayManager>(overlay);
+        var warning = Ui("SafetyWarningPanel", overlay.transform);
+        Set(overlayManager, "safetyWarningPanel", warning);
+        Set(overlayManager, "image", Add<Image>(Ui("SafetyIcon", warning.transform)));
+        Set(overlayManager, "text", Label("SafetyText", warning.transform));
+        var grey = Ui("GreyOutPanel", overlay.transform);
+        Add<GreyOutPanel>(grey).image = Add<Image>(grey);
+        grey.GetComponent<Image>().color = new Color(0.5f, 0.5f, 0.5f, 0);
+        overlayManager.greyOutPanel = grey;
+        data.greyOutPanelImage = grey.GetComponent<Image>();
+        var startEngine = Ui("StartEnginePanel", overlay.transform);
+        Add<StartEnginePanel>(startEngine).text = Label("StartEngineText", startEngine.transform, false);
+        startEngine.GetComponent<StartEnginePanel>().text.text = "Start de motor";
+        overlayManager.startEnginePanel = startEngine;
+        Set(overlayManager, "_timerClock", Add<ClockTimer>(Label("ClockTimer", overlay.transform).gameObject));
+        Set(overlayManager, "_timerCircle", Add<FillTimerCircle>(Add<Image>(Ui("TimerCircle", overlay.transform)).gameObject));
+        GameObject Panel(string name) { var p = Ui(name, overlay.transform); p.SetActive(false); return p; }
+        overlayManager.leftMirrorCorrectionPanel = Panel("LeftMirrorCorrectionPanel");
+        overlayManager.rightMirrorCorrectionPanel = Panel("RightMirrorCorrectionPanel");
+        overlayManager.rearMirrorCorrectionPanel = Panel("RearMirrorCorrectionPanel");
+        overlayManager.leftMirrorPanel = Panel("LeftMirrorPanel");
+        overlayManager.rightMirrorPanel = Panel("RightMirrorPanel");
+        overlayManager.rearMirrorPanel = Panel("RearMirrorPanel");
+        Set(overlayManager, "fpsCounter", Panel("FPSCounter"));
+
+        var menuRoot = Ui("Menu", ui.transform);
+        var menuManager = Add<MenuManager>(menuRoot);
+        Ui("InactivePanel", menuRoot.transform);
+        Ui("MVoorMenu", menuRoot.transform);
+        var menu = Ui("MenuPanel", menuRoot.transform);
+        menu.SetActive(false);
+        Set(menuManager, "_menu", menu);
+        Set(menuManager, "_menuToggle", UiButton("MenuToggle", ui.transform));
+        Set(menuManager, "_messageText", Label("MessageText", menu.transform));
+        Ui("ControlTab", menu.transform);
+        Ui("LevelTab", menu.transform).AddComponent<RawImage>();
+        var infoText = Label("InfoText", Ui("InfoTab", menu.transform).transform);
+        Set(Add<ApplyTextFromFile>(infoText.gameObject), "_component", infoText);
+        var report = Ui("ReportTab", menu.transform);
+        data.ReportTab = (RectTransform)report.transform;
+        UiButton("ControlButton", menu.transform, menuManager.ActivateControlTab);
+        UiButton("LevelButton", menu.transform, menuManager.ActivateLevelTab);
+        UiButton("ReportButton", menu.transform, menuManager.ActivateReportTab);
+        UiButton("InfoButton", menu.transform, menuManager.ActivateInfoTab);
+        UiButton("ResetButton", menu.transform, menuManager.ResetScene);
+        UiButton("HerhaalOefening", report.transform, menuManager.ResetScene).gameObject.SetActive(false);
+        var scores = Ui("ScoreList", report.transform);
+        Set(data, "_scoreList", (RectTransform)scores.transform);
+        foreach (var row in new[] { "Accelerate", "Brake", "Collision", "CollisionOther", "CornerSpeed", "MaintainSpeed", "Scanning", "RearMirror", "Offroad", "Passengers", "Distance", "MainScore" })
+            Label("Score", Ui(row, scores.transform).transform);
+        foreach (var row in new[] { "AdjustedChair", "AdjustedMirror", "WarningLightsOn", "OpenedWindow" })
+            Add<Image>(Ui("Image", Ui(row, scores.transform).transform));
+
+        if (touchControls)
+        {
+            var touch = Add<VisualTouchInput>(Ui("TouchControls", ui.transform));
+            Button B(string name) => UiButton(name, touch.transform);
+            touch.speedJoystick = Add<Joystick>(Ui("SpeedJoystick", touch.transform));
+            touch.startEngine = B("StartEngineButton");
+            touch.openDoors = B("DoorsButton");
+            touch.indicatorLeft = B("IndicatorLeftButton");
+            touch.indicatorRight = B("IndicatorRightButton");
+            touch.adjustMirrors = B("AdjustMirrorsButton");
+            touch.adjustSeat = B("AdjustSeatButton");
+            touch.viewLeft = B("ViewLeftButton");
+            touch.viewRight = B("ViewRightButton");
+            touch.viewRear = B("ViewRearButton");
+            touch.drive = B("DriveButton");
+            touch.reverse = B("ReverseButton");
+        }
+        Obj("CoroutineManager").AddComponent<CoroutineManager>();
+        return data;
+    }
+
+    /// <summary>The bus lesson on the road network; introduction is the same lesson under another name.</summary>
+    static void BusRoute()
+    {
+        RoadNetwork();
+        var bus = Bus(new Vector3(60, 0, -RoadBuilder.HalfLane), Quaternion.Euler(0, 90, 0));
+        LessonUi(bus.transform.GetChild(0).gameObject, "busroute", true);
+    }
+}
