@@ -29,6 +29,8 @@ namespace UnityEngine
         /// <summary>With --trace: `moved` lines once a simulated second.</summary>
         public static bool Trace;
         public static int FrameCount { get; private set; }
+        /// <summary>The debug lines (Debug.DrawLine, DrawRay) drawn in the current frame; nothing shows them.</summary>
+        public static readonly List<(Vector3 from, Vector3 to, Color color)> DebugLines = new List<(Vector3, Vector3, Color)>();
         public static string SceneName { get; internal set; } = "";
         /// <summary>The checkout's root (the folder of Simulator.sln), where Resources/, AssetBundles/ and text/ lie.</summary>
         public static string DataRoot { get; set; } = FindRoot();
@@ -54,7 +56,7 @@ namespace UnityEngine
         {
             foreach (var go in Objects.ToList()) go.destroyed = true;
             Objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
-            traced.Clear(); pendingAwake.Clear(); deferDepth = 0; pendingScene = null; nextTrace = 1;
+            traced.Clear(); pendingAwake.Clear(); DebugLines.Clear(); deferDepth = 0; pendingScene = null; nextTrace = 1;
             FrameCount = 0; SceneName = ""; focused = false;
             Time.Reset(); Input.Reset(); Random.InitState(seed); GUI.Reset(); Physics.Reset();
             AudioListener.pause = false; Application.quitting = false; Caching.CleanCache();
@@ -210,6 +212,7 @@ namespace UnityEngine
         public static void Step()
         {
             FrameCount++;
+            DebugLines.Clear();
             Time.BeginFrame(FrameTime);
             Input.BeginFrame();
 

@@ -1,7 +1,8 @@
 // Stand-in of Unity's physics (not rebuilt): colliders have box bounds; once per fixed step a
-// non-kinematic Rigidbody moves its transform by its velocity, then overlapping pairs where one
-// has a Rigidbody get OnTriggerEnter/Stay/Exit (one is a trigger) or OnCollisionEnter/Stay/Exit
-// (neither is). Raycast, OverlapSphere and CheckSphere test the same bounds with layer masks.
+// non-kinematic Rigidbody's wheel colliders drive it (WheelCollider.Drive), its drag slows it and
+// it moves its transform by its velocity, then overlapping pairs where one has a Rigidbody get
+// OnTriggerEnter/Stay/Exit (one is a trigger) or OnCollisionEnter/Stay/Exit (neither is).
+// Raycast, OverlapSphere and CheckSphere test the same bounds with layer masks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,6 +148,39 @@ namespace UnityEngine
             if (p.y >= 0 && p.y - reach <= 0) { hit.point = new Vector3(p.x, 0, p.z); return true; }
             return false;
         }
+        /// <summary>
+        /// The body's grounded wheels push it along its forward axis by motor torque over radius and
+        /// slow it to a stop by brake torque over radius; the steered wheels turn it about the world
+        /// up axis as a bicycle as long as the wheels' spread along the body. No slip or grip limit.
+        /// </summary>
+        internal static void Drive(Rigidbody body, float dt)
+        {
+            var wheels = body.GetComponentsInChildren<WheelCollider>().Where(w => w.enabled && w.attachedRigidbody == body).ToArray();
+            if (wheels.Length == 0) return;
+            Transform t = body.transform;
+            float push = 0, brake = 0, steer = 0, front = float.MinValue, back = float.MaxValue;
+            int steered = 0;
+            foreach (var w in wheels)
+            {
+                float z = t.InverseTransformPoint(w.transform.TransformPoint(w.center)).z;
+                front = Math.Max(front, z);
+                back = Math.Min(back, z);
+                if (w.steerAngle != 0) { steer += w.steerAngle; steered++; }
+                if (w.motorTorque == 0 && w.brakeTorque == 0 || !w.isGrounded) continue;
+                push += w.motorTorque / w.radius;
+                brake += Math.Abs(w.brakeTorque) / w.radius;
+            }
+            float before = Vector3.Dot(body.velocity, t.forward);
+            float speed = Mathf.MoveTowards(before + push / body.mass * dt, 0, brake / body.mass * dt);
+            Vector3 velocity = body.velocity + t.forward * (speed - before);
+            if (steered > 0 && front > back)
+            {
+                float yaw = speed * (float)Math.Tan(steer / steered * Mathf.Deg2Rad) / (front - back) * Mathf.Rad2Deg * dt;
+                t.Rotate(0, yaw, 0, Space.World);
+                velocity = Quaternion.Euler(0, yaw, 0) * velocity;
+            }
+            body.velocity = velocity;
+        }
         public void GetWorldPose(out Vector3 pos, out Quaternion quat)
         {
             pos = transform.TransformPoint(center);
@@ -193,7 +227,11 @@ namespace UnityEngine
         internal static void Simulate(float dt)
         {
             foreach (var rb in Host.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<Rigidbody>()).ToList())
+            {
+                if (!rb.isKinematic) WheelCollider.Drive(rb, dt);
+                if (!rb.isKinematic && rb.drag > 0) rb.velocity *= 1 / (1 + rb.drag * dt);
                 if (!rb.isKinematic && rb.velocity != Vector3.zero) rb.transform.position += rb.velocity * dt;
+            }
 
             var cols = Active().Select(c => (c, b: c.bounds, rb: c.attachedRigidbody)).ToList();
             var now = new HashSet<(Collider, Collider)>();

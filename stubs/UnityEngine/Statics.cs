@@ -88,9 +88,9 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception ex) => Host.ReportException(ex);
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration = 0) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c, float duration = 0) { }
+        public static void DrawLine(Vector3 a, Vector3 b) => DrawLine(a, b, Color.white);
+        public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration = 0) => Host.DebugLines.Add((a, b, c));
+        public static void DrawRay(Vector3 a, Vector3 d, Color c, float duration = 0) => DrawLine(a, a + d, c);
         internal static string Flat(object o) => (o?.ToString() ?? "Null").Replace("\r", "").Replace("\n", "\\n");
     }
 
