@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -41,6 +42,20 @@ public class ECM : MonoBehaviour
     {
         pedestrians = new Dictionary<int, ECMPedestrian>();
         simulationTime = Time.time;
+
+        // Sets the simulator up from the files in the data folder: the environment, the ECM (loaded,
+        // or computed and saved when asked) and the character settings, then starts it.
+        string ecmFile = Path.Combine(Application.dataPath, ECMFile);
+        bool ready = ECMDLLWrapper.ECM_LoadEnvironment(Path.Combine(Application.dataPath, EnvironmentFile))
+            && (RecomputeECM ? ECMDLLWrapper.ECM_ComputeECM() && ECMDLLWrapper.ECM_SaveECM(ecmFile) : ECMDLLWrapper.ECM_LoadECM(ecmFile))
+            && ECMDLLWrapper.ECM_LoadCharacterSettings(Path.Combine(Application.dataPath, CharacterSettingsFile))
+            && ECMDLLWrapper.ECM_StartSimulation(Timestep, 0);
+        if (!ready)
+        {
+            // Without a started simulation no pedestrian is spawned or stepped.
+            Debug.LogError("ECM: the crowd simulation could not be set up from " + EnvironmentFile + ", " + ECMFile + " and " + CharacterSettingsFile);
+            enabled = false;
+        }
     }
 
     private void Update()

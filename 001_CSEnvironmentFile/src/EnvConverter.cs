@@ -32,7 +32,7 @@ public class EnvConverter : MonoBehaviour
             }
             Environment environment = BuildEnvironment(meshes);
             // The file is written relative to the project data folder, replacing any existing one.
-            environment.ToFile(Application.dataPath + "\\" + OutputFileName);
+            environment.ToFile(System.IO.Path.Combine(Application.dataPath, OutputFileName));
         }
     }
 

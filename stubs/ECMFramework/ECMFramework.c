@@ -53,11 +53,14 @@ static Character *find(int id)
     return NULL;
 }
 
+/* A new environment starts an empty crowd that waits for its ECM and the start. */
 int ECM_LoadEnvironment(const char *filename)
 {
     if (!readable(filename)) return 0;
     snprintf(environmentFile, sizeof environmentFile, "%s", filename);
     environmentLoaded = 1;
+    ecmReady = running = count = 0;
+    nextId = 1;
     return 1;
 }
 
