@@ -324,5 +324,9 @@ public static partial class Scenes
         RoadNetwork();
         var bus = Bus(new Vector3(60, 0, -RoadBuilder.HalfLane), Quaternion.Euler(0, 90, 0));
         LessonUi(bus.transform.GetChild(0).gameObject, "busroute", true);
+        Traffic(bus);
     }
+
+    /// <summary>The AI traffic around the player (Scenes.Traffic.cs).</summary>
+    static partial void Traffic(Player player);
 }

@@ -35,7 +35,11 @@ public static partial class Scenes
     static void Gevaarherkenning()
     {
         Crowd();
+        ItsTraffic();
     }
+
+    /// <summary>The iTS-based traffic, its tracking, the zebra crossing and the walking pedestrian (Scenes.ItsTraffic.cs).</summary>
+    static partial void ItsTraffic();
 
     /// <summary>The spline mover, chase camera, triggers and legacy vehicles (Scenes.Scenery.cs).</summary>
     static partial void Scenery();
