@@ -68,6 +68,12 @@ public static partial class Scenes
         roads.Corner(north2, west, 25);
         roads.Corner(west, south1, 25);
 
+        // The bus's bay beside the south edge: it joins the loop's lane where that lane reaches x = 100.
+        var bay = roads.Chain(P(40, -3 * RoadBuilder.HalfLane), P(80, -3 * RoadBuilder.HalfLane), 30);
+        var merge = roads.Chain(bay.last.EndVec, P(100, -RoadBuilder.HalfLane), 30);
+        RoadBuilder.Link(bay.last, merge.first);
+        RoadBuilder.Link(merge.last, south1.ThereFirst.NextLanes[0].NextLanes[0].NextLanes[0]);
+
         var equalNorth = roads.Road(P(200, 20), P(200, 120));
         var equalSouth = roads.Road(P(200, -20), P(200, -120));
         roads.Crossing(P(200, 0), IntersectionType.Equal, south1.AtB, south2.AtA, equalNorth.AtA, equalSouth.AtA);
@@ -314,16 +320,45 @@ public static partial class Scenes
             touch.drive = B("DriveButton");
             touch.reverse = B("ReverseButton");
         }
+        var collisionView = Add<CollissionViewHandler>(Ui("CollisionView", ui.transform));
+        var collisionPanel = Ui("CollisionViewPanel", collisionView.transform);
+        collisionPanel.SetActive(false);
+        Set(collisionView, "CollissionViewPanel", collisionPanel);
+        Set(collisionView, "CollissionViewCamera", Add<Camera>(Obj("CollisionViewCamera", collisionPanel.transform)));
+        Set(collisionView, "_touchHandler", UiButton("CollisionViewButton", collisionPanel.transform));
+        Set(collisionView, "_collisionText", Label("CollisionText", collisionPanel.transform));
+        Set(collisionView, "_background", Add<Image>(collisionPanel));
+
         Obj("CoroutineManager").AddComponent<CoroutineManager>();
         return data;
     }
 
-    /// <summary>The bus lesson on the road network; introduction is the same lesson under another name.</summary>
+    /// <summary>
+    /// The bus lesson on the road network, starting in its bay; introduction is the same lesson
+    /// under another name. A barrier closes the bay behind the bus, and three passengers wait at
+    /// the stop further along the south edge.
+    /// </summary>
     static void BusRoute()
     {
         RoadNetwork();
-        var bus = Bus(new Vector3(60, 0, -RoadBuilder.HalfLane), Quaternion.Euler(0, 90, 0));
-        LessonUi(bus.transform.GetChild(0).gameObject, "busroute", true);
+        var bus = Bus(new Vector3(60, 0, -3 * RoadBuilder.HalfLane), Quaternion.Euler(0, 90, 0));
+        var data = LessonUi(bus.transform.GetChild(0).gameObject, "busroute", true);
+        data.TotalNumberOfPassengers = 3;
+        Add<BoxCollider>(Obj("Barrier", null, new Vector3(42, 1, -3 * RoadBuilder.HalfLane))).size = new Vector3(1, 2, 3);
+
+        var stop = Add<BusStop>(Obj("BusStop", bus.GetComponent<PassengerManager>().busStops.transform, new Vector3(135, 1, -3.5f)));
+        stop.PlayerTag = "Player";
+        var zone = Add<BoxCollider>(stop.gameObject);
+        zone.isTrigger = true;
+        zone.size = new Vector3(30, 2, 4);
+        for (int i = 0; i < 3; i++)
+        {
+            var passenger = Obj("Passenger" + (i + 1), null, new Vector3(128 + 2 * i, 0, -6.5f));
+            Add<Rigidbody>(passenger).isKinematic = true;
+            Add<Animator>(passenger);
+            Add<CapsuleCollider>(passenger);
+            Add<Passenger>(passenger);
+        }
         Traffic(bus);
     }
 

@@ -1,8 +1,8 @@
 // Stand-in of the Vehicle Physics Pro asset (not rebuilt): a plain kinematic model. Each fixed
 // step it reads the input channel of its data bus (steer, throttle, brake, gear mode, key), moves
 // the car and writes speed and rpm back to the vehicle channel, in the fixed-point units the code
-// reads (inputs x10000, speed in m/s x1000, rpm x1000). IgnoreCollissions is the project's own
-// addition to its copy of the controller.
+// reads (inputs x10000, speed in m/s x1000, rpm x1000). IgnoreCollissions and the hand-off of the
+// player's collisions to Player.Collision are the project's own additions to its copy.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -145,6 +145,15 @@ public class VPVehicleController : MonoBehaviour
         int[] vehicle = data.Get(Channel.Vehicle);
         vehicle[VehicleData.Speed] = (int)(speed * 1000f);
         vehicle[VehicleData.EngineRpm] = keyOn ? (int)((idleRpm + Mathf.Abs(speed) * 80f) * 1000f) : 0;
+    }
+
+    /// <summary>The player's crash is handled by Player.WatchCollision, unless collisions are ignored for now.</summary>
+    void OnCollisionEnter(Collision collision)
+    {
+        if (!IgnoreCollissions && Player.Instance != null && Player.Instance.vehicleInstance == this)
+        {
+            Player.Collision = collision;
+        }
     }
 
     /// <summary>Stops the car where it stands, as a reset does.</summary>

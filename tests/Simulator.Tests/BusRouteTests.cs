@@ -182,7 +182,7 @@ public class BusRouteTests
     public void PlayerVehicleKnowsItsLaneSpeedDistanceAndTheIntersectionAhead()
     {
         StartDriving();
-        Runner.RunFor(8f);
+        Runner.RunFor(14f);
         var vehicle = Player.Instance.GetComponent<VPPAgent>().Belief.Vehicle;
         var position = Find("BusBody").transform.position;
         Assert.InRange(vehicle.CurrentLane.StartVec.x, position.x - 20, position.x);

@@ -15,7 +15,18 @@ public static class TestScene
         Scenes.RegisterAll();
         Lines.Clear();
         Host.Output = Lines.Add;
+        FreshProgram();
         Runner.Start(scene);
+    }
+
+    /// <summary>The game's static state as a new program has it: each test is a run of its own.</summary>
+    static void FreshProgram()
+    {
+        Player.Collision = null;
+        CollissionViewHandler.ShouldClose = false;
+        DataManager.LevelLoaded = false;
+        DataManager.LevelFinished = false;
+        DataManager.IntroductionLevel = false;
     }
 
     /// <summary>An empty scene; the test builds its objects with Host.Build.</summary>
