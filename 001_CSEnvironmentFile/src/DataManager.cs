@@ -637,6 +637,7 @@ public class DataManager : MonoBehaviour {
 		float lastLanePosition = lastDistanceToHeartLine / roadWidth;
 		
 		bool wasOnIntersection = false;
+		bool wasWrongWay = false;
 		bool approachingSharpCorner = false;
 		bool approachingIntersection = false;
 		
@@ -823,11 +824,27 @@ public class DataManager : MonoBehaviour {
 							StartCoroutine(PlayTooFast());
 						}
 						#endregion
+
+						#region Wrong Way
+						// Moving against the current lane's direction counts once each time it begins.
+						bool wrongWay = currentLane.RoadType != -1 &&
+						    Vector3.Dot(playerRigidbody.velocity, currentLane.EndVec - currentLane.StartVec) < 0;
+						if (wrongWay && !wasWrongWay && wrongWayUpdate != null) {
+							wrongWayUpdate(this, EventArgs.Empty);
+						}
+						wasWrongWay = wrongWay;
+						#endregion
 						
 						#region Lane Keeping
 						if (currentLane.RoadType != -1 && playerVehicle.Speed > 5) {
 							float deviationFront = playerVehicle.DistanceToCurrentLaneFront;
 							float deviationBack = playerVehicle.DistanceToCurrentLaneBack;
+
+							// The lane position graded is the deviation as a share of the road width.
+							lastLanePosition = Mathf.Abs(deviationBack) / roadWidth;
+							if (laneDeviationUpdate != null) {
+								laneDeviationUpdate(this, new LanePositionUpdatePkg(lastLanePosition));
+							}
 							
 							float distanceWarning = 2f;
 							float distanceReset = 5f;

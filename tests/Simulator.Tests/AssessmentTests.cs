@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using UnityEngine;
+using Xunit;
+
+public class AssessmentTests
+{
+    static GameObject Find(string name) => Host.FindAny(name);
+
+    static void Joystick(float value) => UnityEngine.Object.FindObjectOfType<Joystick>().Vertical = value;
+
+    [Fact]
+    public void DrivingIsGradedForLanePositionWrongWayAndOffRoad()
+    {
+        TestScene.Start("BusRoute");
+        var lanePositions = new List<float>();
+        int wrongWays = 0, offroads = 0;
+        DataManager.Instance.laneDeviationUpdate += (s, e) => lanePositions.Add(e.lanePosition);
+        DataManager.Instance.wrongWayUpdate += (s, e) => wrongWays++;
+        DataManager.Instance.offroadUpdate += (s, e) => offroads++;
+        Runner.RunFor(0.5f);
+        Host.Click("StartEngineButton");
+        Runner.RunFor(0.1f);
+        Joystick(0.6f);
+        Runner.RunFor(6f);
+        Assert.NotEmpty(lanePositions);
+        Assert.All(lanePositions, p => Assert.InRange(p, 0f, 0.25f));
+        Assert.Equal(0, wrongWays);
+
+        var body = Find("BusBody").transform;
+        body.position += body.right * 6;
+        Runner.RunFor(0.5f);
+        Assert.True(offroads >= 1);
+        Assert.Contains(TestScene.Lines, l => l.EndsWith("text SafetyText: Let op je positie!"));
+        Assert.Equal(-3 * RoadBuilder.HalfLane, body.position.z, 1);
+        Assert.False(KeyboardMouseInput.Instance.StartVehicle);
+
+        Host.Click("StartEngineButton");
+        Host.Click("ReverseButton");
+        Runner.RunFor(0.1f);
+        Joystick(1f);
+        Runner.RunFor(2f);
+        Assert.Equal(1, wrongWays);
+    }
+
+    /// <summary>A web host on the loopback address: any GET gets an empty 200, POST bodies are kept.</summary>
+    sealed class LocalHost : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly List<string> Posts = new List<string>();
+        public readonly int Port;
+
+        public LocalHost()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    if (context.Request.HttpMethod == "POST")
+                        lock (Posts) Posts.Add(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
+                    context.Response.StatusCode = 200;
+                    context.Response.Close();
+                }
+            });
+        }
+
+        public void Dispose() => listener.Close();
+    }
+
+    [Fact]
+    public void FinishedLessonUploadsItsResultsOnceWithTheIdsFromTheHostingPage()
+    {
+        using var host = new LocalHost();
+        var settings = (PellaTor.ApplicationHandler.Scheme, PellaTor.ApplicationHandler.Host, PellaTor.ApplicationHandler.Directory, PellaTor.ApplicationHandler.DataPath);
+        PellaTor.ApplicationHandler.Scheme = "http";
+        PellaTor.ApplicationHandler.Host = "127.0.0.1:" + host.Port;
+        PellaTor.ApplicationHandler.Directory = "";
+        PellaTor.ApplicationHandler.DataPath = "/sdcard";
+        Environment.SetEnvironmentVariable("PELLATOR_EXTRA_post", "results");
+        try
+        {
+            TestScene.Start("BusRoute");
+            DataManager.Instance.LessonDuration = 25;
+            Runner.RunFor(0.5f);
+            Host.Message("DataManager", "SetUserData", "12;3");
+            Host.Click("StartEngineButton");
+            Runner.RunFor(0.1f);
+            Joystick(0.6f);
+            Runner.RunFor(30f);
+            Host.Quit();
+
+            var post = Assert.Single(host.Posts);
+            var form = post.Split('&').Select(p => p.Split('=')).ToDictionary(p => p[0], p => WebUtility.UrlDecode(p[1]));
+            var results = System.Text.Json.JsonDocument.Parse(form["inputVar"]).RootElement;
+            Assert.Equal(12, results.GetProperty("userId").GetInt32());
+            Assert.Equal(3, results.GetProperty("moduleId").GetInt32());
+            var graded = results.GetProperty("SafetyResults");
+            Assert.True(graded.TryGetProperty("Positie op de weg", out _));
+            Assert.Equal(0, graded.GetProperty("Verkeerde rijrichting").GetSingle());
+            Assert.True(float.Parse(form["drivenDistance"], System.Globalization.CultureInfo.InvariantCulture) > 100);
+            Assert.Contains(TestScene.Lines, l => l.EndsWith($"http POST http://127.0.0.1:{host.Port}/results 200"));
+            Assert.Contains(TestScene.Lines, l => l.EndsWith("external finishedLesson"));
+            Assert.Equal("Onvoldoende", Find("MainScore").transform.Find("Score").GetComponent<UnityEngine.UI.Text>().text);
+        }
+        finally
+        {
+            (PellaTor.ApplicationHandler.Scheme, PellaTor.ApplicationHandler.Host, PellaTor.ApplicationHandler.Directory, PellaTor.ApplicationHandler.DataPath) = settings;
+            Environment.SetEnvironmentVariable("PELLATOR_EXTRA_post", null);
+        }
+    }
+}
