@@ -22,6 +22,7 @@ public static partial class Scenes
         Register("Menu", Menu);
         Register("BusRoute", BusRoute);
         Register("BusIntroductie", BusRoute);
+        Register("BusOefenterrein", BusOefenterrein);
         Register("Vitaliteit", () => { });
         Register("Afleiding", Afleiding);
         Register("Gevaarherkenning", Gevaarherkenning);

@@ -99,6 +99,7 @@ public class VPVehicleController : MonoBehaviour
     public DataBus data = new DataBus();
 
     float speed;
+    Vector3 bodyVelocity;
 
     void Awake()
     {
@@ -118,6 +119,12 @@ public class VPVehicleController : MonoBehaviour
         bool keyOn = input[InputData.Key] > 0;
         int gear = input[InputData.AutomaticGear];
         float direction = !keyOn ? 0f : gear == 4 ? 1f : gear == 2 ? -1f : 0f;
+        Rigidbody body = GetComponent<Rigidbody>();
+        // A velocity set on the body from outside (a reset stops the car so) is the car's speed now.
+        if (body != null && !body.isKinematic && body.velocity != bodyVelocity)
+        {
+            speed = Vector3.Dot(body.velocity, transform.forward);
+        }
 
         speed += throttle * maxAcceleration * direction * dt;
         float slowing = (brake * maxBrakeDeceleration + dragCoefficient * speed * speed + 0.05f) * dt;
@@ -132,10 +139,9 @@ public class VPVehicleController : MonoBehaviour
         }
 
         Vector3 velocity = transform.forward * speed;
-        Rigidbody body = GetComponent<Rigidbody>();
         if (body != null && !body.isKinematic)
         {
-            body.velocity = velocity;
+            body.velocity = bodyVelocity = velocity;
         }
         else
         {
