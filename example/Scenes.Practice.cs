@@ -62,6 +62,7 @@ public static partial class Scenes
                 Add<BoxCollider>(cone).size = new Vector3(0.4f, 1, 0.4f);
                 return cone;
             }
+            // Child 0 is the spot EndPositionDetector measures the bus's ends against.
             Cone(0, endCone).name = "EndPylon";
             // The lane: from 7 m past the bus's starting end to 1 m before the end cone.
             float dir = forward ? 1 : -1;
