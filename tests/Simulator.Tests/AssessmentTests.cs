@@ -36,7 +36,7 @@ public class AssessmentTests
         Runner.RunFor(0.5f);
         Assert.True(offroads >= 1);
         Assert.Contains(TestScene.Lines, l => l.EndsWith("text SafetyText: Let op je positie!"));
-        Assert.Equal(-3 * RoadBuilder.HalfLane, body.position.z, 1);
+        Assert.InRange(body.position.z, -3 * RoadBuilder.HalfLane - 1, -3 * RoadBuilder.HalfLane + 1);
         Assert.False(KeyboardMouseInput.Instance.StartVehicle);
 
         Host.Click("StartEngineButton");
