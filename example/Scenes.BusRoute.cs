@@ -107,29 +107,32 @@ public static partial class Scenes
         return manager;
     }
 
-    /// <summary>The driver's bus: PlayerBusScript with its agent, input and steer assist on the root, the bus body as child 0.</summary>
-    static PlayerBusScript Bus(Vector3 position, Quaternion rotation)
+    /// <summary>
+    /// The driver's vehicle: the Player script with its agent, input and steer assist on the root,
+    /// the body (size in metres) as child 0 with its lights, camera, mirrors and dashboard.
+    /// </summary>
+    static T Driver<T>(string name, Vector3 position, Quaternion rotation, VehicleTypes type, Vector3 size, float wheelbase, float maxSteerAngle) where T : Player
     {
-        var root = Obj("PlayerBus");
+        var root = Obj(name);
         root.transform.position = position;
         root.transform.rotation = rotation;
+        float front = size.z / 2, side = size.x / 2;
 
-        var body = Obj("BusBody", root.transform, new Vector3(0, 1.5f, 0));
+        var body = Obj(type + "Body", root.transform, new Vector3(0, 1.5f, 0));
         body.tag = "Player";
         body.layer = LayerMask.NameToLayer("Agent");
         var vehicle = Add<VPVehicleController>(body);
-        vehicle.wheelbase = 6f;
-        vehicle.steering.maxSteerAngle = 45f;
+        vehicle.wheelbase = wheelbase;
+        vehicle.steering.maxSteerAngle = maxSteerAngle;
         vehicle.centerOfMass = Obj("CenterOfMass", body.transform).transform;
-        var rigidbody = Add<Rigidbody>(body);
-        rigidbody.mass = 12000;
-        Add<BoxCollider>(body).size = new Vector3(2.5f, 3, 12);
-        Obj("TurnLightLeft", body.transform, new Vector3(-1.2f, 0, 6)).SetActive(false);
-        Obj("TurnLightRight", body.transform, new Vector3(1.2f, 0, 6)).SetActive(false);
-        Obj("BrakeLights", body.transform, new Vector3(0, 0, -6)).SetActive(false);
-        var headlights = Obj("Headlights", body.transform, new Vector3(0, 0, 6));
+        Add<Rigidbody>(body).mass = type == VehicleTypes.Bus ? 12000 : 1300;
+        Add<BoxCollider>(body).size = size;
+        Obj("TurnLightLeft", body.transform, new Vector3(-side, 0, front)).SetActive(false);
+        Obj("TurnLightRight", body.transform, new Vector3(side, 0, front)).SetActive(false);
+        Obj("BrakeLights", body.transform, new Vector3(0, 0, -front)).SetActive(false);
+        var headlights = Obj("Headlights", body.transform, new Vector3(0, 0, front));
 
-        var camera = Obj("MainCamera", body.transform, new Vector3(-0.8f, 1, 5));
+        var camera = Obj("MainCamera", body.transform, new Vector3(-side / 2, 1, front - 1));
         camera.tag = "MainCamera";
         Add<Camera>(camera);
         Add<AudioListener>(camera);
@@ -137,7 +140,7 @@ public static partial class Scenes
 
         var mirrors = Obj("Mirrors", body.transform);
         var mirrorManager = Add<MirrorManager>(mirrors);
-        Camera MirrorCamera(string name) => Add<Camera>(Obj(name, mirrors.transform));
+        Camera MirrorCamera(string cameraName) => Add<Camera>(Obj(cameraName, mirrors.transform));
         mirrorManager.leftMirrorCam = MirrorCamera("LeftMirrorCam");
         mirrorManager.rightMirrorCam = MirrorCamera("RightMirrorCam");
         mirrorManager.leftSideViewCam = MirrorCamera("LeftSideViewCam");
@@ -147,7 +150,7 @@ public static partial class Scenes
         mirrorManager.RightMirrorGeometry = Obj("RightMirrorGeometry", mirrors.transform);
         mirrorManager.RearMirrorGeometry = Obj("RearMirrorGeometry", mirrors.transform);
 
-        var dashboard = Obj("Dashboard", body.transform, new Vector3(-0.8f, 0.5f, 5.5f));
+        var dashboard = Obj("Dashboard", body.transform, new Vector3(-side / 2, 0.5f, front - 0.5f));
         var dash = Add<Dashboard>(dashboard);
         var reverseBeep = Sound("ReverseBeep", dashboard.transform, true);
         reverseBeep.playOnAwake = true;
@@ -159,27 +162,15 @@ public static partial class Scenes
         Set(dash, "_stationaryEngineSound", Sound("EngineIdle", dashboard.transform, true));
         dash._reverseBeep = reverseBeep;
 
-        var seatRows = Obj("SeatRows", body.transform, new Vector3(0, 0, 2));
-        for (int row = 0; row < 3; row++)
-        {
-            var seatRow = Obj("Row" + row, seatRows.transform, new Vector3(0, 0, -2f * row));
-            Obj("SeatLeft", seatRow.transform, new Vector3(-0.8f, 0, 0));
-            Obj("SeatRight", seatRow.transform, new Vector3(0.8f, 0, 0));
-        }
-        var boarding = Obj("BoardingWayPoints", body.transform);
-        Obj("Door", boarding.transform, new Vector3(1.2f, -1, 4.5f));
-        Obj("Hallway", boarding.transform, new Vector3(0, -1, 3.5f));
-
-        // Player.Start reads the Belief that VPPAgent.Start makes, and PassengerManager.Start must
-        // come before the passengers': components start in the order they are added.
+        // Player.Start reads the Belief that VPPAgent.Start makes: components start in the order
+        // they are added.
         var agent = Add<VPPAgent>(root);
         var input = Add<KeyboardMouseInput>(root);
         Add<SteerAssistant>(root);
-        var passengers = Add<PassengerManager>(root);
-        var bus = Add<PlayerBusScript>(root);
+        var player = Add<T>(root);
         agent.Engine = vehicle;
         agent.Human = true;
-        agent.VehicleType = VehicleTypes.Bus;
+        agent.VehicleType = type;
         agent.LeftIndicator = body.transform.Find("TurnLightLeft").gameObject;
         agent.RightIndicator = body.transform.Find("TurnLightRight").gameObject;
         agent.BrakeLights = body.transform.Find("BrakeLights").gameObject;
@@ -191,31 +182,55 @@ public static partial class Scenes
         Set(input, "_indicatorAudio", Sound("Indicator", dashboard.transform, true));
         Set(input, "_openWindowAudio", Sound("OpenWindow", body.transform));
 
+        var errorTracker = Add<PlayerErrorTracker>(root);
+        errorTracker.enabled = false;
+        Set(player, "player", body);
+        Set(player, "ErrorTracker", errorTracker);
+        Set(player, "_skidAudio", Sound("Skid", body.transform));
+        Set(player, "_dragAudio", Sound("Drag", body.transform, true));
+        Set(player, "_tireAudio", Sound("Tires", body.transform, true));
+        Set(player, "_collisionAudio", Sound("Crash", body.transform));
+        Set(player, "PlayerCameraFollowScript", follow);
+        Set(player, "Lights", new[] { headlights });
+        Set(player, "leftSideViewCamera", mirrorManager.leftSideViewCam.gameObject);
+        Set(player, "rightSideViewCamera", mirrorManager.rightSideViewCam.gameObject);
+        player.leftMirror = Obj("LeftMirror", body.transform, new Vector3(-side - 0.15f, 1, front - 0.2f));
+        player.rightMirror = Obj("RightMirror", body.transform, new Vector3(side + 0.15f, 1, front - 0.2f));
+        Set(player, "leftHinge", Obj("LeftHinge", body.transform, new Vector3(-side - 0.05f, 1, front - 0.2f)));
+        Set(player, "rightHinge", Obj("RightHinge", body.transform, new Vector3(side + 0.05f, 1, front - 0.2f)));
+        return player;
+    }
+
+    /// <summary>The driver's bus, with its seats, boarding way points, passenger manager and doors.</summary>
+    static PlayerBusScript Bus(Vector3 position, Quaternion rotation)
+    {
+        var bus = Driver<PlayerBusScript>("PlayerBus", position, rotation, VehicleTypes.Bus, new Vector3(2.5f, 3, 12), 6f, 45f);
+        var body = bus.transform.GetChild(0);
+        var seatRows = Obj("SeatRows", body, new Vector3(0, 0, 2));
+        for (int row = 0; row < 3; row++)
+        {
+            var seatRow = Obj("Row" + row, seatRows.transform, new Vector3(0, 0, -2f * row));
+            Obj("SeatLeft", seatRow.transform, new Vector3(-0.8f, 0, 0));
+            Obj("SeatRight", seatRow.transform, new Vector3(0.8f, 0, 0));
+        }
+        var boarding = Obj("BoardingWayPoints", body);
+        Obj("Door", boarding.transform, new Vector3(1.2f, -1, 4.5f));
+        Obj("Hallway", boarding.transform, new Vector3(0, -1, 3.5f));
+
+        // PassengerManager.Start must come before the passengers' Start.
+        var passengers = Add<PassengerManager>(bus.gameObject);
         passengers.boardingWayPoints = boarding;
         passengers.seats = seatRows;
         passengers.busStops = Obj("BusStops");
-
-        var errorTracker = Add<PlayerErrorTracker>(root);
-        errorTracker.enabled = false;
-        Set(bus, "player", body);
-        Set(bus, "ErrorTracker", errorTracker);
-        Set(bus, "_skidAudio", Sound("Skid", body.transform));
-        Set(bus, "_dragAudio", Sound("Drag", body.transform, true));
-        Set(bus, "_tireAudio", Sound("Tires", body.transform, true));
-        Set(bus, "_collisionAudio", Sound("Crash", body.transform));
-        Set(bus, "PlayerCameraFollowScript", follow);
-        Set(bus, "Lights", new[] { headlights });
-        Set(bus, "leftSideViewCamera", mirrorManager.leftSideViewCam.gameObject);
-        Set(bus, "rightSideViewCamera", mirrorManager.rightSideViewCam.gameObject);
-        bus.leftMirror = Obj("LeftMirror", body.transform, new Vector3(-1.4f, 1, 5.8f));
-        bus.rightMirror = Obj("RightMirror", body.transform, new Vector3(1.4f, 1, 5.8f));
-        Set(bus, "leftHinge", Obj("LeftHinge", body.transform, new Vector3(-1.3f, 1, 5.8f)));
-        Set(bus, "rightHinge", Obj("RightHinge", body.transform, new Vector3(1.3f, 1, 5.8f)));
-        bus.DoorsFront = Add<Animator>(Obj("DoorsFront", body.transform, new Vector3(1.25f, 0, 4.5f)));
+        bus.DoorsFront = Add<Animator>(Obj("DoorsFront", body, new Vector3(1.25f, 0, 4.5f)));
         bus.MovementSpeed = 1.5f;
         bus.EnteringSpeed = 2f;
         return bus;
     }
+
+    /// <summary>The driver's car in the module scenes: a plain Player.</summary>
+    static Player Car(Vector3 position, Quaternion rotation) =>
+        Driver<Player>("PlayerCar", position, rotation, VehicleTypes.Car, new Vector3(1.8f, 1.5f, 4.5f), 2.7f, 35f);
 
     /// <summary>Sets a field the inspector would set, private ones included.</summary>
     static void Set(object target, string field, object value)
