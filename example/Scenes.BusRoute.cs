@@ -46,14 +46,14 @@ public static partial class Scenes
         return source;
     }
 
-    /// <summary>The road network of the lessons, under RoadNetMainManager.</summary>
-    static RoadNetMainManager RoadNetwork()
+    /// <summary>The road network of the lessons, under RoadNetMainManager, its south-west corner at origin.</summary>
+    static RoadNetMainManager RoadNetwork(Vector3 origin = default)
     {
         var roads = new RoadBuilder();
         var giveWay = new List<TrafficSigns> { TrafficSigns.GiveWay };
         var stop = new List<TrafficSigns> { TrafficSigns.Stop };
         var major = new List<TrafficSigns> { TrafficSigns.MajorRoad };
-        Vector3 P(float x, float z) => new Vector3(x, 0, z);
+        Vector3 P(float x, float z) => origin + new Vector3(x, 0, z);
 
         // The loop, anticlockwise: south edge east, east edge north, north edge west, west edge
         // south; intersection arms end 20 m from the centre, bends take 40 m.
@@ -97,7 +97,7 @@ public static partial class Scenes
         var controller = Add<TrafficLightController>(Obj("TrafficLightController", manager.transform, lights.CenterPosition));
         controller.Intersection = lights;
         lights.TrafficLightController = controller;
-        foreach (var arm in new[] { P(0, -1), P(-1, 0), P(0, 1), P(1, 0) })
+        foreach (var arm in new[] { Vector3.back, Vector3.left, Vector3.forward, Vector3.right })
         {
             var pole = Obj("TrafficLightPole", controller.transform, arm * 20 + RoadBuilder.Right(-arm) * 4);
             Obj("RedLight", pole.transform, new Vector3(0, 4, 0));

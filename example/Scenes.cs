@@ -23,7 +23,7 @@ public static partial class Scenes
         Register("BusRoute", BusRoute);
         Register("BusIntroductie", BusRoute);
         Register("BusOefenterrein", BusOefenterrein);
-        Register("Vitaliteit", () => { });
+        Register("Vitaliteit", () => CarLesson("vitaliteit"));
         Register("Afleiding", Afleiding);
         Register("Gevaarherkenning", Gevaarherkenning);
     }
@@ -31,12 +31,26 @@ public static partial class Scenes
     static void Afleiding()
     {
         Scenery();
+        CarLesson("afleiding");
     }
 
     static void Gevaarherkenning()
     {
         Crowd();
         ItsTraffic();
+        CarLesson("gevaarherkenning");
+    }
+
+    /// <summary>Where the car lessons' road network lies: clear of the module scenes' other content near the origin.</summary>
+    public static readonly Vector3 LessonOrigin = new Vector3(0, 0, 1000);
+
+    /// <summary>The car lesson of a module scene: the road network, a plain Player car in the bay, the lesson's interface and traffic.</summary>
+    static void CarLesson(string bundle)
+    {
+        RoadNetwork(LessonOrigin);
+        var car = Car(LessonOrigin + new Vector3(60, 0, -3 * RoadBuilder.HalfLane), Quaternion.Euler(0, 90, 0));
+        LessonUi(car.transform.GetChild(0).gameObject, bundle, true);
+        Traffic(car);
     }
 
     /// <summary>The iTS-based traffic, its tracking, the zebra crossing and the walking pedestrian (Scenes.ItsTraffic.cs).</summary>
