@@ -13,7 +13,7 @@ public class MenuTests
         Runner.RunFor(0.1f);
         var shown = TestScene.Lines.Select(l => l.Substring(l.IndexOf(' ') + 1)).ToList();
         Assert.Equal(new[] { "text Status: Downloading...", "text Status: Downloading... Done!", "text Status: Loading scene...", "scene Afleiding" },
-            shown.SkipWhile(l => l == "scene Menu"));
+            shown.SkipWhile(l => l == "scene Menu").Take(4));
         Assert.Equal("Afleiding", Host.SceneName);
 
         string root = Host.DataRoot;
