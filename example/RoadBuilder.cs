@@ -114,6 +114,28 @@ public class RoadBuilder
         Link(previous, to);
     }
 
+    /// <summary>
+    /// A turning circle at the open end of a road (the node of the arm): a ring of straight lanes,
+    /// radius 10 m beyond the end, from the arriving lane round to the leaving one, so that every
+    /// lane leads on.
+    /// </summary>
+    public void TurnAround(Arm end)
+    {
+        Vector3 d = -end.Direction, right = Right(d);
+        Vector3 center = end.Incoming.EndVec - right * HalfLane + d * 10;
+        int laneGroup = ++group;
+        Lane previous = end.Incoming;
+        for (int a = -60; a <= 270; a += 30)
+        {
+            var point = a == 270 ? end.Outgoing.StartVec : center + 10 * (Mathf.Cos(a * Mathf.Deg2Rad) * right + Mathf.Sin(a * Mathf.Deg2Rad) * d);
+            var lane = NewLane<Lane>(previous.EndVec, point, 1, 15, laneGroup, null);
+            Lanes.Add(lane);
+            Link(previous, lane);
+            previous = lane;
+        }
+        Link(previous, end.Outgoing);
+    }
+
     /// <summary>Where the line through p along u meets the line through q along v (ground plane).</summary>
     static Vector3 Meet(Vector3 p, Vector3 u, Vector3 q, Vector3 v)
     {

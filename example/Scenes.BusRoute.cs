@@ -84,6 +84,9 @@ public static partial class Scenes
         var roundSouth = roads.Road(P(200, 366), P(200, 280));
         roads.Roundabout(P(200, 400), 24, north1.AtB, north2.AtA, roundNorth.AtA, roundSouth.AtA);
 
+        foreach (var end in new[] { equalNorth.AtB, equalSouth.AtB, biasedEast.AtA, biasedWest.AtA, lightsNorth.AtB, lightsEast.AtB, roundNorth.AtB, roundSouth.AtB })
+            roads.TurnAround(end);
+
         var manager = Add<RoadNetMainManager>(Obj("RoadNetMainManager"));
         manager.Lanes = roads.Lanes;
         manager.Intersections = roads.Intersections;

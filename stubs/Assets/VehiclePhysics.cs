@@ -95,6 +95,8 @@ public class VPVehicleController : MonoBehaviour
     public float maxSpeed = 25f;
     public float idleRpm = 800f;
     public bool IgnoreCollissions;
+    /// <summary>The gear mode the transmission holds while the input channel asks for none (0): neutral unless set (an AI car's is drive, 4).</summary>
+    public int defaultGearMode;
 
     public DataBus data = new DataBus();
 
@@ -116,7 +118,7 @@ public class VPVehicleController : MonoBehaviour
         float throttle = Mathf.Clamp01(input[InputData.Throttle] / 10000f);
         float brake = Mathf.Clamp01(input[InputData.Brake] / 10000f);
         bool keyOn = input[InputData.Key] > 0;
-        int gear = input[InputData.AutomaticGear];
+        int gear = input[InputData.AutomaticGear] != 0 ? input[InputData.AutomaticGear] : defaultGearMode;
         float direction = !keyOn ? 0f : gear == 4 ? 1f : gear == 2 ? -1f : 0f;
 
         speed += throttle * maxAcceleration * direction * dt;

@@ -2,7 +2,8 @@
 // non-kinematic Rigidbody's wheel colliders drive it (WheelCollider.Drive), its drag slows it and
 // it moves its transform by its velocity, then overlapping pairs where one has a Rigidbody get
 // OnTriggerEnter/Stay/Exit (one is a trigger) or OnCollisionEnter/Stay/Exit (neither is).
-// Raycast, OverlapSphere and CheckSphere test the same bounds with layer masks.
+// Raycast (which, as in Unity, misses a collider it starts in), OverlapSphere and CheckSphere
+// test the same bounds with layer masks.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -321,8 +322,9 @@ namespace UnityEngine
                 tmin = Math.Max(tmin, t1); tmax = Math.Min(tmax, t2);
                 if (tmin > tmax) { t = 0; return false; }
             }
+            // As in Unity, a ray that starts inside a collider does not detect it.
             t = tmin;
-            return true;
+            return tmin > 0;
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = ~0) =>
