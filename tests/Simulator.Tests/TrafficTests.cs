@@ -1,0 +1,84 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TrafficTests
+{
+    static Intersection Lights => RoadNetMainManager.Instance.Intersections.Single(i => i.Type == IntersectionType.Lights);
+
+    [Fact]
+    public void RoadNetworkSplitsItsCurvesAnswersLookupsAndCyclesTheLightsWithTheirLamps()
+    {
+        TestScene.Start("BusRoute");
+        var manager = RoadNetMainManager.Instance;
+        Assert.All(manager.Lanes.Concat(Lights.IntersectionLanes), l => Assert.Equal(Vector3.zero, l.Tangent));
+        // The bend at the south-east corner: short straight pieces from the south road to the east one.
+        var lane = manager.Lanes.Single(l => l.EndVec == new Vector3(360, 0, -RoadBuilder.HalfLane)).NextLanes.Single();
+        int pieces = 0;
+        for (; lane.StartVec != new Vector3(400 + RoadBuilder.HalfLane, 0, 40); lane = lane.NextLanes.Single(), pieces++)
+            Assert.InRange(Vector3.Distance(lane.StartVec, lane.EndVec), 0.05f, 1f);
+        Assert.InRange(pieces, 50, 200);
+
+        Assert.Equal(-RoadBuilder.HalfLane, manager.Tree.NearestNeighbour(new Vector3(100, 0, -1), VehicleTypes.Car).StartVec.z);
+        var around = manager.Tree.RangeSearch(new Vector3(100, 0, 0), 3);
+        Assert.Contains(around, l => l.StartVec.z > 0);
+        Assert.Contains(around, l => l.StartVec.z < 0);
+        Assert.DoesNotContain(around, l => Mathf.Abs(l.StartVec.x - 100) > 23 || Mathf.Abs(l.StartVec.z) > 3);
+
+        var lights = Lights.IntersectionLanes.Select(Lights.TrafficLightController.FindTrafficLight).Where(l => l != null).Distinct().ToList();
+        Assert.Equal(4, lights.Select(l => l.TrafficLightPole).Distinct().Count());
+        Runner.RunFor(1);
+        var first = lights.Single(l => l.Color == TrafficLightColor.Green);
+        Assert.All(lights, l => Assert.Equal(l.Color == TrafficLightColor.Red, l.redLight.activeSelf));
+        Assert.True(first.greenLight.activeSelf && !first.orangeLight.activeSelf);
+        Runner.RunFor(20);
+        Assert.Equal(TrafficLightColor.Orange, first.Color);
+        Assert.True(first.orangeLight.activeSelf && !first.greenLight.activeSelf && !first.redLight.activeSelf);
+        Assert.Equal(3, lights.Count(l => l.Color == TrafficLightColor.Red));
+        Runner.RunFor(2);
+        Assert.True(first.Color == TrafficLightColor.Red && first.redLight.activeSelf);
+        var second = lights.Single(l => l.Color == TrafficLightColor.Green);
+        Assert.True(second != first && second.greenLight.activeSelf && !second.redLight.activeSelf);
+    }
+
+    [Fact]
+    public void AiCarsSpawnAheadStopAtRedBlinkGoOnGreenAndAreDespawnedBehindOrAllAtOnce()
+    {
+        TestScene.Start("BusRoute");
+        var spawner = Object.FindObjectOfType<VPPTrafficSpawner>();
+        // One more car of the spawner's kind, on the lights' east arm, to turn right there.
+        var car = Object.Instantiate(spawner.Agents[0]);
+        var body = car.transform.GetChild(0);
+        body.position = new Vector3(470, 0.75f, 400 + RoadBuilder.HalfLane);
+        body.LookAt(new Vector3(0, 0.75f, body.position.z));
+        car.Goal = new Vector3(400 + RoadBuilder.HalfLane, 0, 500);
+        var light = Lights.TrafficLightController.FindTrafficLight(Lights.IntersectionLanes.First(l => l.StartVec == new Vector3(420, 0, body.position.z) && l.Direction == Direction.Right));
+        VPPAgent[] SpawnedCars() => Object.FindObjectsOfType<VPPAgent>().Where(a => !a.Human && a != car).ToArray();
+        Vector3 Seen(VPPAgent a) => a.Engine.transform.position - spawner.transform.position;
+
+        Runner.RunFor(1);
+        var spawned = SpawnedCars();
+        Assert.Equal(spawner.MaxAgentCount, spawned.Length);
+        Assert.All(spawned, a => Assert.True(Vector3.Dot(Seen(a), spawner.transform.forward) > 0 && Seen(a).magnitude > spawner.MinSpawnRange));
+
+        Runner.RunFor(12);
+        Assert.NotEqual(TrafficLightColor.Green, light.Color);
+        Assert.InRange(car.Belief.Vehicle.Speed, 0, 0.1f);
+        int blinks = 0;
+        for (bool on = false; light.Color != TrafficLightColor.Green; Runner.RunFor(0.5f))
+        {
+            Assert.InRange(body.position.x, 420 + 2.2f, 430);
+            if (car.RightIndicator.activeSelf != on) { on = !on; blinks++; }
+        }
+        Assert.True(blinks > 10);
+        Runner.RunFor(8);
+        Assert.True(body.position.z > 420);
+
+        Assert.Contains(spawned, a => a == null);
+        var now = SpawnedCars();
+        Assert.All(now, a => Assert.True(Vector3.Dot(Seen(a), spawner.transform.forward) > 0 || Seen(a).magnitude <= spawner.MinSpawnRange));
+        spawner.DeSpawnAllVehicles();
+        Assert.All(now, a => Assert.False(a.gameObject.activeSelf));
+        Assert.True(car.gameObject.activeSelf);
+    }
+}
