@@ -21,7 +21,7 @@ public static class InputData
     public const int Throttle = 1;
     public const int Brake = 2;
     public const int Handbrake = 3;
-    /// <summary>Gear mode: 4 drive, 2 reverse, anything else neutral.</summary>
+    /// <summary>Gear mode: 4 drive, 2 reverse, 0 the controller's defaultGearMode, anything else neutral.</summary>
     public const int AutomaticGear = 6;
     /// <summary>1 while the ignition key is on.</summary>
     public const int Key = 8;
