@@ -21,7 +21,7 @@ public static class InputData
     public const int Throttle = 1;
     public const int Brake = 2;
     public const int Handbrake = 3;
-    /// <summary>Gear mode: 4 drive, 2 reverse, anything else neutral.</summary>
+    /// <summary>Gear mode: 4 drive, 2 reverse, 0 the controller's defaultGearMode, anything else neutral.</summary>
     public const int AutomaticGear = 6;
     /// <summary>1 while the ignition key is on.</summary>
     public const int Key = 8;
@@ -95,6 +95,8 @@ public class VPVehicleController : MonoBehaviour
     public float maxSpeed = 25f;
     public float idleRpm = 800f;
     public bool IgnoreCollissions;
+    /// <summary>The gear mode the transmission holds while the input channel asks for none (0): neutral unless set (an AI car's is drive, 4).</summary>
+    public int defaultGearMode;
 
     public DataBus data = new DataBus();
 
@@ -117,7 +119,7 @@ public class VPVehicleController : MonoBehaviour
         float throttle = Mathf.Clamp01(input[InputData.Throttle] / 10000f);
         float brake = Mathf.Clamp01(input[InputData.Brake] / 10000f);
         bool keyOn = input[InputData.Key] > 0;
-        int gear = input[InputData.AutomaticGear];
+        int gear = input[InputData.AutomaticGear] != 0 ? input[InputData.AutomaticGear] : defaultGearMode;
         float direction = !keyOn ? 0f : gear == 4 ? 1f : gear == 2 ? -1f : 0f;
         Rigidbody body = GetComponent<Rigidbody>();
         // A velocity set on the body from outside (a reset stops the car so) is the car's speed now.
