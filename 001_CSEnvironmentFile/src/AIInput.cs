@@ -24,6 +24,7 @@ public class AIInput : MonoBehaviour
     public float ReplanCooldown;
 
     int id;
+    TrafficVehicle trafficVehicle;
     Pathfinder pathfinder;
     VPVehicleController vehicleScript;
     TrackedGameObject trackedGameObject;
@@ -57,6 +58,8 @@ public class AIInput : MonoBehaviour
         // Start reads vehicleScript, so SetVehicleScript must be called before the first frame or
         // this throws.
         trackedGameObject = new TrackedGameObject(fakeGameObjectTransform.gameObject, vehicleScript.gameObject.GetComponent<Rigidbody>());
+        // The points this car reserves name it, so cars behind follow at its speed.
+        trafficVehicle = GetComponent<TrafficVehicle>();
         pathfinder = new Pathfinder();
         pathfinder.iTSManager = iTSManager;
         pathfinder.KDTreeComponent = KDTree;
@@ -311,7 +314,7 @@ public class AIInput : MonoBehaviour
             if (newNode == null || oldNode.Location != newNode.Location)
             {
                 UnreserveLocations();
-                if (newNode != null && newNode.Location.TryReserve(id))
+                if (newNode != null && newNode.Location.TryReserve(id, trafficVehicle))
                 {
                     reservedLocations.Add(newNode.Location);
                 }
@@ -321,7 +324,7 @@ public class AIInput : MonoBehaviour
         else
         {
             UnreserveLocations();
-            if (newNode != null && newNode.Location.TryReserve(id))
+            if (newNode != null && newNode.Location.TryReserve(id, trafficVehicle))
             {
                 reservedLocations.Add(newNode.Location);
             }
@@ -336,7 +339,7 @@ public class AIInput : MonoBehaviour
         if (nextConnectorIndex != -1)
         {
             LocationInRoadnet nextConnector = pathfinder.CurrentPath.GetNode(nextConnectorIndex).Location;
-            if (nextConnector.TryReserve(id))
+            if (nextConnector.TryReserve(id, trafficVehicle))
             {
                 reservedLocations.Add(nextConnector);
             }

@@ -29,9 +29,13 @@ public class AStarNode {
     }
 
     public override bool Equals(object obj) {
-        // Equals compares LaneLocation while == and GetHashCode use Location, so the two
-        // equalities can disagree.
-        return LaneLocation == ((AStarNode)obj).LaneLocation;
+        // Route's nodes fill LaneLocation and are told apart by it; Pathfinder's nodes leave it null
+        // and are told apart by Location, as == and GetHashCode do.
+        AStarNode other = (AStarNode)obj;
+        if (LaneLocation != null || other.LaneLocation != null) {
+            return LaneLocation == other.LaneLocation;
+        }
+        return Location == other.Location;
     }
 
     public override int GetHashCode() {

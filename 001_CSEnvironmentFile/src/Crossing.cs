@@ -93,7 +93,7 @@ public class Crossing : MonoBehaviour {
         roadReserverLocations = new LocationInRoadnet[RoadReservers.Length];
         for (int i = 0; i < RoadReservers.Length; i++)
         {
-            roadReserverLocations[i] = new LocationInRoadnet();
+            roadReserverLocations[i] = KDTree.GetTree().NearestNeighbour(RoadReservers[i].position, TSLaneInfo.VehicleType.Car);
         }
 
         locationsInitialized = true;
@@ -367,10 +367,9 @@ public class Crossing : MonoBehaviour {
                 // None, which have detected no vehicle, are never paused.
                 if (!pedestriansOnCrossing.Contains(p) && p.GetState() != BSMState.None)
                 {
-                    // Here, passing the evaluation, decision and human-action roll leaves the
-                    // pedestrian walking, and only a failed roll pauses it. With all three chances
-                    // at 0, nobody pauses.
-                    if (BSMFailureChances.Assert(false, false, true, true, true, false))
+                    // As for a pedestrian arriving at an observer, passing the evaluation, decision
+                    // and human-action roll pauses the pedestrian; a failed roll leaves it walking.
+                    if (!BSMFailureChances.Assert(false, false, true, true, true, false))
                     {
                         continue;
                     }

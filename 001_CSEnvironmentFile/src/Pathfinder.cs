@@ -28,8 +28,8 @@ public class Pathfinder
             return;
         }
 
-        LocationInRoadnet startLocation = new LocationInRoadnet ();
-        LocationInRoadnet endLocation = default(LocationInRoadnet);
+        LocationInRoadnet startLocation = KDTreeComponent.GetTree ().NearestNeighbour (start, vehicleType);
+        LocationInRoadnet endLocation = KDTreeComponent.GetTree ().NearestNeighbour (end, vehicleType);
 
         ReplanPath (startLocation, endLocation, vehicleType);
     }
@@ -41,7 +41,7 @@ public class Pathfinder
             return;
         }
 
-        LocationInRoadnet endLocation = default(LocationInRoadnet);
+        LocationInRoadnet endLocation = KDTreeComponent.GetTree ().NearestNeighbour (end, vehicleType);
 
         ReplanPath (startLocation, endLocation, vehicleType);
     }
@@ -53,14 +53,15 @@ public class Pathfinder
             return;
         }
 
-        LocationInRoadnet startLocation = default(LocationInRoadnet);
+        LocationInRoadnet startLocation = KDTreeComponent.GetTree ().NearestNeighbour (start, vehicleType);
 
         ReplanPath (startLocation, endLocation, vehicleType);
     }
 
     public void ReplanPath (LocationInRoadnet startLocation, LocationInRoadnet endLocation, TSLaneInfo.VehicleType vehicleType)
     {
-        if (!KDTreeComponent.IsInitialized ())
+        // Without a road point for the vehicle type at either end the current path is kept.
+        if (!KDTreeComponent.IsInitialized () || startLocation.IsInvalid () || endLocation.IsInvalid ())
         {
             return;
         }

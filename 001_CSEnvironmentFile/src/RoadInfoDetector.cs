@@ -24,9 +24,8 @@ public class RoadInfoDetector : MonoBehaviour
         }
         if (KDTreeComponent.GetTree() != null)
         {
-            // A default struct has LaneIndex 0 and null Lane, so it is not Invalid but fails the
-            // Lane null check below.
-            currentLocation = new LocationInRoadnet();
+            // The car road point nearest the detector; Invalid when the network has none.
+            currentLocation = KDTreeComponent.GetTree().NearestNeighbour(Detector.position, TSLaneInfo.VehicleType.Car);
         }
         else
         {

@@ -2,13 +2,13 @@ using UnityEngine;
 using System.Collections.Generic;
 
 /// <summary>
-/// Holds the road tree for other components; tree stays unassigned in this code, so GetTree returns
-/// null.
+/// Holds the road tree for other components: the lane and connector points of the iTS manager,
+/// built on the first Update after Start; GetTree returns null until then.
 /// </summary>
 public class RoadKDTreeGOComponent : MonoBehaviour
 {
     public TSMainManager iTSManager;
-    private RoadKDTree tree;
+    private RoadPointKDTree tree;
     private bool initialized = false;
 
     public bool IsInitialized()
@@ -21,27 +21,28 @@ public class RoadKDTreeGOComponent : MonoBehaviour
         initialized = false;
     }
 
-    public RoadKDTree GetTree()
+    public RoadPointKDTree GetTree()
     {
         return tree;
     }
 
     private void Update()
     {
-        // Marks the component initialized on its first Update after Start.
+        // Builds the tree and marks the component initialized on its first Update after Start.
         if (!initialized)
         {
+            tree = new RoadPointKDTree(iTSManagerToList());
             initialized = true;
         }
     }
 
     /// <summary>
-    /// Walks every lane point and connector point of the manager; no entry is added, so the list is
-    /// always empty.
+    /// Walks every lane point and connector point of the manager and lists those with a segment to
+    /// a next point; end points are left out.
     /// </summary>
-    private List<RoadKDTreeEntry> iTSManagerToList()
+    private List<LocationInRoadnet> iTSManagerToList()
     {
-        List<RoadKDTreeEntry> entList = new List<RoadKDTreeEntry>();
+        List<LocationInRoadnet> entList = new List<LocationInRoadnet>();
         for (int i = 0; i < iTSManager.lanes.Length; i++)
         {
             for (int r = 0; r < iTSManager.lanes[i].points.Length; r++)
@@ -51,6 +52,7 @@ public class RoadKDTreeGOComponent : MonoBehaviour
                 LocationInRoadnet loc = new LocationInRoadnet(i, iTSManager.lanes[i], r);
                 if (loc.IsNotEndPoint)
                 {
+                    entList.Add(loc);
                 }
             }
             for (int n = 0; n < iTSManager.lanes[i].connectors.Length; n++)
@@ -60,6 +62,7 @@ public class RoadKDTreeGOComponent : MonoBehaviour
                     LocationInRoadnet loc = new LocationInRoadnet(i, iTSManager.lanes[i], r, true, iTSManager.lanes[i].connectors[n]);
                     if (loc.IsNotEndPoint)
                     {
+                        entList.Add(loc);
                     }
                 }
             }

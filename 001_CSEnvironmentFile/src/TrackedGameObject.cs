@@ -109,12 +109,13 @@ public class TrackedGameObject
         if (!kdTree.IsInitialized())
             return;
 
-        List<LocationInRoadnet> locations = new List<LocationInRoadnet>();
+        // The car road points within searchRange; those whose lane width takes in the position are
+        // the current locations, and with none the object is off-road.
+        List<LocationInRoadnet> locations = kdTree.GetTree().RangeSearch(position, searchRange, TSLaneInfo.VehicleType.Car);
 
         CurrenLocations = new List<LocationInRoadnet>();
 
 
-        // locations is always empty here, so nothing is added and the object ends up off-road.
         for (int i = 0; i < locations.Count; i++)
         {
             if (showCheckedLineSegments)
