@@ -2,9 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// Gevaarherkenning's iTS traffic: a loop of two-way roads (its south side along the x axis over the
-/// crowd's zebra crossing) with a link road between T junctions at (60, 0) and (60, 90), a light on
-/// the eastbound approach of the south junction, a sidewalk path round that junction's north-west
-/// corner; the
+/// crowd's zebra crossing) with a link road between T junctions at (60, 0), which has traffic
+/// lights, and (60, 90), which gives the link road way, a sidewalk path round the south junction's
+/// north-west corner; the
 /// traffic spawner and its cars, the zebra crossing with its observers holding the traffic, the
 /// player's car with its error tracker and readout, a road info detector, and a walking pedestrian.
 /// </summary>
@@ -45,8 +45,8 @@ public static partial class Scenes
         var light = Add<ItsTrafficLight>(Obj("Traffic light", null, P(50, 4)));
         light.iTSManager = manager;
         light.Lanes = new[] { southWest.There };
-        light.RedSeconds = 12;
-        light.GreenSeconds = 12;
+        light.CrossLanes = new int[0];
+        light.PhaseSeconds = 12;
 
         var camera = Obj("Main Camera", null, new Vector3(20, 60, 0));
         camera.tag = "MainCamera";
@@ -72,18 +72,18 @@ public static partial class Scenes
         var detector = Add<RoadInfoDetector>(Obj("RoadInfoDetector"));
         detector.iTSManager = manager;
         detector.KDTreeComponent = lookup;
-        detector.Detector = Obj("Detector point", detector.transform, P(-9, -RoadBuilder.HalfLane)).transform;
+        detector.Detector = Obj("Detector point", detector.transform, P(60 - RoadBuilder.HalfLane, 16)).transform;
 
         ZebraCrossing(manager, lookup);
         TrafficSpawner(manager, lookup);
 
         var walker = new GameObject("FakePedestrian", typeof(CapsuleCollider), typeof(Animator), typeof(Rigidbody));
-        walker.transform.position = P(36, 6);
+        walker.transform.position = P(44, 6);
         walker.GetComponent<Rigidbody>().isKinematic = true;
         var walk = Add<FakePedestrian>(walker);
         walk.iTSManager = manager;
         walk.KDTree = lookup;
-        walk.PathPlanTarget = Obj("Walk target", null, P(54, 30)).transform;
+        walk.PathPlanTarget = Obj("Walk target", null, P(54, 24)).transform;
         walk.Speed = 1.4f;
         walk.MinNextNodeRange = 0.2f;
         var start = Add<WalkerStart>(walker);
@@ -165,7 +165,7 @@ public static partial class Scenes
         ai.PathLookAheadDistance = 25;
         ai.MinStoppingDistance = 6;
         ai.DesiredJunctionSpeedKmh = 15;
-        ai.DistanceToReserveConnector = 6;
+        ai.DistanceToReserveConnector = 15;
         ai.DesiredTargetRange = 4;
         ai.MaxWaitTime = 4;
         ai.TagsToBrakeFor = new[] { "Vehicle", "Player", "Pedestrian" };
@@ -175,10 +175,10 @@ public static partial class Scenes
         traffic.VehiclePrefab = vehicle;
         traffic.AI = ai;
 
-        var spawner = Add<TrafficSpawner>(Obj("TrafficSpawner", null, new Vector3(20, 0, 0)));
+        var spawner = Add<TrafficSpawner>(Obj("TrafficSpawner", null, new Vector3(40, 0, 20)));
         spawner.Vehicles = new[] { traffic };
-        spawner.MaxVehicleCount = 6;
-        (spawner.MinSpawnRange, spawner.MaxSpawnRange, spawner.DespawnRange) = (15, 80, 110);
+        spawner.MaxVehicleCount = 10;
+        (spawner.MinSpawnRange, spawner.MaxSpawnRange, spawner.DespawnRange) = (10, 70, 100);
         spawner.MaxRespawnAttemptsPerVehiclePerFrame = 5;
         spawner.MinimumSpawningClearance = 6;
         spawner.ClearanceLayers = LayerMask.GetMask("Default", "Agent");

@@ -12,6 +12,65 @@ public class ItsTrafficTests
     static IEnumerable<AIInput> Cars() => Object.FindObjectsOfType<AIInput>();
 
     [Fact]
+    public void TrafficCarsPlanTheirPathsReserveAheadYieldByPriorityStopAtTheLightBlinkAndLeaveAtTheirTargetOrOutOfRange()
+    {
+        TestScene.Start("Gevaarherkenning");
+        var spawner = Object.FindObjectOfType<TrafficSpawner>();
+        var light = Object.FindObjectOfType<ItsTrafficLight>();
+        var last = new Dictionary<AIInput, (Vector3 at, Vector3 target)>();
+        bool planned = false, reserved = false, yielded = false, stoppedAtLight = false, blinked = false, atTarget = false, outOfRange = false;
+        while (Time.time < 20)
+        {
+            Host.Step();
+            foreach (var car in Cars())
+            {
+                var path = Get<Pathfinder>(car, "pathfinder")?.CurrentPath;
+                if (path == null) continue;
+                var nodes = Enumerable.Range(0, 999).Select(path.GetNode).TakeWhile(n => n != null).ToList();
+                planned |= nodes.Count > 10 && nodes.Last().Location.LineSegment.DistanceToPoint(car.PathPlanTarget) < 1;
+                var points = Get<List<LocationInRoadnet>>(car, "reservedLocations");
+                reserved |= points.Any(l => l.IsConnector && l.GetCarWhoReserved() == car.GetComponent<TrafficVehicle>());
+                yielded |= Get<bool>(car, "blockedByRightOfWay") && Vector3.Distance(car.transform.position, new Vector3(58.25f, 0, 15)) < 3;
+                var body = car.GetComponentInParent<VPVehicleController>();
+                stoppedAtLight |= body.GetComponent<Rigidbody>().velocity.magnitude < 0.5f && car.transform.position.x is > 40 and < 45 && car.transform.position.z < 0
+                    && light.iTSManager.lanes[light.Lanes[0]].connectors.All(c => c.connectorReservedByTrafficLight);
+                blinked |= body.transform.Find("TurnLightLeft").gameObject.activeSelf || body.transform.Find("TurnLightRight").gameObject.activeSelf;
+                last[car] = (car.transform.position, car.PathPlanTarget);
+            }
+            foreach (var gone in last.Keys.Where(k => k == null).ToList())
+            {
+                atTarget |= Vector3.Distance(last[gone].at, last[gone].target) < gone.DesiredTargetRange + 0.5f;
+                outOfRange |= Vector3.Distance(last[gone].at, spawner.transform.position) > spawner.DespawnRange - 0.5f;
+                last.Remove(gone);
+            }
+        }
+        Assert.True(planned && reserved && yielded && stoppedAtLight && blinked && atTarget && outOfRange,
+            $"{planned} {reserved} {yielded} {stoppedAtLight} {blinked} {atTarget} {outOfRange}");
+    }
+
+    [Fact]
+    public void TheTrackedCarIsSeenGoingTheWrongWaySpeedingRunningTheRedLightAndLeavingTheRoadAndTheDetectorNamesTheCarAtItsPoint()
+    {
+        TestScene.Start("Gevaarherkenning");
+        var tracker = Object.FindObjectOfType<PlayerErrorTracker>();
+        var detector = Object.FindObjectOfType<RoadInfoDetector>();
+        var first = new Dictionary<string, float>();
+        string carAtDetector = null;
+        while (Time.time < 12)
+        {
+            Host.Step();
+            var car = tracker.GetTrackedObject(0);
+            foreach (var (seen, what) in new[] { (car.WrongDirection && !car.OffRoad, "wrong way"), (car.IsSpeeding, "speeding"),
+                (Get<float>(tracker, "crossedLightMessageTimer") > 4.9f, "red light"), (car.OffRoad && !car.OffRoadPrev, "off road") })
+                if (seen) first.TryAdd(what, Time.time);
+            if (detector.CarName != "N/A") carAtDetector = detector.CarName;
+        }
+        Assert.Equal(new[] { "wrong way", "speeding", "red light", "off road" }, first.OrderBy(e => e.Value).Select(e => e.Key));
+        Assert.Equal("Traffic AI(Clone)", carAtDetector);
+        Assert.Equal("0", detector.LaneOccupancy);
+    }
+
+    [Fact]
     public void TheCarOnTheCrossingPausesTheWaitingPedestriansWhoLookAtItAndPedestriansOnItHoldTheTrafficTillItIsClear()
     {
         TestScene.Start("Gevaarherkenning");
@@ -52,5 +111,46 @@ public class ItsTrafficTests
         Assert.Contains(TestScene.Lines, l => l.EndsWith("log Resuming observed vehicles"));
         Assert.All(reserved, l => Assert.Equal(0, l.Lane.points[l.PointIndex].reservationID));
         Assert.True(held == null || Mathf.Abs(held.transform.position.x - heldAt) > 12);
+    }
+
+    [Fact]
+    public void ThePedestrianWalksItsSidewalkPathRoundTheCornerToItsTarget()
+    {
+        TestScene.Start("Gevaarherkenning");
+        var walker = Object.FindObjectOfType<FakePedestrian>();
+        var offPath = new List<Vector3>();
+        while (Time.time < 21)
+        {
+            Host.Step();
+            var at = walker.transform.position;
+            if (!(Mathf.Abs(at.z - 6) < 0.3f && at.x < 50.3f || Mathf.Abs(at.x - 54) < 0.3f && at.z > 9.7f || at.x > 49.7f && at.z < 10.3f)) offPath.Add(at);
+        }
+        Assert.Empty(offPath);
+        Assert.True(Vector3.Distance(walker.transform.position, walker.PathPlanTarget.position) < 2);
+    }
+
+    [Fact]
+    public void TheRoadLookupFindsTheNearestPointAndThePointsInRangeOfTheVehicleTypeAsASearchOfEveryPointWould()
+    {
+        TestScene.Start("Gevaarherkenning");
+        Host.Step();
+        var lookup = Object.FindObjectOfType<RoadKDTreeGOComponent>();
+        var lanes = lookup.iTSManager.lanes;
+        var all = lanes.SelectMany((lane, i) => Enumerable.Range(0, lane.points.Length).Select(r => new LocationInRoadnet(i, lane, r))
+            .Concat(lane.connectors.SelectMany(c => Enumerable.Range(0, c.points.Length).Select(r => new LocationInRoadnet(i, lane, r, true, c)))))
+            .Where(l => l.IsNotEndPoint).ToList();
+        foreach (var type in new[] { TSLaneInfo.VehicleType.Car, TSLaneInfo.VehicleType.Pedestrian })
+        {
+            var open = all.Where(l => (l.IsConnector ? l.Connector.vehicleType : l.Lane.vehicleType) == type).ToList();
+            for (int i = 0; i < 300; i++)
+            {
+                var at = new Vector3(Random.Range(-110f, 150f), 0, Random.Range(-10f, 100f));
+                float nearest = open.Min(l => l.LineSegment.DistanceToPoint(at));
+                Assert.Equal(nearest, lookup.GetTree().NearestNeighbour(at, type).LineSegment.DistanceToPoint(at));
+                var inRange = lookup.GetTree().RangeSearch(at, 4, type);
+                Assert.Equal(open.Count(l => l.LineSegment.DistanceToPoint(at) < 4), inRange.Count);
+                Assert.All(inRange, l => Assert.True(l.LineSegment.DistanceToPoint(at) < 4));
+            }
+        }
     }
 }
