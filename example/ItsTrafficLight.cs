@@ -1,27 +1,20 @@
 using UnityEngine;
 
 /// <summary>
-/// The scene's traffic light at a junction of the iTS network: it holds the connectors at the end
-/// of Lanes (connectorReservedByTrafficLight) while those of CrossLanes are free, and the other way
-/// round, switching every PhaseSeconds, Lanes held first.
+/// The scene's traffic light on the iTS network: it holds the connectors at the end of its lanes
+/// (connectorReservedByTrafficLight) for RedSeconds, then frees them for GreenSeconds, and so on.
 /// </summary>
 public class ItsTrafficLight : MonoBehaviour
 {
     public TSMainManager iTSManager;
-    public int[] Lanes, CrossLanes;
-    public float PhaseSeconds;
+    public int[] Lanes;
+    public float RedSeconds, GreenSeconds;
 
     void Update()
     {
-        bool lanesHeld = Time.time % (2 * PhaseSeconds) < PhaseSeconds;
-        Hold(Lanes, lanesHeld);
-        Hold(CrossLanes, !lanesHeld);
-    }
-
-    void Hold(int[] lanes, bool held)
-    {
-        foreach (int lane in lanes)
+        bool red = Time.time % (RedSeconds + GreenSeconds) < RedSeconds;
+        foreach (int lane in Lanes)
             foreach (var connector in iTSManager.lanes[lane].connectors)
-                connector.connectorReservedByTrafficLight = held;
+                connector.connectorReservedByTrafficLight = red;
     }
 }

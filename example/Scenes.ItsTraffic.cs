@@ -1,12 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Gevaarherkenning's iTS traffic: a loop of two-way roads (its south side along the x axis over the
-/// crowd's zebra crossing) with a link road between T junctions at (60, 0), which has traffic
-/// lights, and (60, 90), which gives the link road way, a sidewalk path round the south junction's
-/// north-west corner; the
-/// traffic spawner and its cars, the zebra crossing with its observers holding the traffic, the
-/// player's car with its error tracker and readout, a road info detector, and a walking pedestrian.
+/// Gevaarherkenning's iTS traffic: a loop of two-way roads whose south side runs along the x axis
+/// over the crowd's zebra crossing, a link road between T junctions at (60, 0) and (60, 90) where it
+/// gives way to the loop, a traffic light on the eastbound approach of the south junction, and a
+/// sidewalk path round that junction's north-west corner; the traffic spawner and its cars, the
+/// zebra crossing with its observers holding the traffic, the player's car with its error tracker
+/// and readout, a road info detector, and a walking pedestrian.
 /// </summary>
 public static partial class Scenes
 {
@@ -45,8 +45,8 @@ public static partial class Scenes
         var light = Add<ItsTrafficLight>(Obj("Traffic light", null, P(50, 4)));
         light.iTSManager = manager;
         light.Lanes = new[] { southWest.There };
-        light.CrossLanes = new int[0];
-        light.PhaseSeconds = 12;
+        light.RedSeconds = 12;
+        light.GreenSeconds = 12;
 
         var camera = Obj("Main Camera", null, new Vector3(20, 60, 0));
         camera.tag = "MainCamera";
@@ -114,6 +114,8 @@ public static partial class Scenes
             Zone<CrossingObserverVehicles>("Vehicle observer west", new Vector3(-7, 1, 0), new Vector3(10, 2, 7)),
             Zone<CrossingObserverVehicles>("Vehicle observer east", new Vector3(7, 1, 0), new Vector3(10, 2, 7)),
         };
+        // The crossing and its vehicle observers watch the player's legacy car; the crowd's passing
+        // car has no VehicleOld to look up, so its tag stays out.
         foreach (var observer in vehicles) observer.TagsToObserve = new[] { "Player" };
         crossing.VehicleTags = new[] { "Player" };
         crossing.PedestrianTags = new[] { "Pedestrian" };
@@ -161,6 +163,9 @@ public static partial class Scenes
         trigger.center = new Vector3(0, 1, 5);
         trigger.size = new Vector3(1.6f, 2, 6);
         var ai = Add<AIInput>(driver);
+        // The steering read back from the input channel comes out in whole units, so a fast follow
+        // speed lets it reach its angle in one frame; a car counts as on each road point within a
+        // lane width ahead, so it stops more than that short of a held point's end.
         ai.SteerFollowspeed = 2000;
         ai.PathLookAheadDistance = 25;
         ai.MinStoppingDistance = 6;
