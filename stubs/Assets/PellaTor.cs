@@ -9,7 +9,13 @@ namespace PellaTor
     {
         public static string Scheme = Setting("PELLATOR_SCHEME", "file");
         public static string Host = Setting("PELLATOR_HOST", string.Empty);
-        public static string Directory = Setting("PELLATOR_DIRECTORY", UnityEngine.Host.DataRoot.TrimStart('/'));
+        static string directory = Setting("PELLATOR_DIRECTORY", null);
+        /// <summary>Without a setting, the checkout's root as it is now.</summary>
+        public static string Directory
+        {
+            get { return directory ?? UnityEngine.Host.DataRoot.TrimStart('/'); }
+            set { directory = value; }
+        }
         /// <summary>The Android data path; empty when not started by the Android app, and the extras are not read.</summary>
         public static string DataPath = Setting("PELLATOR_DATA_PATH", string.Empty);
 

@@ -1,4 +1,5 @@
-// Stand-in of Unity's physics (not rebuilt): colliders have box bounds; once per fixed step a
+// Stand-in of Unity's physics (not rebuilt): colliders are boxes turned with their transforms
+// (bounds are the boxes' world-axis extents); once per fixed step a
 // non-kinematic Rigidbody's wheel colliders drive it (WheelCollider.Drive), its drag slows it and
 // it moves its transform by its velocity, then overlapping pairs where one has a Rigidbody get
 // OnTriggerEnter/Stay/Exit (one is a trigger) or OnCollisionEnter/Stay/Exit (neither is).
@@ -73,6 +74,31 @@ namespace UnityEngine
             }
         }
         internal virtual (Vector3 center, Vector3 halfSize) LocalBox() => (Vector3.zero, Vector3.one * 0.5f);
+
+        /// <summary>Whether the two colliders' boxes, turned with their transforms, overlap (separating axes).</summary>
+        internal static bool BoxesOverlap(Collider a, Collider b)
+        {
+            Vector3[] Axes(Collider c) => new[] { c.transform.right, c.transform.up, c.transform.forward };
+            Vector3 Half(Collider c) { var h = Vector3.Scale(c.LocalBox().halfSize, c.transform.lossyScale); return new Vector3(Math.Abs(h.x), Math.Abs(h.y), Math.Abs(h.z)); }
+            Vector3[] aa = Axes(a), ab = Axes(b);
+            Vector3 ha = Half(a), hb = Half(b);
+            Vector3 d = b.transform.TransformPoint(b.LocalBox().center) - a.transform.TransformPoint(a.LocalBox().center);
+            var tests = new List<Vector3>(aa);
+            tests.AddRange(ab);
+            foreach (var x in aa) foreach (var y in ab) tests.Add(Vector3.Cross(x, y));
+            foreach (var axis in tests)
+            {
+                if (axis.sqrMagnitude < 1e-8f) continue;
+                float ra = 0, rb = 0;
+                for (int i = 0; i < 3; i++)
+                {
+                    ra += Math.Abs(Vector3.Dot(aa[i], axis)) * ha[i];
+                    rb += Math.Abs(Vector3.Dot(ab[i], axis)) * hb[i];
+                }
+                if (Math.Abs(Vector3.Dot(d, axis)) > ra + rb) return false;
+            }
+            return true;
+        }
         public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
         public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
     }
@@ -243,7 +269,7 @@ namespace UnityEngine
                     var (b, bb, rbb) = cols[j];
                     if (ra == null && rbb == null || ra != null && ra == rbb) continue;
                     if (!a.isTrigger && !b.isTrigger && (ra == null || ra.isKinematic) && (rbb == null || rbb.isKinematic)) continue;
-                    if (!ba.Intersects(bb)) continue;
+                    if (!ba.Intersects(bb) || !Collider.BoxesOverlap(a, b)) continue;
                     now.Add((a, b));
                 }
             foreach (var pair in now)

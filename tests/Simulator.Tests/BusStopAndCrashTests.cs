@@ -37,4 +37,37 @@ public class BusStopAndCrashTests
         DataManager.Instance.EvaluateResults();
         Assert.Equal("10.0", Find("Passengers").transform.Find("Score").GetComponent<UnityEngine.UI.Text>().text);
     }
+
+    [Fact]
+    public void CrashFreezesShowsTheCollisionViewAndResetsTheBusOnItsLane()
+    {
+        TestScene.Start("BusRoute");
+        Runner.RunFor(1f);
+        Host.Click("StartEngineButton");
+        Host.Click("ReverseButton");
+        Runner.RunFor(0.1f);
+        Joystick(0.5f);
+        Runner.RunFor(7f);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Contains(TestScene.Lines, l => l.EndsWith("audio Crash: Crash"));
+        Runner.RunFor(2.5f);
+        Assert.True(Find("CollisionViewPanel").activeSelf);
+        Assert.True(Player.Instance.CollisionView);
+        var camera = Find("CollisionViewCamera").transform.position;
+        Host.HoldKey(KeyCode.LeftArrow, 0.5f);
+        Runner.RunFor(0.6f);
+        Assert.NotEqual(camera, Find("CollisionViewCamera").transform.position);
+
+        Host.Click("CollisionViewButton");
+        Runner.RunFor(0.1f);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(Find("CollisionViewPanel").activeSelf);
+        Assert.False(KeyboardMouseInput.Instance.StartVehicle);
+        Assert.Equal(-3 * RoadBuilder.HalfLane, Find("BusBody").transform.position.z, 2);
+        Assert.True(Player.Instance.vehicleInstance.IgnoreCollissions);
+        DataManager.Instance.EvaluateResults();
+        Assert.Equal("1", Find("Collision").transform.Find("Score").GetComponent<UnityEngine.UI.Text>().text);
+        Runner.RunFor(10f);
+        Assert.False(Player.Instance.vehicleInstance.IgnoreCollissions);
+    }
 }

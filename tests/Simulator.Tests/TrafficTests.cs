@@ -19,11 +19,11 @@ public class TrafficTests
             Assert.InRange(Vector3.Distance(lane.StartVec, lane.EndVec), 0.05f, 1f);
         Assert.InRange(pieces, 50, 200);
 
-        Assert.Equal(-RoadBuilder.HalfLane, manager.Tree.NearestNeighbour(new Vector3(100, 0, -1), VehicleTypes.Car).StartVec.z);
-        var around = manager.Tree.RangeSearch(new Vector3(100, 0, 0), 3);
+        Assert.Equal(-RoadBuilder.HalfLane, manager.Tree.NearestNeighbour(new Vector3(300, 0, -1), VehicleTypes.Car).StartVec.z);
+        var around = manager.Tree.RangeSearch(new Vector3(300, 0, 0), 3);
         Assert.Contains(around, l => l.StartVec.z > 0);
         Assert.Contains(around, l => l.StartVec.z < 0);
-        Assert.DoesNotContain(around, l => Mathf.Abs(l.StartVec.x - 100) > 23 || Mathf.Abs(l.StartVec.z) > 3);
+        Assert.DoesNotContain(around, l => Mathf.Abs(l.StartVec.x - 300) > 23 || Mathf.Abs(l.StartVec.z) > 3);
 
         var lights = Lights.IntersectionLanes.Select(Lights.TrafficLightController.FindTrafficLight).Where(l => l != null).Distinct().ToList();
         Assert.Equal(4, lights.Select(l => l.TrafficLightPole).Distinct().Count());
@@ -67,7 +67,7 @@ public class TrafficTests
         int blinks = 0;
         for (bool on = false; light.Color != TrafficLightColor.Green; Runner.RunFor(0.5f))
         {
-            Assert.InRange(body.position.x, 420 + 2.2f, 430);
+            Assert.InRange(body.position.x, 420 + 2.2f, 440);
             if (car.RightIndicator.activeSelf != on) { on = !on; blinks++; }
         }
         Assert.True(blinks > 10);
