@@ -68,11 +68,13 @@ public static partial class Scenes
         roads.Corner(north2, west, 25);
         roads.Corner(west, south1, 25);
 
-        // The bus's bay beside the south edge: it joins the loop's lane where that lane reaches x = 100.
+        // The driver's bay beside the south edge, closed by a barrier behind: it joins the loop's lane
+        // where that lane reaches x = 100.
         var bay = roads.Chain(P(40, -3 * RoadBuilder.HalfLane), P(80, -3 * RoadBuilder.HalfLane), 30);
         var merge = roads.Chain(bay.last.EndVec, P(100, -RoadBuilder.HalfLane), 30);
         RoadBuilder.Link(bay.last, merge.first);
         RoadBuilder.Link(merge.last, south1.ThereFirst.NextLanes[0].NextLanes[0].NextLanes[0]);
+        Add<BoxCollider>(Obj("Barrier", null, P(42, -3 * RoadBuilder.HalfLane) + Vector3.up)).size = new Vector3(1, 2, 3);
 
         var equalNorth = roads.Road(P(200, 20), P(200, 120));
         var equalSouth = roads.Road(P(200, -20), P(200, -120));
@@ -352,9 +354,9 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The bus lesson on the road network, starting in its bay; introduction is the same lesson
-    /// under another name. A barrier closes the bay behind the bus, and three passengers wait at
-    /// the stop further along the south edge.
+    /// The bus lesson on the road network, starting in its bay (a barrier closes it behind the
+    /// bus); introduction is the same lesson under another name. Three passengers wait at the stop
+    /// further along the south edge.
     /// </summary>
     static void BusRoute()
     {
@@ -362,7 +364,6 @@ public static partial class Scenes
         var bus = Bus(new Vector3(60, 0, -3 * RoadBuilder.HalfLane), Quaternion.Euler(0, 90, 0));
         var data = LessonUi(bus.transform.GetChild(0).gameObject, "busroute", true);
         data.TotalNumberOfPassengers = 3;
-        Add<BoxCollider>(Obj("Barrier", null, new Vector3(42, 1, -3 * RoadBuilder.HalfLane))).size = new Vector3(1, 2, 3);
 
         var stop = Add<BusStop>(Obj("BusStop", bus.GetComponent<PassengerManager>().busStops.transform, new Vector3(135, 1, -3.5f)));
         stop.PlayerTag = "Player";

@@ -119,4 +119,31 @@ public class AssessmentTests
             Environment.SetEnvironmentVariable("PELLATOR_EXTRA_post", null);
         }
     }
+
+    [Fact]
+    public void CarLessonTakesThePlayersKeysAndSpaceEndsTheCollisionView()
+    {
+        TestScene.Start("Vitaliteit");
+        Runner.RunFor(0.5f);
+        Host.Click("StartEngineButton");
+        Host.PressKey(KeyCode.S);
+        Runner.RunFor(0.1f);
+        Host.PressKey(KeyCode.UpArrow);
+        Runner.RunFor(0.1f);
+        Assert.True(Player.Instance.hasAdjustedChair && Player.Instance.hasAdjustedMirrors);
+        Host.PressKey(KeyCode.L);
+        Host.PressKey(KeyCode.R);
+        Runner.RunFor(0.1f);
+        Assert.False(Find("Headlights").activeSelf);
+        Assert.True(Player.Instance.Reverse && Find("RearMirrorPanel").activeSelf);
+
+        Joystick(0.5f);
+        Runner.RunFor(8f);
+        Assert.True(Player.Instance.CollisionView);
+        Host.PressKey(KeyCode.Space);
+        Runner.RunFor(0.1f);
+        Assert.False(Player.Instance.CollisionView);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(Find("CollisionViewPanel").activeSelf);
+    }
 }
