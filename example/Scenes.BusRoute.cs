@@ -74,7 +74,7 @@ public static partial class Scenes
         var merge = roads.Chain(bay.last.EndVec, P(100, -RoadBuilder.HalfLane), 30);
         RoadBuilder.Link(bay.last, merge.first);
         RoadBuilder.Link(merge.last, south1.ThereFirst.NextLanes[0].NextLanes[0].NextLanes[0]);
-        Add<BoxCollider>(Obj("Barrier", null, P(42, -3 * RoadBuilder.HalfLane) + Vector3.up)).size = new Vector3(1, 2, 3);
+        Add<BoxCollider>(Obj("BayBarrier", null, P(42, -3 * RoadBuilder.HalfLane) + Vector3.up)).size = new Vector3(1, 2, 3);
 
         var equalNorth = roads.Road(P(200, 20), P(200, 120));
         var equalSouth = roads.Road(P(200, -20), P(200, -120));
