@@ -356,7 +356,7 @@ public static partial class Scenes
     /// <summary>
     /// The bus lesson on the road network, starting in its bay (a barrier closes it behind the
     /// bus); introduction is the same lesson under another name. Three passengers wait at the stop
-    /// further along the south edge.
+    /// further along the south edge; the lesson lasts 100 s.
     /// </summary>
     static void BusRoute()
     {
@@ -364,6 +364,7 @@ public static partial class Scenes
         var bus = Bus(new Vector3(60, 0, -3 * RoadBuilder.HalfLane), Quaternion.Euler(0, 90, 0));
         var data = LessonUi(bus.transform.GetChild(0).gameObject, "busroute", true);
         data.TotalNumberOfPassengers = 3;
+        data.LessonDuration = 100;
 
         var stop = Add<BusStop>(Obj("BusStop", bus.GetComponent<PassengerManager>().busStops.transform, new Vector3(135, 1, -3.5f)));
         stop.PlayerTag = "Player";

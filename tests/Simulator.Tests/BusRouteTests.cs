@@ -71,8 +71,8 @@ public class BusRouteTests
     {
         TestScene.Start("BusRoute");
         Runner.RunFor(10f);
-        Assert.Equal("6:52", Find("ClockTimer").GetComponent<Text>().text);
-        Assert.InRange(Find("TimerCircle").GetComponent<Image>().fillAmount, 411f / 421, 412f / 421);
+        Assert.Equal("1:32", Find("ClockTimer").GetComponent<Text>().text);
+        Assert.InRange(Find("TimerCircle").GetComponent<Image>().fillAmount, 91f / 101, 92f / 101);
 
         OverlayManager.Instance.DisplaySafetyMessage("Let op!", null);
         OverlayManager.Instance.StartCoroutine(OverlayManager.Instance.LeavingBusStopCheck());
