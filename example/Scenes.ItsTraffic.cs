@@ -142,7 +142,7 @@ public static partial class Scenes
         prefabs.SetActive(false);
         var body = Obj("Traffic car", prefabs.transform);
         var vehicle = Add<VPVehicleController>(body);
-        Add<DriveGear>(body);
+        vehicle.defaultGearMode = 4;
         vehicle.wheelbase = 2.6f;
         vehicle.maxAcceleration = 5;
         vehicle.maxSpeed = 15;
