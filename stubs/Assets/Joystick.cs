@@ -3,6 +3,5 @@ using UnityEngine;
 
 public class Joystick : MonoBehaviour
 {
-    public float Horizontal;
     public float Vertical;
 }

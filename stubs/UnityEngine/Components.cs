@@ -19,9 +19,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public float spatialBlend { get; set; }
         public bool isPlaying => startedAt >= 0 && (loop || Time.unscaledTime - startedAt < (clip?.length ?? 0) / Math.Max(Math.Abs(pitch), 0.01f));
         public void Play()
         {
@@ -30,16 +28,12 @@ namespace UnityEngine
         }
         /// <summary>Unity plays it on a temporary object named "One shot audio".</summary>
         public static void PlayClipAtPoint(AudioClip c, Vector3 position) => Host.Print($"audio One shot audio: {c?.name ?? "none"}");
-        public void PlayOneShot(AudioClip c, float volumeScale = 1) => Host.Print($"audio {name}: {c?.name ?? "none"}");
         public void Stop() => startedAt = -1;
-        public void Pause() => startedAt = -1;
-        public void UnPause() { }
     }
 
     public class AudioListener : Behaviour
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1;
     }
 
     public struct AnimatorStateInfo
@@ -47,11 +41,8 @@ namespace UnityEngine
         internal string stateName;
         public float normalizedTime;
         public float length;
-        public bool IsName(string n) => stateName == n || stateName != null && stateName.EndsWith("." + n);
         public int shortNameHash => Animator.StringToHash(stateName ?? "");
     }
-
-    public class RuntimeAnimatorController : Object { }
 
     public class Animator : Behaviour
     {
@@ -60,8 +51,6 @@ namespace UnityEngine
         float stateStart;
         public float speed { get; set; } = 1;
         public int layerCount => 1;
-        public bool applyRootMotion { get; set; }
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public static int StringToHash(string name)
         {
             unchecked { int h = 17; foreach (char ch in name) h = h * 31 + ch; return h; }
@@ -78,12 +67,7 @@ namespace UnityEngine
         public void SetFloat(int id, float v) => parameters[id.ToString()] = v;
         public void SetBool(string n, bool v) => parameters[n] = v;
         public void SetBool(int id, bool v) => parameters[id.ToString()] = v;
-        public void SetInteger(string n, int v) => parameters[n] = v;
-        public void SetTrigger(string n) => parameters[n] = true;
-        public void ResetTrigger(string n) => parameters.Remove(n);
-        public float GetFloat(string n) => parameters.TryGetValue(n, out var v) && v is float f ? f : 0;
         public bool GetBool(string n) => parameters.TryGetValue(n, out var v) && v is bool b && b;
-        public int GetInteger(string n) => parameters.TryGetValue(n, out var v) && v is int i ? i : 0;
         public void SetLayerWeight(int layer, float weight) { }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) =>
             new AnimatorStateInfo { stateName = state, length = 1, normalizedTime = state == null ? 0 : (Time.time - stateStart) * speed };
@@ -115,36 +99,14 @@ namespace UnityEngine
                 }
             return k[k.Length - 1].value;
         }
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
     }
 
     public class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = ~0;
-        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public static Camera main => Host.Objects.Where(g => g.activeInHierarchy && g.CompareTag("MainCamera"))
             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
         public static Camera current => main;
     }
-
-    public class Light : Behaviour
-    {
-        public float intensity { get; set; } = 1;
-        public Color color { get; set; } = Color.white;
-    }
-
-    public class Renderer : Component
-    {
-        public bool enabled { get; set; } = true;
-        public Material material { get; set; } = new Material();
-        public Material sharedMaterial { get => material; set => material = value; }
-        public Material[] materials { get; set; } = new Material[0];
-        public Bounds bounds => new Bounds(transform.position, Vector3.one);
-    }
-    public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
 
     public class MeshFilter : Component
     {
@@ -168,17 +130,6 @@ namespace UnityEngine
         }
     }
 
-    public class Shader : Object { public static Shader Find(string name) => new Shader { name = name }; }
-    public class Material : Object
-    {
-        public Color color { get; set; } = Color.white;
-        public Shader shader { get; set; }
-        public Texture mainTexture { get; set; }
-        public void SetColor(string n, Color c) => color = c;
-        public void SetFloat(string n, float v) { }
-        public void EnableKeyword(string k) { }
-        public void DisableKeyword(string k) { }
-    }
     public class Texture : Object
     {
         public virtual int width { get; set; }
@@ -188,16 +139,8 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
-    public class RenderTexture : Texture { }
     public class Sprite : Object
     {
         public Texture2D texture { get; set; }
-        public Rect rect { get; set; }
-    }
-    public class TextAsset : Object
-    {
-        public TextAsset(string text) { this.text = text; }
-        public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
     }
 }

@@ -153,8 +153,6 @@ namespace UnityEngine
             else if (mb.awoken) Messages.Call(mb, "OnDisable");
         }
 
-        internal static void Defer(Action a) => Build(a);
-
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             var co = new Coroutine(owner, routine);
@@ -398,6 +396,5 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1 : 0;
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal bool destroyed;
         string _name;
         public virtual string name { get => _name ?? ""; set => _name = value; }
-        public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
 
         static bool IsNull(Object o) => o is null || o.destroyed;
         public static implicit operator bool(Object o) => !IsNull(o);
@@ -31,8 +30,6 @@ namespace UnityEngine
         /// <summary>Removed at the end of the frame; OnDestroy runs then.</summary>
         public static void Destroy(Object obj) { if (obj is not null) Host.ScheduleDestroy(obj); }
         public static void Destroy(Object obj, float delay) { if (obj is not null) Host.ScheduleDestroy(obj, delay); }
-        public static void DestroyImmediate(Object obj) { if (obj is not null) Host.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object obj) { }
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
@@ -91,8 +88,6 @@ namespace UnityEngine
         public bool CompareTag(string t) => _tag == t;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
-        public GameObject Root => transform.root.gameObject;
 
         public void SetActive(bool value)
         {
@@ -134,7 +129,6 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError($"SendMessage {method} has no receiver!");
         }
-        public void SendMessage(string method, SendMessageOptions options) => SendMessage(method, null, options);
 
         public static GameObject Find(string name)
         {
@@ -149,7 +143,6 @@ namespace UnityEngine
             return Host.Objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
         public static GameObject FindGameObjectWithTag(string tag) => Host.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Host.Objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
     public class Component : Object
@@ -195,11 +188,8 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
         public void StopAllCoroutines() { foreach (var c in coroutines) c.stopped = true; }
         public void Invoke(string method, float delay) => Host.Invoke(this, method, delay);
-        public bool useGUILayout { get; set; }
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

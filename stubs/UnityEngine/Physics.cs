@@ -12,9 +12,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum RigidbodyConstraints { None, FreezeAll = 126 }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     public class Rigidbody : Component
@@ -25,16 +22,10 @@ namespace UnityEngine
         public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public float maxAngularVelocity { get; set; } = 7;
         public Vector3 centerOfMass { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             if (isKinematic) return;
@@ -47,10 +38,6 @@ namespace UnityEngine
             };
         }
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
-        public void Sleep() => velocity = angularVelocity = Vector3.zero;
-        public void WakeUp() { }
         public Vector3 GetPointVelocity(Vector3 p) => velocity;
     }
 
@@ -58,7 +45,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public PhysicMaterial material { get; set; }
         public Rigidbody attachedRigidbody => transform.GetComponentsInParent<Rigidbody>(true).FirstOrDefault();
         /// <summary>The world-space box around the collider's local shape.</summary>
         public Bounds bounds
@@ -101,12 +87,6 @@ namespace UnityEngine
         }
         public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
         public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
-    }
-
-    public class PhysicMaterial : Object
-    {
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
     }
 
     public class BoxCollider : Collider
@@ -157,8 +137,6 @@ namespace UnityEngine
         public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }
-        public float rpm { get; set; }
-        public float mass { get; set; } = 20;
         public Vector3 center { get; set; }
         public bool isGrounded => GetGroundHit(out _);
         internal override (Vector3, Vector3) LocalBox() => (center, new Vector3(0.1f, radius, radius));
@@ -226,7 +204,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody => collider?.attachedRigidbody;
         public GameObject gameObject => collider?.gameObject;
-        public Transform transform => collider?.transform;
         public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts { get; internal set; } = new ContactPoint[0];
     }

@@ -20,8 +20,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime => unscaledDelta;
         public static float unscaledTime => unscaled;
         public static float realtimeSinceStartup => unscaled;
-        public static float timeSinceLevelLoad => scaled;
-        public static int frameCount => Host.FrameCount;
 
         internal static void Reset()
         {
@@ -71,10 +69,6 @@ namespace UnityEngine
         }
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKey(KeyCode key) => pressed.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => false;
-        public static float GetAxis(string axis) => 0;
-        public static Vector3 mousePosition => Vector3.zero;
-        public static int touchCount => 0;
     }
 
     public static class Debug
@@ -87,7 +81,6 @@ namespace UnityEngine
         public static void LogError(object message) => Host.Print($"error {Flat(message)}");
         public static void LogError(object message, Object context) => LogError(message);
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
-        public static void LogException(Exception ex) => Host.ReportException(ex);
         public static void DrawLine(Vector3 a, Vector3 b) => DrawLine(a, b, Color.white);
         public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration = 0) => Host.DebugLines.Add((a, b, c));
         public static void DrawRay(Vector3 a, Vector3 d, Color c, float duration = 0) => DrawLine(a, a + d, c);
@@ -130,29 +123,20 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { LinuxPlayer, Android, WebGLPlayer }
-
     public static class Application
     {
         internal static bool quitting;
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static int targetFrameRate { get; set; } = -1;
         /// <summary>The project's Assets folder, as in the editor: Assets under the checkout's root.</summary>
         public static string dataPath => Host.DataRoot + "/Assets";
-        public static string persistentDataPath => dataPath;
-        public static string streamingAssetsPath => dataPath;
         public static void ExternalCall(string function, params object[] args) =>
             Host.Print($"external {function} {string.Join(" ", args.Select(Debug.Flat))}".TrimEnd());
-        public static void Quit() => Host.Quit();
-        public static void OpenURL(string url) => Host.Print($"log OpenURL {url}");
     }
 
     public static class Screen
     {
-        public static int width => 1280;
-        public static int height => 720;
         public static bool fullScreen { get; set; }
     }
 
@@ -160,7 +144,6 @@ namespace UnityEngine
     public static class Cursor
     {
         static Texture2D current;
-        public static bool visible { get; set; } = true;
         /// <summary>Prints a `cursor` line when the texture changes.</summary>
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode)
         {
@@ -176,8 +159,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
-        public static Object Load(string path, Type type)
+        static Object Load(string path, Type type)
         {
             string key = type.Name + ":" + path;
             if (loaded.TryGetValue(key, out var o)) return o;
@@ -188,10 +170,7 @@ namespace UnityEngine
             if (file == null) return null;
             Object asset = type == typeof(AudioClip) ? new AudioClip()
                 : type == typeof(Sprite) ? new Sprite()
-                : type == typeof(TextAsset) ? new TextAsset(File.ReadAllText(file))
                 : type == typeof(Texture2D) || type == typeof(Texture) ? new Texture2D(2, 2)
-                : type == typeof(Material) ? new Material()
-                : type == typeof(Object) ? new TextAsset(File.ReadAllText(file))
                 : null;
             if (asset == null) return null;
             asset.name = Path.GetFileName(path);
@@ -205,7 +184,6 @@ namespace UnityEngine
         static LayerMask() { names[0] = "Default"; names[1] = "TransparentFX"; names[2] = "Ignore Raycast"; names[4] = "Water"; names[5] = "UI"; }
         public int value;
         public static int NameToLayer(string name) => Array.IndexOf(names, name);
-        public static string LayerToName(int layer) => names[layer] ?? "";
         public static int GetMask(params string[] layers) => layers.Select(NameToLayer).Where(i => i >= 0).Aggregate(0, (m, i) => m | (1 << i));
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
@@ -220,21 +198,15 @@ namespace UnityEngine
         /// <summary>True in the frame the host pressed a button with this label.</summary>
         public static bool Button(Rect position, string text) => presses.Remove(text);
         public static bool Button(Rect position, string text, GUIStyle style) => Button(position, text);
-        public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
-        public static void Box(Rect position, string text) { }
     }
 
     public class GUIStyle
     {
-        public int fontSize { get; set; }
-        public TextAnchor alignment { get; set; }
         public GUIStyleState normal { get; set; } = new GUIStyleState();
         public GUIStyle() { }
         public GUIStyle(GUIStyle other) { }
     }
     public class GUIStyleState { public Color textColor { get; set; } }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }

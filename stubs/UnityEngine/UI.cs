@@ -6,23 +6,12 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
 
     public class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
-    }
-
-    public class UnityEvent<T0>
-    {
-        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
-        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) l(arg); }
     }
 }
 
@@ -34,7 +23,6 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public class Text : Graphic
@@ -51,7 +39,6 @@ namespace UnityEngine.UI
                 Host.Print($"text {name}: {Debug.Flat(value)}");
             }
         }
-        public int fontSize { get; set; } = 14;
     }
 
     public class Image : Graphic
@@ -60,7 +47,6 @@ namespace UnityEngine.UI
         public Sprite sprite { get; set; }
         public float fillAmount { get; set; } = 1;
         public Type type { get; set; }
-        public Texture mainTexture => sprite?.texture;
     }
 
     public class RawImage : Graphic
@@ -71,7 +57,6 @@ namespace UnityEngine.UI
     public class Selectable : MonoBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
     }
 
     public class Button : Selectable
@@ -86,8 +71,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded => true;
     }
 
     public enum LoadSceneMode { Single, Additive }

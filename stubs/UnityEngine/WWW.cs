@@ -22,9 +22,7 @@ namespace UnityEngine
         public string url { get; }
         public string error { get; private set; }
         public byte[] bytes { get; private set; } = new byte[0];
-        public string text => System.Text.Encoding.UTF8.GetString(bytes);
         public bool isDone => true;
-        public float progress => 1;
         public override bool keepWaiting => false;
         AssetBundle bundle;
 
@@ -82,15 +80,12 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object[] allAssets { get; internal set; } = new Object[0];
-        public Object asset => allAssets.FirstOrDefault();
     }
 
     /// <summary>A placeholder bundle: it holds no assets.</summary>
     public class AssetBundle : Object
     {
         public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest();
-        public Object[] LoadAllAssets() => new Object[0];
-        public T LoadAsset<T>(string name) where T : Object => null;
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 
