@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityStandardAssets.ImageEffects;
 
@@ -51,17 +50,17 @@ public static partial class Scenes
         var barrier = new GameObject("Barrier").AddComponent<Animator>();
         var flagman = new GameObject("Flagman").AddComponent<Animator>();
         var helper = gate.AddComponent<TriggerHelper>();
-        SetSerialized(helper, "Tag", "Player");
-        SetSerialized(helper, "animationSets", new AnimationSet[0]);
-        SetSerialized(helper, "AnimationObjectToStart", new[] { barrier, flagman });
-        SetSerialized(helper, "AnimationStateName", new[] { "Open", "Wave" });
-        SetSerialized(helper, "AnimationTimerStop", new[] { 3f });
+        Set(helper, "Tag", "Player");
+        Set(helper, "animationSets", new AnimationSet[0]);
+        Set(helper, "AnimationObjectToStart", new[] { barrier, flagman });
+        Set(helper, "AnimationStateName", new[] { "Open", "Wave" });
+        Set(helper, "AnimationTimerStop", new[] { 3f });
 
         OverheadVolume("MotionBlurTrigger", 80).AddComponent<ActivateMotionBlurTrigger>().BlurAmount = 0.6f;
 
         var scooter = LegacyVehicle("Scooter", new Vector3(-30, 0, 20), new Vector3(0.7f, 1, 1.8f), 1.3f, 0, 150, 12);
         scooter.transform.rotation = Quaternion.Euler(0, 0, 20); // tipped over; the stabilizer rights it
-        var model = AddChild(scooter.transform, "Model", Vector3.zero);
+        var model = Obj("Model", scooter.transform).transform;
         var scooterScript = scooter.GetComponent<VehicleOld>();
         scooterScript.AIInput(0.5f, 0, 0.2f);
         var lean = scooter.AddComponent<ScooterLean>();
@@ -104,8 +103,8 @@ public static partial class Scenes
         var vehicle = go.AddComponent<VehicleOld>();
         vehicle.FrontWheels = LegacyWheels(go.transform, "Front", halfBase, halfTrack);
         vehicle.BackWheels = LegacyWheels(go.transform, "Back", -halfBase, halfTrack);
-        vehicle.CoM = AddChild(go.transform, "CoM", new Vector3(0, 0.5f, 0.1f));
-        vehicle.BrakeLights = AddChild(go.transform, "BrakeLights", new Vector3(0, 1, -size.z / 2)).gameObject;
+        vehicle.CoM = Obj("CoM", go.transform, new Vector3(0, 0.5f, 0.1f)).transform;
+        vehicle.BrakeLights = Obj("BrakeLights", go.transform, new Vector3(0, 1, -size.z / 2));
         vehicle.torgue_curve = new AnimationCurve(new Keyframe(750, torque * 0.7f), new Keyframe(3500, torque), new Keyframe(6000, torque * 0.8f), new Keyframe(6500, 0));
         vehicle.gearRatio_curve = new AnimationCurve(new Keyframe(1, 3.5f), new Keyframe(2, 2.1f), new Keyframe(3, 1.4f), new Keyframe(4, 1), new Keyframe(5, 0.8f));
         vehicle.maxSteeringAngle_curve = new AnimationCurve(new Keyframe(0, 35), new Keyframe(100, 8));
@@ -118,21 +117,9 @@ public static partial class Scenes
         var wheels = new WheelCollider[sides.Length];
         for (int i = 0; i < sides.Length; i++)
         {
-            wheels[i] = AddChild(car, "Wheel" + axle + sides[i].Item1, new Vector3(sides[i].Item2, 0.35f, z)).gameObject.AddComponent<WheelCollider>();
+            wheels[i] = Obj("Wheel" + axle + sides[i].Item1, car, new Vector3(sides[i].Item2, 0.35f, z)).AddComponent<WheelCollider>();
             wheels[i].radius = 0.35f;
         }
         return wheels;
     }
-
-    static Transform AddChild(Transform parent, string name, Vector3 localPosition)
-    {
-        var child = new GameObject(name).transform;
-        child.SetParent(parent, false);
-        child.localPosition = localPosition;
-        return child;
-    }
-
-    /// <summary>A private serialized field, set as the scene file would.</summary>
-    static void SetSerialized(object target, string field, object value) =>
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
 }
