@@ -250,7 +250,8 @@ public static partial class Scenes
 
     /// <summary>
     /// The lesson's interface under the DataManager (named as the hosting page addresses it):
-    /// menu with its tabs and report, overlay, touch controls, and the level's bundle loader.
+    /// menu (left open, so the lesson starts paused on its info tab) with its tabs and report, overlay,
+    /// touch controls, and the level's bundle loader.
     /// </summary>
     static DataManager LessonUi(GameObject playerBody, string bundle, bool touchControls)
     {
@@ -300,7 +301,6 @@ public static partial class Scenes
         Ui("InactivePanel", menuRoot.transform);
         Ui("MVoorMenu", menuRoot.transform);
         var menu = Ui("MenuPanel", menuRoot.transform);
-        menu.SetActive(false);
         Set(menuManager, "_menu", menu);
         Set(menuManager, "_menuToggle", UiButton("MenuToggle", ui.transform));
         Set(menuManager, "_messageText", Label("MessageText", menu.transform));

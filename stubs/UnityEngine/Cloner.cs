@@ -1,6 +1,7 @@
 // Stand-in of Unity's Instantiate: clones the whole hierarchy, copies what Unity serializes
 // (public and [SerializeField] fields, lists, arrays and [Serializable] classes) and points
 // references inside the hierarchy at the clone. The clones wake after their fields are copied.
+// Instantiating an asset kept out of the scene (a bundle's object) prints an `instantiate` line.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ namespace UnityEngine
                 var go = original as GameObject ?? ((Component)original).gameObject;
                 var map = new Dictionary<Object, Object>();
                 GameObject copy = null;
+                if (!Host.Objects.Contains(go)) Host.Print($"instantiate {go.name}");
                 Host.Build(() =>
                 {
                     copy = CloneTree(go, map);

@@ -305,6 +305,7 @@ namespace UnityEngine
         {
             var button = FindAny(objectName)?.GetComponent<UI.Button>();
             if (button == null) { Print($"warning no button {objectName}"); return; }
+            if (!button.isActiveAndEnabled || !button.interactable) { Print($"warning button {objectName} is hidden or not interactable"); return; }
             button.onClick.Invoke();
         }
 

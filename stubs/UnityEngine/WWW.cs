@@ -1,6 +1,7 @@
 // Stand-in of Unity's WWW, WWWForm, AssetBundle and Caching. Local paths and file:// URLs are read
 // from disk (relative ones from the checkout's root); http(s) URLs are real requests, made at once
-// so that a run stays deterministic, and print an `http` line. A placeholder bundle has no assets.
+// so that a run stays deterministic, and print an `http` line. A placeholder bundle file names its
+// assets, one a line: each is a blank GameObject, kept out of the scene until it is instantiated.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,7 +65,7 @@ namespace UnityEngine
             else error = $"Couldn't open file {path}";
         }
 
-        public AssetBundle assetBundle => error != null ? null : bundle ??= new AssetBundle { name = Path.GetFileName(url) };
+        public AssetBundle assetBundle => error != null ? null : bundle ??= new AssetBundle { name = Path.GetFileName(url), bytes = bytes };
 
         public static WWW LoadFromCacheOrDownload(string url, int version)
         {
@@ -82,10 +83,23 @@ namespace UnityEngine
         public Object[] allAssets { get; internal set; } = new Object[0];
     }
 
-    /// <summary>A placeholder bundle: it holds no assets.</summary>
+    /// <summary>A placeholder bundle: a blank GameObject for each name in its file; an empty file holds no assets.</summary>
     public class AssetBundle : Object
     {
-        public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest();
+        internal byte[] bytes;
+
+        public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest
+        {
+            allAssets = System.Text.Encoding.UTF8.GetString(bytes).Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).Select(Asset).ToArray()
+        };
+
+        static Object Asset(string name)
+        {
+            var go = new GameObject(name);
+            Host.Objects.Remove(go);
+            return go;
+        }
+
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 

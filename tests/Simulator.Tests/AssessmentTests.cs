@@ -16,7 +16,7 @@ public class AssessmentTests
     [Fact]
     public void DrivingIsGradedForLanePositionWrongWayAndOffRoad()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         var lanePositions = new List<float>();
         int wrongWays = 0, offroads = 0;
         DataManager.Instance.laneDeviationUpdate += (s, e) => lanePositions.Add(e.lanePosition);
@@ -92,6 +92,7 @@ public class AssessmentTests
         {
             TestScene.Start("BusRoute");
             DataManager.Instance.LessonDuration = 25;
+            TestScene.CloseMenu();
             Runner.RunFor(0.5f);
             Host.Message("DataManager", "SetUserData", "12;3");
             Host.Click("StartEngineButton");
@@ -123,7 +124,7 @@ public class AssessmentTests
     [Fact]
     public void CarLessonTakesThePlayersKeysAndSpaceEndsTheCollisionView()
     {
-        TestScene.Start("Vitaliteit");
+        TestScene.StartLesson("Vitaliteit");
         Runner.RunFor(0.5f);
         Host.Click("StartEngineButton");
         Host.PressKey(KeyCode.S);

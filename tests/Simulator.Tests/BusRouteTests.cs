@@ -11,7 +11,7 @@ public class BusRouteTests
     /// <summary>The bus with its engine started and the speed joystick at the given travel.</summary>
     static void StartDriving(float joystick = 0.6f)
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         Runner.RunFor(0.1f);
         Host.Click("StartEngineButton");
         Runner.RunFor(0.1f);
@@ -19,39 +19,50 @@ public class BusRouteTests
     }
 
     [Fact]
-    public void LevelContentIsLoadedAndTheIntroductionIsKnownByName()
+    public void LevelContentIsLoadedOnceAndTheIntroductionIsKnownByName()
     {
-        TestScene.Start("BusIntroductie");
-        Runner.RunFor(0.1f);
+        TestScene.StartLesson("BusIntroductie");
         Assert.True(DataManager.LevelLoaded);
         Assert.False(AudioListener.pause);
         Assert.True(DataManager.IntroductionLevel);
         Assert.Contains(TestScene.Lines, l => l.EndsWith("text LoadingText: Downloaden voltooid, level wordt geladen...\\nDe applicatie moet eerst geladen zijn voordat je kan starten."));
+        Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.name == "BusRouteLevel(AssetBundle)");
+        Assert.DoesNotContain(TestScene.Lines, l => l.Contains("Geen assets geladen"));
 
-        TestScene.Start("BusRoute");
-        Runner.RunFor(0.1f);
+        TestScene.StartLesson("BusRoute");
         Assert.False(DataManager.IntroductionLevel);
     }
 
     [Fact]
-    public void MenuPausesTheGameSwitchesTabsShowsTheInfoTextEndsTheLessonAndReloads()
+    public void LessonStartsPausedOnTheInfoTabMenuSwitchesTabsEndsTheLessonAndResetStartsOver()
     {
         TestScene.Start("BusRoute");
         DataManager.Instance.LessonDuration = 5;
-        Runner.RunFor(0.5f);
         Host.PressKey(KeyCode.M);
         Runner.RunFor(0.1f);
-        Assert.True(Find("MenuPanel").activeSelf);
-        Assert.True(Find("ControlTab").activeSelf);
-        Assert.Equal(0f, Time.timeScale);
-        Assert.True(KeyboardMouseInput.Instance.paused);
-        Assert.True(Player.Instance.Paused);
+        void AssertPausedOnInfoTab()
+        {
+            Assert.True(Find("MenuPanel").activeSelf);
+            Assert.True(Find("InfoTab").activeSelf);
+            Assert.False(Find("MVoorMenu").activeSelf);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(Player.Instance.Paused);
+            Assert.Equal(File.ReadAllText(Path.Combine(Host.DataRoot, "text/info.txt")), Find("InfoText").GetComponent<Text>().text);
+        }
+        AssertPausedOnInfoTab();
 
+        Host.PressKey(KeyCode.M);
+        Runner.RunFor(0.1f);
+        Assert.False(Find("MenuPanel").activeSelf);
+        Assert.Equal(1f, Time.timeScale);
+        Host.PressKey(KeyCode.M);
+        Runner.RunFor(0.1f);
+        Assert.True(Find("ControlTab").activeSelf);
+        Assert.True(KeyboardMouseInput.Instance.paused);
         Host.Click("InfoButton");
         Runner.RunFor(0.1f);
         Assert.True(Find("InfoTab").activeSelf);
         Assert.False(Find("ControlTab").activeSelf);
-        Assert.Equal(File.ReadAllText(Path.Combine(Host.DataRoot, "text/info.txt")), Find("InfoText").GetComponent<Text>().text);
 
         Host.Click("MenuToggle");
         Runner.RunFor(6f);
@@ -64,12 +75,16 @@ public class BusRouteTests
         Runner.RunFor(0.1f);
         Assert.Equal(2, TestScene.Lines.Count(l => l.EndsWith("scene BusRoute")));
         Assert.NotSame(before, DataManager.Instance);
+        AssertPausedOnInfoTab();
+        Host.PressKey(KeyCode.M);
+        Runner.RunFor(0.1f);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
     public void OverlayCountsDownShowsMessagesAndTogglesTheFpsCounter()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         Runner.RunFor(10f);
         Assert.Equal("1:32", Find("ClockTimer").GetComponent<Text>().text);
         Assert.InRange(Find("TimerCircle").GetComponent<Image>().fillAmount, 91f / 101, 92f / 101);

@@ -11,7 +11,7 @@ public class BusStopAndCrashTests
     [Fact]
     public void PassengersBoardAtTheStopAndLeavingChecksTheMirrors()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         Runner.RunFor(1f);
         Host.Click("StartEngineButton");
         Runner.RunFor(1f);
@@ -41,7 +41,7 @@ public class BusStopAndCrashTests
     [Fact]
     public void CrashFreezesShowsTheCollisionViewAndResetsTheBusOnItsLane()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         Runner.RunFor(1f);
         Host.Click("StartEngineButton");
         Host.Click("ReverseButton");

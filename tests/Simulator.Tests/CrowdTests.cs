@@ -15,7 +15,7 @@ public class CrowdTests
         try
         {
             Directory.CreateDirectory(Application.dataPath);
-            TestScene.Start("Gevaarherkenning");
+            TestScene.StartLesson("Gevaarherkenning");
             Host.PressGui("Process Meshes");
             Runner.RunFor(3);
             var env = XElement.Load(Path.Combine(Application.dataPath, "Gevaarherkenning.env.xml"));
@@ -43,7 +43,7 @@ public class CrowdTests
     [Fact]
     public void PedestriansWalkFromASourceToASinkAndAreRemovedThereOrTwoSecondsAfterTheCarKnocksThemOver()
     {
-        TestScene.Start("Gevaarherkenning");
+        TestScene.StartLesson("Gevaarherkenning");
         var walks = new List<Walk>();
         while (Time.time < 16)
         {

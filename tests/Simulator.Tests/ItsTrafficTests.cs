@@ -14,7 +14,7 @@ public class ItsTrafficTests
     [Fact]
     public void TrafficCarsPlanTheirPathsReserveAheadYieldByPriorityStopAtTheLightBlinkAndLeaveAtTheirTargetOrOutOfRange()
     {
-        TestScene.Start("Gevaarherkenning");
+        TestScene.StartLesson("Gevaarherkenning");
         var spawner = Object.FindObjectOfType<TrafficSpawner>();
         var light = Object.FindObjectOfType<ItsTrafficLight>();
         var last = new Dictionary<AIInput, (Vector3 at, Vector3 target)>();
@@ -51,7 +51,7 @@ public class ItsTrafficTests
     [Fact]
     public void TheTrackedCarIsSeenGoingTheWrongWaySpeedingRunningTheRedLightAndLeavingTheRoadAndTheDetectorNamesTheCarAtItsPoint()
     {
-        TestScene.Start("Gevaarherkenning");
+        TestScene.StartLesson("Gevaarherkenning");
         var tracker = Object.FindObjectOfType<PlayerErrorTracker>();
         var detector = Object.FindObjectOfType<RoadInfoDetector>();
         var first = new Dictionary<string, float>();
@@ -73,7 +73,7 @@ public class ItsTrafficTests
     [Fact]
     public void TheCarOnTheCrossingPausesTheWaitingPedestriansWhoLookAtItAndPedestriansOnItHoldTheTrafficTillItIsClear()
     {
-        TestScene.Start("Gevaarherkenning");
+        TestScene.StartLesson("Gevaarherkenning");
         var car = GameObject.Find("Car");
         var crossing = Object.FindObjectOfType<Crossing>();
         var observer = Object.FindObjectOfType<CrossingObserverPedestrians>();
@@ -116,7 +116,7 @@ public class ItsTrafficTests
     [Fact]
     public void ThePedestrianWalksItsSidewalkPathRoundTheCornerToItsTarget()
     {
-        TestScene.Start("Gevaarherkenning");
+        TestScene.StartLesson("Gevaarherkenning");
         var walker = Object.FindObjectOfType<FakePedestrian>();
         var offPath = new List<Vector3>();
         while (Time.time < 21)
@@ -132,7 +132,7 @@ public class ItsTrafficTests
     [Fact]
     public void TheRoadLookupFindsTheNearestPointAndThePointsInRangeOfTheVehicleTypeAsASearchOfEveryPointWould()
     {
-        TestScene.Start("Gevaarherkenning");
+        TestScene.StartLesson("Gevaarherkenning");
         Host.Step();
         var lookup = Object.FindObjectOfType<RoadKDTreeGOComponent>();
         var lanes = lookup.iTSManager.lanes;

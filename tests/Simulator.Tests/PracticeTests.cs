@@ -11,7 +11,7 @@ public class PracticeTests
     [Fact]
     public void ACourseIsParkedAndTheNextFollowsAConeHitCountsAndPutsTheBusBackOnTheStart()
     {
-        TestScene.Start("BusOefenterrein");
+        TestScene.StartLesson("BusOefenterrein");
         Runner.RunFor(22f, InputAction.Parse(@"
             0.5 key S
             0.6 key UpArrow
@@ -52,7 +52,7 @@ public class PracticeTests
     [Fact]
     public void ReturnJudgesWhereTheBusStandsAndWhatTheDriverAdjusted()
     {
-        TestScene.Start("BusOefenterrein");
+        TestScene.StartLesson("BusOefenterrein");
         Runner.RunFor(0.5f);
         var body = Find("BusBody").transform;
         void StandAndPressReturn(float z)

@@ -11,7 +11,7 @@ public class SceneryTests
     [Fact]
     public void BirdFliesAlongItsPathFacingTheWayItGoes()
     {
-        TestScene.Start("Afleiding");
+        TestScene.StartLesson("Afleiding");
         Runner.RunFor(3);
         var path = Find<IxberelPath>("BirdPath");
         var bird = GameObject.Find("Bird").transform;
@@ -54,7 +54,7 @@ public class SceneryTests
     [Fact]
     public void ChaseCameraFollowsTheCarWhoseDriveThroughPlaysAndStopsTheGateAnimationsAndSetsTheBlur()
     {
-        TestScene.Start("Afleiding");
+        TestScene.StartLesson("Afleiding");
         Runner.RunFor(10);
         var car = GameObject.Find("Car").transform;
         var camera = Camera.main.transform;
@@ -75,7 +75,7 @@ public class SceneryTests
     [Fact]
     public void CarShiftsWithItsRpmAndScooterLeansIntoItsTurnUpright()
     {
-        TestScene.Start("Afleiding");
+        TestScene.StartLesson("Afleiding");
         Runner.RunFor(10);
         var car = Find<VehicleOld>("Car");
         float rpm = car.GetSpeed() / 3.6f / 0.35f * car.gearRatio_curve.Evaluate(Gear(car)) * car.finalDriveRatio * 60 / (2 * Mathf.PI);

@@ -19,6 +19,20 @@ public static class TestScene
         Runner.Start(scene);
     }
 
+    /// <summary>Starts a lesson scene and closes the menu it starts with, once its level has loaded.</summary>
+    public static void StartLesson(string scene)
+    {
+        Start(scene);
+        CloseMenu();
+    }
+
+    public static void CloseMenu()
+    {
+        Runner.RunFor(0.1f);
+        Host.PressKey(KeyCode.M);
+        Runner.RunFor(0.02f);
+    }
+
     /// <summary>The game's static state as a new program has it: each test is a run of its own.</summary>
     static void FreshProgram()
     {

@@ -9,7 +9,7 @@ public class TrafficTests
     [Fact]
     public void RoadNetworkSplitsItsCurvesAnswersLookupsAndCyclesTheLightsWithTheirLamps()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         var manager = RoadNetMainManager.Instance;
         Assert.All(manager.Lanes.Concat(Lights.IntersectionLanes), l => Assert.Equal(Vector3.zero, l.Tangent));
         // The bend at the south-east corner: short straight pieces from the south road to the east one.
@@ -44,7 +44,7 @@ public class TrafficTests
     [Fact]
     public void AiCarsSpawnAheadStopAtRedBlinkGoOnGreenAndAreDespawnedBehindOrAllAtOnce()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         var spawner = Object.FindObjectOfType<VPPTrafficSpawner>();
         // One more car of the spawner's kind, on the lights' east arm, to turn right there.
         var car = Object.Instantiate(spawner.Agents[0]);
