@@ -50,13 +50,15 @@ public class VisualTouchInput : MonoBehaviour {
 
         // Setup event handlers
         startEngine.onClick.AddListener(StartVehicle);
-        // These listeners bind to the bus instance that exists at Start, so
-        // PlayerBusScript.BusInstance must already be set by then.
-        openDoors.onClick.AddListener(PlayerBusScript.BusInstance.ToggleDoors);
+        // The doors, mirrors and seat buttons bind to the bus instance that exists at Start; the car
+        // lessons have no bus, so they are bound only where there is one.
+        if (PlayerBusScript.BusInstance != null) {
+            openDoors.onClick.AddListener(PlayerBusScript.BusInstance.ToggleDoors);
+            adjustMirrors.onClick.AddListener(PlayerBusScript.BusInstance.DoAdjustMirrors);
+            adjustSeat.onClick.AddListener(PlayerBusScript.BusInstance.DoAjustChair);
+        }
         indicatorLeft.onClick.AddListener(() => { _keyboardMouseInput.TurnLeftIndicatorOn = true;});
         indicatorRight.onClick.AddListener(() => { _keyboardMouseInput.TurnRightIndicatorOn = true;});
-        adjustMirrors.onClick.AddListener(PlayerBusScript.BusInstance.DoAdjustMirrors);
-        adjustSeat.onClick.AddListener(PlayerBusScript.BusInstance.DoAjustChair);
         viewLeft.onClick.AddListener(() => { ViewMirror(MirrorManager.Mirrors.LEFT); } );
         viewRight.onClick.AddListener(() => { ViewMirror(MirrorManager.Mirrors.RIGHT); } );
         viewRear.onClick.AddListener(() => { ViewMirror(MirrorManager.Mirrors.REAR); } );

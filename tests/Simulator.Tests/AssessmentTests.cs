@@ -147,4 +147,17 @@ public class AssessmentTests
         Assert.Equal(1f, Time.timeScale);
         Assert.False(Find("CollisionViewPanel").activeSelf);
     }
+
+    [Fact]
+    public void CarLessonsReverseButtonReversesTheCar()
+    {
+        TestScene.Start("Vitaliteit");
+        Runner.RunFor(3f, InputAction.Parse(@"
+            0.5 click StartEngineButton
+            0.6 click ReverseButton
+            0.7 joystick 0.5"));
+        Assert.DoesNotContain(TestScene.Lines, l => l.Contains(" error "));
+        Assert.True(Player.Instance.Reverse);
+        Assert.True(Player.Instance.vehicleInstance.transform.position.x < Scenes.LessonOrigin.x + 59);
+    }
 }
