@@ -229,7 +229,7 @@ public class SteerAssistant : MonoBehaviour
         playerBody.angularVelocity = Vector3.zero;
 
         Vector2 startToEnd = new Vector2(path[currentPathIndex].EndVec.x, path[currentPathIndex].EndVec.z) - new Vector2(path[currentPathIndex].StartVec.x, path[currentPathIndex].StartVec.z);
-        // The player is snapped onto the line through the current path lane and faces along it.
+        // The player is snapped onto the current path lane and faces along it.
         Vector2 pointOnLine = GetClosestPoint(new Vector2(path[currentPathIndex].StartVec.x, path[currentPathIndex].StartVec.z),
                                                 new Vector2(path[currentPathIndex].EndVec.x, path[currentPathIndex].EndVec.z),
                                                 new Vector2(PlayerObject.transform.position.x, PlayerObject.transform.position.z));
@@ -386,8 +386,8 @@ public class SteerAssistant : MonoBehaviour
     }
 
     /// <summary>
-    /// Projects point onto the infinite line through start and end. The result is not clamped to
-    /// the segment, and equal ends divide by zero.
+    /// Projects point onto the segment from start to end, clamped to its ends; equal ends divide
+    /// by zero.
     /// </summary>
     public static Vector2 GetClosestPoint(Vector2 startPoint, Vector2 endPoint, Vector2 point)
     {
@@ -401,7 +401,7 @@ public class SteerAssistant : MonoBehaviour
 
         float dotProduct = Vector2.Dot(vectorFromStartToEnd, heading);
 
-        float finaldistance = dotProduct / distance;
+        float finaldistance = Mathf.Clamp01(dotProduct / distance);
 
         return (startPoint + vectorFromStartToEnd * finaldistance);
     }

@@ -47,6 +47,26 @@ public class AssessmentTests
         Assert.Equal(1, wrongWays);
     }
 
+    [Fact]
+    public void AnOffRoadResetInTheBendLandsOnTheLaneAndTheBusDrivesOn()
+    {
+        TestScene.Start("BusRoute");
+        int offroads = 0;
+        DataManager.Instance.offroadUpdate += (s, e) => offroads++;
+        // Full throttle into the south-east bend, straight back out of it, forward off the road.
+        Runner.RunFor(60f, InputAction.Parse(@"
+            2 click StartEngineButton
+            3 joystick 1
+            36 click ReverseButton
+            45 click DriveButton
+            50 click StartEngineButton
+            51 joystick 0.6"));
+        Assert.Equal(1, offroads);
+        var body = Find("BusBody").transform.position;
+        Assert.InRange(body.x, 400.5f, 403f);
+        Assert.True(body.z > 40);
+    }
+
     /// <summary>A web host on the loopback address: any GET gets an empty 200, POST bodies are kept.</summary>
     sealed class LocalHost : IDisposable
     {
