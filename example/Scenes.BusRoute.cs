@@ -151,8 +151,12 @@ public static partial class Scenes
         mirrorManager.leftSideViewCam = MirrorCamera("LeftSideViewCam");
         mirrorManager.rightSideViewCam = MirrorCamera("RightSideViewCam");
         mirrorManager.rearViewCam = MirrorCamera("RearViewCam");
-        mirrorManager.LeftMirrorGeometry = Obj("LeftMirrorGeometry", mirrors.transform);
-        mirrorManager.RightMirrorGeometry = Obj("RightMirrorGeometry", mirrors.transform);
+        // The side mirrors are shown only while viewed; they are also the player's left and right
+        // mirrors, which turn on their hinges.
+        mirrorManager.LeftMirrorGeometry = Obj("LeftMirrorGeometry", mirrors.transform, new Vector3(-side - 0.15f, 1, front - 0.2f));
+        mirrorManager.RightMirrorGeometry = Obj("RightMirrorGeometry", mirrors.transform, new Vector3(side + 0.15f, 1, front - 0.2f));
+        mirrorManager.LeftMirrorGeometry.SetActive(false);
+        mirrorManager.RightMirrorGeometry.SetActive(false);
         mirrorManager.RearMirrorGeometry = Obj("RearMirrorGeometry", mirrors.transform);
 
         var dashboard = Obj("Dashboard", body.transform, new Vector3(-side / 2, 0.5f, front - 0.5f));
@@ -199,8 +203,8 @@ public static partial class Scenes
         Set(player, "Lights", new[] { headlights });
         Set(player, "leftSideViewCamera", mirrorManager.leftSideViewCam.gameObject);
         Set(player, "rightSideViewCamera", mirrorManager.rightSideViewCam.gameObject);
-        player.leftMirror = Obj("LeftMirror", body.transform, new Vector3(-side - 0.15f, 1, front - 0.2f));
-        player.rightMirror = Obj("RightMirror", body.transform, new Vector3(side + 0.15f, 1, front - 0.2f));
+        player.leftMirror = mirrorManager.LeftMirrorGeometry;
+        player.rightMirror = mirrorManager.RightMirrorGeometry;
         Set(player, "leftHinge", Obj("LeftHinge", body.transform, new Vector3(-side - 0.05f, 1, front - 0.2f)));
         Set(player, "rightHinge", Obj("RightHinge", body.transform, new Vector3(side + 0.05f, 1, front - 0.2f)));
         return player;

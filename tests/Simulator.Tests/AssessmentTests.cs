@@ -67,6 +67,27 @@ public class AssessmentTests
         Assert.True(body.z > 40);
     }
 
+    [Fact]
+    public void ScanningCountsOnlyMirrorLooksBeforeTheIntersection()
+    {
+        // The bus halts short of the equal intersection until the rear view shown on leaving the
+        // stop is gone, so only the driver's own looks are up on the approach.
+        float Scanning(string look)
+        {
+            TestScene.Start("BusRoute");
+            var scanning = new ScanningBeforeIntersection();
+            Runner.RunFor(27f, InputAction.Parse(@"
+                0.5 click StartEngineButton
+                0.6 joystick 0.6
+                16.7 joystick -1
+                20 joystick 0.6
+                " + look));
+            return scanning.Evaluate();
+        }
+        Assert.Equal(0f, Scanning(""));
+        Assert.True(Scanning("21 key LeftArrow") > 0);
+    }
+
     /// <summary>A web host on the loopback address: any GET gets an empty 200, POST bodies are kept.</summary>
     sealed class LocalHost : IDisposable
     {
