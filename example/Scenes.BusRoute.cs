@@ -358,9 +358,9 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The bus lesson on the road network, starting in its bay (a barrier closes it behind the
-    /// bus); introduction is the same lesson under another name. Three passengers wait at the stop
-    /// further along the south edge; the lesson lasts 100 s.
+    /// The bus lesson on the road network, starting in its bay (a stop, closed by a barrier behind
+    /// the bus); introduction is the same lesson under another name. Three passengers wait at the
+    /// stop further along the south edge; the lesson lasts 100 s.
     /// </summary>
     static void BusRoute()
     {
@@ -370,11 +370,15 @@ public static partial class Scenes
         data.TotalNumberOfPassengers = 3;
         data.LessonDuration = 100;
 
-        var stop = Add<BusStop>(Obj("BusStop", bus.GetComponent<PassengerManager>().busStops.transform, new Vector3(135, 1, -3.5f)));
-        stop.PlayerTag = "Player";
-        var zone = Add<BoxCollider>(stop.gameObject);
-        zone.isTrigger = true;
-        zone.size = new Vector3(30, 2, 4);
+        // The bus starts at a stop: the bay is one, so the departure check runs as the bus leaves it.
+        foreach (var (name, position) in new[] { ("BayStop", new Vector3(60, 1, -3 * RoadBuilder.HalfLane)), ("BusStop", new Vector3(135, 1, -3.5f)) })
+        {
+            var stop = Add<BusStop>(Obj(name, bus.GetComponent<PassengerManager>().busStops.transform, position));
+            stop.PlayerTag = "Player";
+            var zone = Add<BoxCollider>(stop.gameObject);
+            zone.isTrigger = true;
+            zone.size = new Vector3(30, 2, 4);
+        }
         for (int i = 0; i < 3; i++)
         {
             var passenger = Obj("Passenger" + (i + 1), null, new Vector3(128 + 2 * i, 0, -6.5f));

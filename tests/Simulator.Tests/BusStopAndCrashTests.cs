@@ -70,4 +70,15 @@ public class BusStopAndCrashTests
         Runner.RunFor(10f);
         Assert.False(Player.Instance.vehicleInstance.IgnoreCollissions);
     }
+
+    [Fact]
+    public void TheDepartureCheckRunsWhenTheBusLeavesTheBay()
+    {
+        TestScene.Start("BusRoute");
+        Runner.RunFor(5f, InputAction.Parse("1 click StartEngineButton"));
+        Assert.DoesNotContain(TestScene.Lines, l => l.EndsWith("panel RearMirrorCorrectionPanel shown"));
+        Runner.RunFor(7f, InputAction.Parse("5 joystick 1"));
+        Assert.True(Find("BusBody").transform.position.x > 81);
+        Assert.True(Find("RearMirrorCorrectionPanel").activeSelf);
+    }
 }
