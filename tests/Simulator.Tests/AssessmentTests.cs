@@ -50,7 +50,7 @@ public class AssessmentTests
     [Fact]
     public void AnOffRoadResetInTheBendLandsOnTheLaneAndTheBusDrivesOn()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         int offroads = 0;
         DataManager.Instance.offroadUpdate += (s, e) => offroads++;
         // Full throttle into the south-east bend, straight back out of it, forward off the road.
@@ -74,7 +74,7 @@ public class AssessmentTests
         // stop is gone, so only the driver's own looks are up on the approach.
         float Scanning(string look)
         {
-            TestScene.Start("BusRoute");
+            TestScene.StartLesson("BusRoute");
             var scanning = new ScanningBeforeIntersection();
             Runner.RunFor(27f, InputAction.Parse(@"
                 0.5 click StartEngineButton
@@ -192,7 +192,7 @@ public class AssessmentTests
     [Fact]
     public void CarLessonsReverseButtonReversesTheCar()
     {
-        TestScene.Start("Vitaliteit");
+        TestScene.StartLesson("Vitaliteit");
         Runner.RunFor(3f, InputAction.Parse(@"
             0.5 click StartEngineButton
             0.6 click ReverseButton

@@ -74,7 +74,7 @@ public class BusStopAndCrashTests
     [Fact]
     public void TheDepartureCheckRunsWhenTheBusLeavesTheBay()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         Runner.RunFor(5f, InputAction.Parse("1 click StartEngineButton"));
         Assert.DoesNotContain(TestScene.Lines, l => l.EndsWith("panel RearMirrorCorrectionPanel shown"));
         Runner.RunFor(7f, InputAction.Parse("5 joystick 1"));
