@@ -96,8 +96,7 @@ public class RoadBuilder
     /// </summary>
     void Bend(Lane from, Lane to, int speedLimit)
     {
-        Vector3 p0 = from.EndVec, p2 = to.StartVec;
-        Vector3 c = Meet(p0, (from.EndVec - from.StartVec).normalized, p2, (to.EndVec - to.StartVec).normalized);
+        Vector3 p0 = from.EndVec, p2 = to.StartVec, c = Turn(from, to);
         Vector3 At(float t) => (1 - t) * (1 - t) * p0 + 2 * t * (1 - t) * c + t * t * p2;
         const int pieces = 4;
         Lane previous = from;
@@ -135,6 +134,9 @@ public class RoadBuilder
         }
         Link(previous, end.Outgoing);
     }
+
+    /// <summary>The control point of a curve from the end of one lane to the start of the next: where their lines meet.</summary>
+    static Vector3 Turn(Lane from, Lane to) => Meet(from.EndVec, (from.EndVec - from.StartVec).normalized, to.StartVec, (to.EndVec - to.StartVec).normalized);
 
     /// <summary>Where the line through p along u meets the line through q along v (ground plane).</summary>
     static Vector3 Meet(Vector3 p, Vector3 u, Vector3 q, Vector3 v)
@@ -191,7 +193,8 @@ public class RoadBuilder
 
     /// <summary>
     /// A roundabout, driven anticlockwise: a ring of straight lanes; at each arm the ring first
-    /// offers its exit (Right, beside Left to go on round), then takes in the arm's entry (Straight).
+    /// offers its exit (Right, beside Left to go on round), then takes in the arm's entry (Straight),
+    /// both curved lanes from the one lane's line into the other's.
     /// </summary>
     public Intersection Roundabout(Vector3 center, float radius, params Arm[] arms)
     {
@@ -230,10 +233,10 @@ public class RoadBuilder
             var leaving = ring[k];
             int kind = kinds[order[k]];
             if (kind < 0)
-                Connector(intersection, arriving, arms[-kind - 1].Outgoing, Direction.Right, Vector3.zero, 25, 0, center);
+                Connector(intersection, arriving, arms[-kind - 1].Outgoing, Direction.Right, Turn(arriving, arms[-kind - 1].Outgoing), 25, 0, center);
             Link(arriving, leaving);
             if (kind > 0)
-                Connector(intersection, arms[kind - 1].Incoming, leaving, Direction.Straight, Vector3.zero, 25, 0, center);
+                Connector(intersection, arms[kind - 1].Incoming, leaving, Direction.Straight, Turn(arms[kind - 1].Incoming, leaving), 25, 0, center);
         }
         return intersection;
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -80,5 +81,28 @@ public class TrafficTests
         spawner.DeSpawnAllVehicles();
         Assert.All(now, a => Assert.False(a.gameObject.activeSelf));
         Assert.True(car.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void AnAiCarDrivesOntoTheRoundaboutLeavesItAtItsExitAndStopsAtTheNextIntersectionsRedLight()
+    {
+        TestScene.Start("BusRoute");
+        // One more car of the spawner's kind, on the roundabout's south arm, to leave it east for the lights.
+        var car = Object.Instantiate(Object.FindObjectOfType<VPPTrafficSpawner>().Agents[0]);
+        var body = car.transform.GetChild(0);
+        body.position = new Vector3(200 + RoadBuilder.HalfLane, 0.75f, 330);
+        body.LookAt(new Vector3(body.position.x, 0.75f, 400));
+        car.Goal = new Vector3(480, 0, 400 - RoadBuilder.HalfLane);
+        var seen = new List<(IntersectionType?, bool)>();
+        while (Time.time < 30)
+        {
+            Host.Step();
+            var state = (car.Belief.Driver.ApproachedIntersection?.Type, car.Belief.Driver.OnIntersection);
+            if (seen.Count == 0 || seen[^1] != state) seen.Add(state);
+        }
+        Assert.Equal(new (IntersectionType?, bool)[] { (IntersectionType.Roundabout, false), (IntersectionType.Roundabout, true), (null, false), (IntersectionType.Lights, false) }, seen);
+        Assert.Equal(TrafficLightColor.Red, Lights.TrafficLightController.FindTrafficLight(car.Belief.Driver.ApproachedIntersectionLane).Color);
+        Assert.InRange(body.position.x, 370, 380 - 2.2f);
+        Assert.InRange(car.Belief.Vehicle.Speed, 0, 0.1f);
     }
 }
