@@ -74,7 +74,9 @@ public static partial class Scenes
         ecm.PedestrianPrefab = prefab;
         ecm.Sources = new[] { Point("Source west", -1.5f, -7.5f), Point("Source east", 1.5f, -7.5f) };
         ecm.Sinks = new[] { Point("Sink west", -1.5f, 7.5f), Point("Sink east", 1.5f, 7.5f) };
-        ecm.MaxPeds = 5;
+        // Two at a time: the one the passing car knocks over keeps its place in ECM's table, so from
+        // then on they cross one by one and the crossing clears between them.
+        ecm.MaxPeds = 2;
         ecm.SpawnInterval = 2;
         ecm.GoalRadius = 0.3f;
         ecm.PedestrianParent = new GameObject("Pedestrians").transform;

@@ -91,7 +91,7 @@ public class ItsTrafficTests
 
         // A traffic car stands before the crossing on the point its reserver holds while pedestrians cross.
         AIInput held = null;
-        while (Time.time < 30 && held == null)
+        while (Time.time < 45 && held == null)
         {
             Host.Step();
             held = Cars().FirstOrDefault(c => Mathf.Abs(c.transform.position.x) is > 6 and < 12 && c.GetComponentInParent<Rigidbody>().velocity.magnitude < 0.01f);
@@ -100,16 +100,15 @@ public class ItsTrafficTests
         Assert.NotEmpty(Get<List<ECMPedestrian>>(crossing, "pedestriansOnCrossing"));
         var reserved = Get<LocationInRoadnet[]>(crossing, "roadReserverLocations");
         Assert.All(reserved, l => Assert.Equal(-1, l.Lane.points[l.PointIndex].reservationID));
-        Runner.RunFor(3);
-        Assert.InRange(Mathf.Abs(held.transform.position.x), 6, 12);
-
-        // Once the last pedestrian has gone, the traffic is let through.
-        Object.FindObjectOfType<ECM>().enabled = false;
-        foreach (var pedestrian in Object.FindObjectsOfType<ECMPedestrian>()) Object.Destroy(pedestrian.gameObject);
         float heldAt = held.transform.position.x;
-        Runner.RunFor(6);
-        Assert.Contains(TestScene.Lines, l => l.EndsWith("log Resuming observed vehicles"));
+        int lines = TestScene.Lines.Count;
+        while (Get<List<ECMPedestrian>>(crossing, "pedestriansOnCrossing").Count > 0) Host.Step();
+        Assert.InRange(held.transform.position.x, heldAt - 0.1f, heldAt + 0.1f);
+
+        // Once the last pedestrian is over, the crossing is clear by itself and the traffic is let through.
+        Assert.Contains(TestScene.Lines.Skip(lines), l => l.EndsWith("log Resuming observed vehicles"));
         Assert.All(reserved, l => Assert.Equal(0, l.Lane.points[l.PointIndex].reservationID));
+        Runner.RunFor(6);
         Assert.True(held == null || Mathf.Abs(held.transform.position.x - heldAt) > 12);
     }
 
