@@ -86,7 +86,7 @@ public class TrafficTests
     [Fact]
     public void AnAiCarDrivesOntoTheRoundaboutLeavesItAtItsExitAndStopsAtTheNextIntersectionsRedLight()
     {
-        TestScene.Start("BusRoute");
+        TestScene.StartLesson("BusRoute");
         // One more car of the spawner's kind, on the roundabout's south arm, to leave it east for the lights.
         var car = Object.Instantiate(Object.FindObjectOfType<VPPTrafficSpawner>().Agents[0]);
         var body = car.transform.GetChild(0);
