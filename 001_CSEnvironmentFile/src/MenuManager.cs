@@ -318,10 +318,12 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The scene is reloaded by name. Global pause state set by SetOpen is not reset by the reload.
+    /// The scene is reloaded by name, as a lesson that is not finished yet. Global pause state set
+    /// by SetOpen is not reset by the reload.
     /// </summary>
     public void ResetScene()
     {
+        DataManager.LevelFinished = false;
         UnityEngine.SceneManagement.SceneManager.LoadScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
     //Making the UI visible or not

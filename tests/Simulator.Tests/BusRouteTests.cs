@@ -69,6 +69,8 @@ public class BusRouteTests
         Assert.StartsWith("De tijd is om!", Find("MessageText").GetComponent<Text>().text);
         Assert.True(Find("ReportTab").activeSelf);
         Assert.True(DataManager.LevelFinished);
+        static bool Upload(string line) => line.Contains("error Couldn't open file") || line.Contains("http POST");
+        Assert.Single(TestScene.Lines, Upload);
 
         var before = DataManager.Instance;
         Host.Click("ResetButton");
@@ -79,6 +81,15 @@ public class BusRouteTests
         Host.PressKey(KeyCode.M);
         Runner.RunFor(0.1f);
         Assert.Equal(1f, Time.timeScale);
+
+        // The reloaded lesson is not finished: its report shows no repeat button and uploads nothing.
+        Host.PressKey(KeyCode.M);
+        Runner.RunFor(0.1f);
+        Host.Click("ReportButton");
+        Runner.RunFor(0.1f);
+        Assert.True(Find("ReportTab").activeSelf);
+        Assert.False(Find("HerhaalOefening").activeSelf);
+        Assert.Single(TestScene.Lines, Upload);
     }
 
     [Fact]
