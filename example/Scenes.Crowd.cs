@@ -74,15 +74,18 @@ public static partial class Scenes
         ecm.PedestrianPrefab = prefab;
         ecm.Sources = new[] { Point("Source west", -1.5f, -7.5f), Point("Source east", 1.5f, -7.5f) };
         ecm.Sinks = new[] { Point("Sink west", -1.5f, 7.5f), Point("Sink east", 1.5f, 7.5f) };
-        // Two at a time: the one the passing car knocks over keeps its place in ECM's table, so from
-        // then on they cross one by one and the crossing clears between them.
+        // Two at a time, one every 5 s: a pedestrian takes about 11 s from source to sink, so each
+        // place is taken again 15 s after it was, 5 s after the other, and the crossing and its
+        // approach are clear for about 2.5 s in each 15 s, when the held traffic drives over.
         ecm.MaxPeds = 2;
-        ecm.SpawnInterval = 2;
+        ecm.SpawnInterval = 5;
         ecm.GoalRadius = 0.3f;
         ecm.PedestrianParent = new GameObject("Pedestrians").transform;
 
+        // It reaches the crossing at about 15.5 s, when the second pedestrian is on the road, so two
+        // have walked at once before it knocks one over.
         var car = new GameObject("Passing car", typeof(BoxCollider), typeof(Rigidbody)) { tag = "Vehicle" };
-        car.transform.position = new Vector3(-74, 0, 0);
+        car.transform.position = new Vector3(-155, 0, 0);
         car.transform.rotation = Quaternion.Euler(0, 90, 0);
         car.GetComponent<BoxCollider>().size = new Vector3(1.8f, 1.5f, 4.2f);
         car.GetComponent<BoxCollider>().center = new Vector3(0, 0.75f, 0);

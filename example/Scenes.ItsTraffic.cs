@@ -54,8 +54,9 @@ public static partial class Scenes
 
         // The player's car: a legacy car that sets off from beside the road west of the crossing,
         // slanting over the westbound lane, the crossing and the eastbound lane through the light
-        // and off the road beyond the junction.
-        var car = LegacyVehicle("Car", P(-40, 5.5f), new Vector3(1.8f, 1, 4.2f), 1.4f, 0.8f, 1200, 220);
+        // and off the road beyond the junction. It is on the crossing at about 6.5 s, while the
+        // crowd's first pedestrian waits before it.
+        var car = LegacyVehicle("Car", P(-50, 6.5f), new Vector3(1.8f, 1, 4.2f), 1.4f, 0.8f, 1200, 220);
         car.tag = "Player";
         car.layer = LayerMask.NameToLayer("Agent");
         car.transform.rotation = Quaternion.LookRotation(new Vector3(1, 0, -0.1f));

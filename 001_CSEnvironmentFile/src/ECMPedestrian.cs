@@ -293,10 +293,10 @@ public class ECMPedestrian : MonoBehaviour
         if (isDying)
         {
             dyingTimer += Time.deltaTime;
-            // Keeps the physics fall visible for 2 seconds before removal.
+            // Keeps the physics fall visible for 2 seconds before ECM removes it from its table.
             if (dyingTimer > 2.0f)
             {
-                Destroy(gameObject);
+                DeleteMe = true;
             }
             return;
         }

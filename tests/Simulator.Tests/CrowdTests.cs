@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
@@ -45,7 +46,8 @@ public class CrowdTests
     {
         TestScene.StartLesson("Gevaarherkenning");
         var walks = new List<Walk>();
-        while (Time.time < 16)
+        bool twoAfterTheKnock = false;
+        while (Time.time < 27)
         {
             Host.Step();
             foreach (var p in Object.FindObjectsOfType<ECMPedestrian>())
@@ -57,6 +59,7 @@ public class CrowdTests
                 if (walk.Knocked < 0 && !p.GetComponent<Rigidbody>().isKinematic) walk.Knocked = Time.time;
             }
             foreach (var w in walks.Where(w => w.Gone < 0 && w.Pedestrian == null)) w.Gone = Time.time;
+            if (walks.Any(w => w.Knocked > 0 && w.Gone > 0)) twoAfterTheKnock |= Object.FindObjectsOfType<ECMPedestrian>().Length == 2;
         }
 
         var arrived = walks.First(w => w.Gone > 0 && w.Knocked < 0);
@@ -66,5 +69,9 @@ public class CrowdTests
 
         var hit = walks.Single(w => w.Knocked > 0);
         Assert.InRange(hit.Gone - hit.Knocked, 2, 2.1f);
+        // It leaves ECM's table, and its place is taken by a new pedestrian.
+        var table = (Dictionary<int, ECMPedestrian>)typeof(ECM).GetField("pedestrians", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Object.FindObjectOfType<ECM>());
+        Assert.DoesNotContain(table.Values, p => ReferenceEquals(p, hit.Pedestrian));
+        Assert.True(twoAfterTheKnock);
     }
 }

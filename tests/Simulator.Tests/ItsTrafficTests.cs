@@ -89,7 +89,9 @@ public class ItsTrafficTests
         while (Get<List<VehicleOld>>(crossing, "vehiclesOnCrossing").Count > 0) Host.Step();
         Assert.False(waiting.IsDeviating);
 
-        // A traffic car stands before the crossing on the point its reserver holds while pedestrians cross.
+        // A traffic car stands before the crossing on the point its reserver holds while pedestrians
+        // cross or wait to.
+        bool Pedestrians() => Get<List<ECMPedestrian>>(crossing, "pedestriansOnCrossing").Count + observer.Pedestrians.Count > 0;
         AIInput held = null;
         while (Time.time < 45 && held == null)
         {
@@ -97,12 +99,12 @@ public class ItsTrafficTests
             held = Cars().FirstOrDefault(c => Mathf.Abs(c.transform.position.x) is > 6 and < 12 && c.GetComponentInParent<Rigidbody>().velocity.magnitude < 0.01f);
         }
         Assert.NotNull(held);
-        Assert.NotEmpty(Get<List<ECMPedestrian>>(crossing, "pedestriansOnCrossing"));
+        Assert.True(Pedestrians());
         var reserved = Get<LocationInRoadnet[]>(crossing, "roadReserverLocations");
         Assert.All(reserved, l => Assert.Equal(-1, l.Lane.points[l.PointIndex].reservationID));
         float heldAt = held.transform.position.x;
         int lines = TestScene.Lines.Count;
-        while (Get<List<ECMPedestrian>>(crossing, "pedestriansOnCrossing").Count > 0) Host.Step();
+        while (Pedestrians()) Host.Step();
         Assert.InRange(held.transform.position.x, heldAt - 0.1f, heldAt + 0.1f);
 
         // Once the last pedestrian is over, the crossing is clear by itself and the traffic is let through.
