@@ -50,7 +50,8 @@ public class CrowdTests
         while (Time.time < 27)
         {
             Host.Step();
-            foreach (var p in Object.FindObjectsOfType<ECMPedestrian>())
+            var walking = Object.FindObjectsOfType<ECMPedestrian>();
+            foreach (var p in walking)
             {
                 var walk = walks.Find(w => ReferenceEquals(w.Pedestrian, p));
                 if (walk == null) walks.Add(walk = new Walk { Pedestrian = p, From = p.transform.position });
@@ -59,7 +60,7 @@ public class CrowdTests
                 if (walk.Knocked < 0 && !p.GetComponent<Rigidbody>().isKinematic) walk.Knocked = Time.time;
             }
             foreach (var w in walks.Where(w => w.Gone < 0 && w.Pedestrian == null)) w.Gone = Time.time;
-            if (walks.Any(w => w.Knocked > 0 && w.Gone > 0)) twoAfterTheKnock |= Object.FindObjectsOfType<ECMPedestrian>().Length == 2;
+            if (walks.Any(w => w.Knocked > 0 && w.Gone > 0)) twoAfterTheKnock |= walking.Length == 2;
         }
 
         var arrived = walks.First(w => w.Gone > 0 && w.Knocked < 0);
