@@ -339,13 +339,12 @@ public class AIInput : MonoBehaviour
         if (nextConnectorIndex != -1)
         {
             LocationInRoadnet nextConnector = pathfinder.CurrentPath.GetNode(nextConnectorIndex).Location;
+            // The connector is claimed only with its point, so UnreserveLocations releases both.
             if (nextConnector.TryReserve(id, trafficVehicle))
             {
                 reservedLocations.Add(nextConnector);
+                nextConnector.ReserveConnector(id);
             }
-            // The connector claim is made even when TryReserve fails; UnreserveConnector only runs
-            // for locations in the list.
-            nextConnector.ReserveConnector(id);
         }
     }
 

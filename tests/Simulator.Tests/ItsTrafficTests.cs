@@ -19,9 +19,13 @@ public class ItsTrafficTests
         var light = Object.FindObjectOfType<ItsTrafficLight>();
         var last = new Dictionary<AIInput, (Vector3 at, Vector3 target)>();
         bool planned = false, reserved = false, yielded = false, stoppedAtLight = false, blinked = false, atTarget = false, outOfRange = false;
+        bool claimsHeld = true;
         while (Time.time < 20)
         {
             Host.Step();
+            // A car claims a connector only with a point of it that it holds, and gives both up together.
+            claimsHeld &= light.iTSManager.lanes.SelectMany(l => l.connectors).All(c => c.reservedByID.All(id => Cars().Any(car =>
+                Get<int>(car, "id") == id && Get<List<LocationInRoadnet>>(car, "reservedLocations").Any(l => l.Connector == c))));
             foreach (var car in Cars())
             {
                 var path = Get<Pathfinder>(car, "pathfinder")?.CurrentPath;
@@ -44,8 +48,8 @@ public class ItsTrafficTests
                 last.Remove(gone);
             }
         }
-        Assert.True(planned && reserved && yielded && stoppedAtLight && blinked && atTarget && outOfRange,
-            $"{planned} {reserved} {yielded} {stoppedAtLight} {blinked} {atTarget} {outOfRange}");
+        Assert.True(planned && reserved && yielded && stoppedAtLight && blinked && atTarget && outOfRange && claimsHeld,
+            $"{planned} {reserved} {yielded} {stoppedAtLight} {blinked} {atTarget} {outOfRange} {claimsHeld}");
     }
 
     [Fact]
