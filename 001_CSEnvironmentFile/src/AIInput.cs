@@ -402,6 +402,11 @@ public class AIInput : MonoBehaviour
         // Starts from the trigger obstacle. Each road check below replaces the point only if it
         // would be hit sooner.
         AccelerationPoint newAccPoint = colliderInMyWayAccelerationPoint;
+        // Without a path (none found yet, or a replan on cooldown) there is no road to check.
+        if (pathfinder.CurrentPath == null)
+        {
+            return newAccPoint;
+        }
         Vector3 currentPosition = new Vector3(trackedGameObject.GameObjectToTrack.transform.position.x, 0, trackedGameObject.GameObjectToTrack.transform.position.z);
         float currentLineSegmentLength = 0;
         int iterator = pathfinder.CurrentPath.GetCurrentIndex();

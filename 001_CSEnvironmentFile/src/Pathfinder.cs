@@ -60,12 +60,13 @@ public class Pathfinder
 
     public void ReplanPath (LocationInRoadnet startLocation, LocationInRoadnet endLocation, TSLaneInfo.VehicleType vehicleType)
     {
-        // Without a road point for the vehicle type at either end the current path is kept.
+        // Without a road point for the vehicle type at either end, or without a route between them,
+        // the current path is kept.
         if (!KDTreeComponent.IsInitialized () || startLocation.IsInvalid () || endLocation.IsInvalid ())
         {
             return;
         }
-        path = AStarPlanner (iTSManager, startLocation, endLocation, vehicleType);
+        path = AStarPlanner (iTSManager, startLocation, endLocation, vehicleType) ?? path;
     }
 
     private static PathRN AStarPlanner (TSMainManager iTSManager, LocationInRoadnet start, LocationInRoadnet goal, TSLaneInfo.VehicleType vehicleType)
@@ -80,8 +81,8 @@ public class Pathfinder
         
         AStarNode current = null;
 
-        // If the goal is never popped, the loop runs until the open set is empty. The path is then
-        // rebuilt from the last node expanded, so the route may end short of the goal.
+        // If the goal is never popped, the loop runs until the open set is empty and there is no
+        // route to it.
         while (openSet.Count > 0)
         {
             // Get the node with the lowest F Score.
@@ -143,6 +144,10 @@ public class Pathfinder
             {
                 break;
             }
+        }
+        if (current.Location != goal)
+        {
+            return null;
         }
         // The parent links run goal to start. The list is filled in that order and then reversed
         // on the path itself.

@@ -53,6 +53,35 @@ public class ItsTrafficTests
     }
 
     [Fact]
+    public void ACarThatCannotReachItsTargetGetsNoPathAndWaits()
+    {
+        TestScene.StartLesson("Gevaarherkenning");
+        // A one-way road off the loop, the car halfway along it and its target behind it.
+        var roads = new ItsRoadBuilder(2, 1.5f);
+        roads.Lane(new Vector3(0, 0, 300), new Vector3(60, 0, 300), 30);
+        AIInput ai = null;
+        Host.Build(() =>
+        {
+            var manager = new GameObject("One-way road").AddComponent<TSMainManager>();
+            manager.lanes = roads.Lanes.ToArray();
+            var lookup = manager.gameObject.AddComponent<RoadKDTreeGOComponent>();
+            lookup.iTSManager = manager;
+            var car = Object.Instantiate(Object.FindObjectOfType<TrafficSpawner>().Vehicles[0]);
+            car.transform.root.gameObject.SetActive(false);
+            (ai = car.AI).iTSManager = manager;
+            ai.KDTree = lookup;
+            car.SetID(99);
+            car.transform.root.position = new Vector3(30, 0, 300);
+            ai.PathPlanTarget = new Vector3(6, 0, 300);
+            car.transform.root.gameObject.SetActive(true);
+        });
+        Runner.RunFor(5);
+        Assert.Null(Get<Pathfinder>(ai, "pathfinder").CurrentPath);
+        Assert.True(Vector3.Distance(ai.transform.root.position, new Vector3(30, 0, 300)) < 0.5f);
+        Assert.DoesNotContain(TestScene.Lines, l => l.Contains(" error "));
+    }
+
+    [Fact]
     public void TheTrackedCarIsSeenGoingTheWrongWaySpeedingRunningTheRedLightAndLeavingTheRoadAndTheDetectorNamesTheCarAtItsPoint()
     {
         TestScene.StartLesson("Gevaarherkenning");
