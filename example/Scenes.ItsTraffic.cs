@@ -164,9 +164,9 @@ public static partial class Scenes
         trigger.center = new Vector3(0, 1, 5);
         trigger.size = new Vector3(1.6f, 2, 6);
         var ai = Add<AIInput>(driver);
-        // The steering read back from the input channel comes out in whole units, so a fast follow
-        // speed lets it reach its angle in one frame; a car counts as on each road point within a
-        // lane width ahead, so it stops more than that short of a held point's end.
+        // A fast follow speed lets the steering reach its angle in one frame; a car counts as on
+        // each road point within a lane width ahead, so it stops more than that short of a held
+        // point's end.
         ai.SteerFollowspeed = 2000;
         ai.PathLookAheadDistance = 25;
         ai.MinStoppingDistance = 6;

@@ -380,8 +380,9 @@ public class AIInput : MonoBehaviour
 
         float angle = MathHelpers.GetSignedAngle(target, fwd);
         // The current steering is read back from the vehicle input, scaled by 10000 as handleInput
-        // writes it, and moved toward the target angle at SteerFollowspeed.
-        float steerAmount = MathHelpers.MoveTowards(vehicleScript.data.Get(0, 0) / 10000, angle, SteerFollowspeed, Time.deltaTime);
+        // writes it, turned back into degrees (35 is full lock) and moved toward the target angle
+        // at SteerFollowspeed.
+        float steerAmount = MathHelpers.MoveTowards(vehicleScript.data.Get(0, 0) * 35f / 10000f, angle, SteerFollowspeed, Time.deltaTime);
         if (DrawDebug)
         {
             Vector3 newTarget = trackedGameObject.GameObjectToTrack.transform.position + target * 5f;

@@ -53,6 +53,21 @@ public class ItsTrafficTests
     }
 
     [Fact]
+    public void TrafficCarsTurnTheirWheelsOnFromWhereTheyAreAtTheirFollowSpeed()
+    {
+        TestScene.StartLesson("Gevaarherkenning");
+        float most = 0;
+        while (Time.time < 15)
+        {
+            foreach (var car in Cars()) car.SteerFollowspeed = 100;
+            Host.Step();
+            if (Time.time > 2)
+                foreach (var car in Cars()) most = Mathf.Max(most, Mathf.Abs(car.GetComponentInParent<VPVehicleController>().data.Get(0, 0)) / 10000f);
+        }
+        Assert.InRange(most, 0.3f, 1);
+    }
+
+    [Fact]
     public void ACarThatCannotReachItsTargetGetsNoPathAndWaits()
     {
         TestScene.StartLesson("Gevaarherkenning");
