@@ -26,8 +26,8 @@ public class PlayerErrorTracker : MonoBehaviour
     public bool ShowCheckedLineSegments;
     public bool ShowLaneInfo;
 
-    // Tracks all specified vehicles
-    private TrackedGameObject[] TrackedGameObjects;
+    // Tracks all specified vehicles; none until some are set
+    private TrackedGameObject[] TrackedGameObjects = new TrackedGameObject[0];
 
     private Pathfinder pathFinder;
 
@@ -97,7 +97,6 @@ public class PlayerErrorTracker : MonoBehaviour
     // Update any physics components
     void FixedUpdate()
     {
-        // Throws if nothing was ever tracked, because TrackedGameObjects stays null.
         for (int i = 0; i < TrackedGameObjects.Length; i++)
         {
             TrackedGameObjects[i].FixedUpdate();

@@ -119,6 +119,17 @@ public class ItsTrafficTests
     }
 
     [Fact]
+    public void AnErrorTrackerWithoutATrafficManagerTracksNothingWithoutErrors()
+    {
+        TestScene.Empty();
+        PlayerErrorTracker tracker = null;
+        Host.Build(() => tracker = new GameObject("PlayerErrorTracker").AddComponent<PlayerErrorTracker>());
+        Runner.RunFor(1);
+        Assert.DoesNotContain(TestScene.Lines, l => l.Contains(" error "));
+        Assert.Null(tracker.GetTrackedObject(0));
+    }
+
+    [Fact]
     public void TheCarOnTheCrossingPausesTheWaitingPedestriansWhoLookAtItAndPedestriansOnItHoldTheTrafficTillItIsClear()
     {
         TestScene.StartLesson("Gevaarherkenning");
