@@ -36,7 +36,11 @@ public class Crossing : MonoBehaviour {
     /// </summary>
     List<VehicleOld> vehiclesOnCrossing;
     List<ECMPedestrian> pedestriansOnCrossing;
-    LocationInRoadnet[] roadReserverLocations;
+    /// <summary>
+    /// Empty until the KDTree has a tree; a hold made before then is made on the locations once
+    /// they are found.
+    /// </summary>
+    LocationInRoadnet[] roadReserverLocations = new LocationInRoadnet[0];
     /// <summary>
     /// Stays false until the KDTree has a tree, and Update retries FindReserverLocations every
     /// frame until then.
@@ -97,6 +101,10 @@ public class Crossing : MonoBehaviour {
         }
 
         locationsInitialized = true;
+        if (vehiclesPaused)
+        {
+            PauseObservedVehicles();
+        }
     }
 
     private void LinkToObservers()
