@@ -40,7 +40,10 @@ public class PathRN {
     /// nodes; -1 if none.
     /// </summary>
     public int GetNextConnectorIndex(int maxSteps = int.MaxValue) {
-        // With the cursor at -1 this starts at index -1 and would throw.
+        // With the cursor at -1 (after a failed Go call) there is no node to start from.
+        if (currentIndex < 0) {
+            return -1;
+        }
         for (int i = 0; i < nodes.Count - currentIndex; i++) {
             if (i > maxSteps) {
                 return -1;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Collects every lane whose segment lies strictly within range of the point.
+/// Collects every lane whose segment lies strictly within range of the point, once each.
 /// </summary>
 public class RangeSearchResult : KDSearchResult
 {
@@ -19,7 +19,7 @@ public class RangeSearchResult : KDSearchResult
 	{
         float currentLocationDistance = MathHelpers.DistanceToPoint(point, lane.StartVec, lane.EndVec);
 		
-		if (currentLocationDistance < range)
+		if (currentLocationDistance < range && !LaneLocations.Contains(lane))
 		{
 			this.LaneLocations.Add(lane);
 		}
@@ -29,7 +29,7 @@ public class RangeSearchResult : KDSearchResult
     {
         float currentLocationDistance = MathHelpers.DistanceToPoint(point, lane.StartVec, lane.EndVec);
 
-        if (currentLocationDistance < range && lane.AllowedVehicles.Contains(VehicleType))
+        if (currentLocationDistance < range && lane.AllowedVehicles.Contains(VehicleType) && !LaneLocations.Contains(lane))
         {
             this.LaneLocations.Add(lane);
         }

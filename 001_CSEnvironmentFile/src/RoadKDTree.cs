@@ -83,6 +83,12 @@ public class RoadKDTree
 	/// </summary>
 	private void Search(int depth, Vector3 point, RoadKDTreeNode node, KDSearchResult searchResult)
 	{
+		// An empty tree has no root, and so nothing to offer.
+		if(node == null)
+		{
+			return;
+		}
+		
 		bool first;
 		float val = 0;
 		float dist = Single.MaxValue;
@@ -152,6 +158,12 @@ public class RoadKDTree
 	/// </summary>
 	private void Search(int depth, Vector3 point, RoadKDTreeNode node, KDSearchResult searchResult, VehicleTypes VehicleType)
 	{
+		// An empty tree has no root, and so nothing to offer.
+		if(node == null)
+		{
+			return;
+		}
+		
 		bool first;
 		float val = 0;
 		float dist = Single.MaxValue;
@@ -366,12 +378,12 @@ public class RoadKDTreeNode
 		Side1 = side1;
 		if (side1 != null)
 		{
-			side1.Parent = Parent;		
+			side1.Parent = this;		
 		}
 		Side2 = side2;
 		if (side2 != null)
 		{
-			side2.Parent = Parent;		
+			side2.Parent = this;		
 		}
 		Type = type;
 	}
