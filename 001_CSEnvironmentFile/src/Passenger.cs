@@ -74,9 +74,19 @@ public class Passenger : MonoBehaviour {
             yield return StartCoroutine(WalkToGoal(goal.position));
         }
 
-        // Claims the seat only once the route is done. A null result when every seat is taken
-        // would throw here.
-        var chairPosition = boardingPackage.getFreeSeat().position;
+        // Claims the seat only once the route is done. With every seat taken the passenger walks
+        // back out and waits for a later boarding.
+        var freeSeat = boardingPackage.getFreeSeat();
+        if (freeSeat == null)
+        {
+            for (var i = boardingPackage.boardingRoute.Length-1; i >= 0; --i)
+            {
+                yield return StartCoroutine(WalkToGoal(boardingPackage.boardingRoute[i].position));
+            }
+            boarding = false;
+            yield break;
+        }
+        var chairPosition = freeSeat.position;
         var backwards = SteerAssistant.Instance.PlayerObject.transform.forward * -1f;
         // First walks along the bus's backward axis to the seat's row, then sideways onto the
         // seat, so the path stays in the aisle.
@@ -94,8 +104,8 @@ public class Passenger : MonoBehaviour {
 
         var boardingPackage = (ReadyForBoardingUpdatePkg)e;
         // 2500 is squared distance, so only passengers within 50 units of the first waypoint
-        // board.
-        if ((transform.position - boardingPackage.boardingRoute[0].position).sqrMagnitude <= 2500 && readyToBoard)
+        // board; one already boarding ignores the event.
+        if ((transform.position - boardingPackage.boardingRoute[0].position).sqrMagnitude <= 2500 && readyToBoard && !boarding)
         {
             Debug.Log("boarding");
             StartCoroutine(BoardBus(boardingPackage));

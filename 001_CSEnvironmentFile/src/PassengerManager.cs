@@ -24,6 +24,12 @@ public class PassengerManager : MonoBehaviour
     public delegate void ReadyForOffload(object sender, EventArgs e);
     public event ReadyForOffload readyForOffloadUpdate;
 
+    void Awake()
+    {
+        // Set before any Start runs, so a Passenger's Start finds it whatever the script order.
+        Instance = this;
+    }
+
     void Start()
     {
         // GetComponentsInChildren includes the parent's own Transform, so each array begins with
@@ -33,8 +39,6 @@ public class PassengerManager : MonoBehaviour
         busStopTransforms = busStops.transform.GetComponentsInChildren<Transform>(1, false);
         // Seats are marked as taken but never released in these files.
         takenSeats = new bool[seatTransforms.Length];
-        // Instance is set only here, so a Passenger whose Start runs earlier disables itself.
-        Instance = this;
     }
 
     public int isCarrying()
@@ -53,7 +57,7 @@ public class PassengerManager : MonoBehaviour
     IEnumerator OffloadAndLoad()
     {
         var nPassengers = isCarrying();
-        if (nPassengers == 10000)
+        if (nPassengers > 0)
         {
             foreach(var busStop in busStopTransforms)
             {

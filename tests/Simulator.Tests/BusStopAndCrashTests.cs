@@ -8,10 +8,20 @@ public class BusStopAndCrashTests
 
     static void Joystick(float value) => Object.FindObjectOfType<Joystick>().Vertical = value;
 
-    [Fact]
-    public void PassengersBoardAtTheStopAndLeavingChecksTheMirrors()
+    /// <summary>A waiting passenger as the bus lesson builds one.</summary>
+    static void Waiting(string name, Vector3 position)
     {
-        TestScene.StartLesson("BusRoute");
+        var passenger = new GameObject(name);
+        passenger.transform.position = position;
+        passenger.AddComponent<Rigidbody>().isKinematic = true;
+        passenger.AddComponent<Animator>();
+        passenger.AddComponent<CapsuleCollider>();
+        passenger.AddComponent<Passenger>();
+    }
+
+    /// <summary>The bus driven from the bay to the stop, where its doors open.</summary>
+    static void DriveToTheStopAndOpenTheDoors()
+    {
         Runner.RunFor(1f);
         Host.Click("StartEngineButton");
         Runner.RunFor(1f);
@@ -21,6 +31,13 @@ public class BusStopAndCrashTests
         Runner.RunFor(2.5f);
         Joystick(0f);
         Host.Click("DoorsButton");
+    }
+
+    [Fact]
+    public void PassengersBoardAtTheStopAndLeavingChecksTheMirrors()
+    {
+        TestScene.StartLesson("BusRoute");
+        DriveToTheStopAndOpenTheDoors();
         Runner.RunFor(0.1f);
         Assert.True(Find("DoorsFront").GetComponent<Animator>().GetBool("OpenClose"));
         Assert.Equal(3, TestScene.Lines.Count(l => l.EndsWith("log boarding")));
@@ -30,12 +47,60 @@ public class BusStopAndCrashTests
         var body = Find("BusBody").transform;
         Assert.All(new[] { "Passenger1", "Passenger2", "Passenger3" }, p => Assert.Same(body, Find(p).transform.parent));
 
+        // Doors opened again with passengers on board: offloading first, boarding after 10 s each.
+        int offloads = 0, boardings = 0;
+        PassengerManager.Instance.readyForOffloadUpdate += (s, e) => offloads++;
+        PassengerManager.Instance.readyForBoardingUpdate += (s, e) => boardings++;
+        Host.Click("DoorsButton");
+        Runner.RunFor(0.1f);
+        Host.Click("DoorsButton");
+        Runner.RunFor(0.1f);
+        Assert.Equal((1, 0), (offloads, boardings));
+
         Joystick(0.6f);
         Runner.RunFor(8f);
         Assert.False(Find("DoorsFront").GetComponent<Animator>().GetBool("OpenClose"));
         Assert.Contains(TestScene.Lines, l => l.EndsWith("panel RearMirrorCorrectionPanel shown") && l.CompareTo("t=30") > 0);
         DataManager.Instance.EvaluateResults();
         Assert.Equal("10.0", Find("Passengers").transform.Find("Score").GetComponent<UnityEngine.UI.Text>().text);
+    }
+
+    [Fact]
+    public void PassengersBeyondTheSeatsWalkBackOut()
+    {
+        TestScene.StartLesson("BusRoute");
+        for (int i = 0; i < 7; i++)
+        {
+            Waiting("Extra" + i, new Vector3(114 + 2 * i, 0, -6.5f));
+        }
+        DriveToTheStopAndOpenTheDoors();
+        Runner.RunFor(40f);
+        Assert.Equal(10, TestScene.Lines.Count(l => l.EndsWith("log boarding")));
+        Assert.Equal(9, PassengerManager.Instance.isCarrying());
+        Assert.DoesNotContain(TestScene.Lines, l => l.Contains(" error "));
+        Assert.Single(Object.FindObjectsOfType<Passenger>(), p => p.transform.parent == null);
+    }
+
+    [Fact]
+    public void APassengerStartingBeforeItsManagerStillBoards()
+    {
+        TestScene.Empty();
+        // As in a new program: no manager left from an earlier test's scene.
+        Object.Destroy(PassengerManager.Instance);
+        Runner.RunFor(0.02f);
+        PassengerManager manager = null;
+        Host.Build(() =>
+        {
+            Waiting("Passenger", Vector3.zero);
+            manager = new GameObject("Bus").AddComponent<PassengerManager>();
+            manager.boardingWayPoints = manager.seats = manager.busStops = new GameObject("Points");
+            new GameObject("Door").transform.parent = manager.boardingWayPoints.transform;
+            manager.boardingWayPoints.transform.position = new Vector3(10, 0, 0);
+        });
+        Runner.RunFor(0.5f);
+        manager.boardAndDepart();
+        Runner.RunFor(0.1f);
+        Assert.Contains(TestScene.Lines, l => l.EndsWith("log boarding"));
     }
 
     [Fact]
