@@ -81,10 +81,10 @@ public sealed class PlayerBusScript : Player
     /// </summary>
     private bool hasSeenRearMirror; 
     /// <summary>
-    /// Arms the one-time rear-mirror check made on departure; disarmed when that check runs and
-    /// re-armed while a stop is set.
+    /// Arms the one-time rear-mirror check made on departure; armed while a stop is set and
+    /// disarmed when that check runs, so a level that starts away from a stop reports no departure.
     /// </summary>
-    private bool allowRearMirrorCorrection = true;
+    private bool allowRearMirrorCorrection;
     [HideInInspector] public GameObject rearMirrorCorrectionPanel;
     /// <summary>
     /// Local copy of the door state; OpenDoors only drives the animator, so every toggle flips this

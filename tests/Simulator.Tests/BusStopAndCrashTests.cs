@@ -137,8 +137,14 @@ public class BusStopAndCrashTests
     }
 
     [Fact]
-    public void TheDepartureCheckRunsWhenTheBusLeavesTheBay()
+    public void TheDepartureCheckRunsWhenTheBusLeavesAStopOnly()
     {
+        TestScene.Start("BusRoute");
+        Find("BayStop").SetActive(false);
+        TestScene.CloseMenu();
+        Runner.RunFor(1f);
+        Assert.False(Find("RearMirrorCorrectionPanel").activeSelf);
+
         TestScene.StartLesson("BusRoute");
         Runner.RunFor(5f, InputAction.Parse("1 click StartEngineButton"));
         Assert.DoesNotContain(TestScene.Lines, l => l.EndsWith("panel RearMirrorCorrectionPanel shown"));
