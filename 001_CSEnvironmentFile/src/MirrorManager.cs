@@ -58,6 +58,10 @@ public class MirrorManager : MonoBehaviour
         {
             LeftMirrorGeometry.SetActive(false);
         }
+        if (RightMirrorGeometry != null)
+        {
+            RightMirrorGeometry.SetActive(false);
+        }
         if (RearMirrorGeometry != null)
         {
             RearMirrorGeometry.SetActive(false);
@@ -246,7 +250,7 @@ public class MirrorManager : MonoBehaviour
                     }
 
                     rightPanel.SetActive(false);
-                    // Unlike the left case, the right mirror camera is left active here.
+                    rightMirrorCam.gameObject.SetActive(false);
                     rightSideViewCam.gameObject.SetActive(false);
 
                     isViewingSides = false;
@@ -362,6 +366,7 @@ public class MirrorManager : MonoBehaviour
                     }
 
                     rightPanel.SetActive(false);
+                    rightMirrorCam.gameObject.SetActive(false);
 
                     rightSideViewCam.gameObject.SetActive(false);
 
@@ -408,7 +413,7 @@ public class MirrorManager : MonoBehaviour
                 RightMirrorGeometry.SetActive(false);
             }
             rightPanel.SetActive(false);
-            // The right mirror camera is not turned off here; only its side view camera is.
+            rightMirrorCam.gameObject.SetActive(false);
             rightSideViewCam.gameObject.SetActive(false);
 
             isViewingSides = false;
