@@ -355,6 +355,10 @@ public class Player : MonoBehaviour
                 // Linear ramp, capped at 0.6 from squared speed 492 on: (492-30)/770 = 0.6.
                 _tireAudio.volume = Mathf.Min(0.6f, (sqrVelocity - 30f) / 770f);
             }
+            else
+            {
+                _tireAudio.Stop();
+            }
 
             yield return null;
         }
