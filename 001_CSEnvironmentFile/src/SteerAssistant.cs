@@ -33,6 +33,7 @@ public class SteerAssistant : MonoBehaviour
 
     private List<Lane> path;
     private int currentPathIndex;
+    private int resetCount;
 
     // Use this for initialization
     void Start()
@@ -72,7 +73,6 @@ public class SteerAssistant : MonoBehaviour
                 // Range with integers excludes 3, so this picks one of the first three Direction
                 // values.
                 Direction newDirection = (Direction)UnityEngine.Random.Range(0, 3);
-                DataManager.Instance.NavigationRoute.Add(newDirection);
 
                 //first path from path to intersection:
                 Lane last = path[path.Count - 1];
@@ -88,8 +88,11 @@ public class SteerAssistant : MonoBehaviour
 
                 //now start from last lane: intersection to new road
                 last = last.NextLanes.FirstOrDefault((l) => ((IntersectionLane)l).Direction == newDirection);
+                // A direction the intersection has no branch for is not added, so the route keeps
+                // one entry per intersection on the path.
                 if (last != null)
                 {
+                    DataManager.Instance.NavigationRoute.Add(newDirection);
                     path.Add(last);
                     Debug.DrawLine(last.StartVec, last.EndVec, Color.yellow, 1f);
                     Debug.DrawLine(last.StartVec, last.StartVec + Vector3.up, Color.yellow, 1f);
@@ -263,9 +266,14 @@ public class SteerAssistant : MonoBehaviour
 
     public IEnumerator ResetInvincibility()
     {
+        int reset = ++resetCount;
         playerAgent.Engine.IgnoreCollissions = true;
         yield return new WaitForSeconds(10f);
-        playerAgent.Engine.IgnoreCollissions = false;
+        // Only the latest reset ends the invincibility, so each reset gets its full ten seconds.
+        if (reset == resetCount)
+        {
+            playerAgent.Engine.IgnoreCollissions = false;
+        }
     }
 
     private float GetSteerAssist2(float magnitude)
