@@ -233,8 +233,9 @@ public class KeyboardMouseInput : MonoBehaviour
                     }
                     blinkingLeftOn = !blinkingLeftOn;
                     if(blinkingLeftOn) {
-                        // Each activation starts a new check that self-cancels the indicator after
-                        // enough steering movement.
+                        // Each activation replaces the earlier check (the only coroutines here) with
+                        // a new one that self-cancels the indicator after enough steering movement.
+                        StopAllCoroutines();
                         _indicatorCheck = StartCoroutine(IndicatorCheck(true));
                     }
                     blinkingRightOn = false;
@@ -248,6 +249,7 @@ public class KeyboardMouseInput : MonoBehaviour
                     }
                     blinkingRightOn = !blinkingRightOn;
                     if(blinkingRightOn) {
+                        StopAllCoroutines();
                         _indicatorCheck = StartCoroutine(IndicatorCheck(false));
                     }
                     blinkingLeftOn = false;
@@ -500,7 +502,7 @@ public class KeyboardMouseInput : MonoBehaviour
         // Quick fix waardoor steering-lock niet meteen spiked
         externalSteer *= 0.4f;
 
-        if (!UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.Contains("oefenterrein"))
+        if (!UnityEngine.SceneManagement.SceneManager.GetActiveScene().name.ToLowerInvariant().Contains("oefenterrein"))
         {
             // Outside the practice ground, external steer is added and clamped to -1..1. Example:
             // 0.8 + 0.4 gives 1.
