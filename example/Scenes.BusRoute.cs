@@ -226,7 +226,6 @@ public static partial class Scenes
         Obj("Door", boarding.transform, new Vector3(1.2f, -1, 4.5f));
         Obj("Hallway", boarding.transform, new Vector3(0, -1, 3.5f));
 
-        // PassengerManager.Start must come before the passengers' Start.
         var passengers = Add<PassengerManager>(bus.gameObject);
         passengers.boardingWayPoints = boarding;
         passengers.seats = seatRows;
