@@ -91,12 +91,12 @@ public class MenuManager : MonoBehaviour
         if (!firstClick)
             firstClick = true;
         
-        // The local LevelLoaded is copied from DataManager only while once is still true. After
-        // the first M press, anything that clears it (LevelEnd, EndOfOefenTerrein) is never undone
-        // here.
+        // The local LevelLoaded is copied from DataManager once, when the level has loaded. After
+        // that, anything that clears it (LevelEnd, EndOfOefenTerrein) is never undone here.
         if (DataManager.LevelLoaded && once && !LevelLoaded)
         {
             LevelLoaded = true;
+            once = false;
         }
 
         // M works only after the level has loaded and the menu is unlocked.
@@ -318,12 +318,13 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The scene is reloaded by name, as a lesson that is not finished yet. Global pause state set
-    /// by SetOpen is not reset by the reload.
+    /// The scene is reloaded by name, as a lesson that is not finished yet. The global pause state
+    /// (time scale, audio) is released first, since the reload does not reset it.
     /// </summary>
     public void ResetScene()
     {
         DataManager.LevelFinished = false;
+        SetOpen(false);
         UnityEngine.SceneManagement.SceneManager.LoadScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
     //Making the UI visible or not

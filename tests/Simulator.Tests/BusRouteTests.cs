@@ -93,6 +93,21 @@ public class BusRouteTests
     }
 
     [Fact]
+    public void AnEndedLessonKeepsItsReportOpenWhenTheMenuWasClosedByItsButton()
+    {
+        TestScene.Start("BusRoute");
+        DataManager.Instance.LessonDuration = 5;
+        Runner.RunFor(0.1f);
+        Host.Click("MenuToggle");
+        Runner.RunFor(6f);
+        Assert.True(Find("ReportTab").activeSelf);
+        Host.PressKey(KeyCode.M);
+        Runner.RunFor(0.1f);
+        Assert.True(Find("MenuPanel").activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+    }
+
+    [Fact]
     public void OverlayCountsDownShowsMessagesAndTogglesTheFpsCounter()
     {
         TestScene.StartLesson("BusRoute");
