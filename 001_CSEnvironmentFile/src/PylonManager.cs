@@ -54,14 +54,15 @@ public class PylonManager : MonoBehaviour
 		if (!Player.Instance.Paused)
 		{
 			// V skips straight to the next course without marking it completed, and resets the
-			// bus.
-			if (Input.GetKeyDown(KeyCode.V))
+			// bus. While the end-of-course message is up a course is already being advanced, so V
+			// and Return are not taken then.
+			if (Input.GetKeyDown(KeyCode.V) && !this.EndOfSceneText.gameObject.activeSelf)
 			{
 				base.StartCoroutine(this.LoadNextScenario(true, false));
 			}
 			// Return is only accepted after EndPositionDetector has flagged the bus as parked.
 			// Both flags are cleared here, so each press is judged once.
-			if (Input.GetKeyDown(KeyCode.Return) && this.AtEndPosition)
+			if (Input.GetKeyDown(KeyCode.Return) && this.AtEndPosition && !this.EndOfSceneText.gameObject.activeSelf)
 			{
 				this.AtEndPosition = false;
 				if (this.CorrectEndPosition)

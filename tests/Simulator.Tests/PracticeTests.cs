@@ -80,13 +80,17 @@ public class PracticeTests
         Assert.Equal(1, Pylons.ScenarioIndex);
         Assert.Contains(TestScene.Lines, l => l.Contains("text EndOfSceneText: Helaas, je bent een handeling vergeten"));
 
-        // V skips the other five (the menu with the floor plan closed in between); then the report.
+        // V skips the other five (the menu with the floor plan closed in between), a second V in
+        // the pause after it skipping nothing more; then the report.
         for (int i = 0; i < 5; i++)
         {
             Host.PressKey(KeyCode.M);
             Runner.RunFor(0.1f);
+            Assert.Equal(i + 1, Pylons.ScenarioIndex);
             Host.PressKey(KeyCode.V);
-            Runner.RunFor(3f);
+            Runner.RunFor(1f);
+            Host.PressKey(KeyCode.V);
+            Runner.RunFor(2f);
         }
         Assert.True(DataManager.LevelFinished);
         Assert.True(Find("ReportTab").activeSelf);
