@@ -11,7 +11,8 @@ public class ScanningBeforeIntersection : Gradeable
 {
 
     /// <summary>
-    /// Sum of 0/1 mirror hits across all intersections; divided by nSamples in Evaluate.
+    /// Sum of 0/1 mirror hits across all intersections; divided in Evaluate by nSamples, the
+    /// number of mirror checks that were due.
     /// </summary>
     float accumulatedSamples;
     int nSamples;
@@ -29,8 +30,8 @@ public class ScanningBeforeIntersection : Gradeable
 
     public override float Evaluate()
     {
-        // Average hits per sample scaled to a 0..10 range, e.g. 6 hits over 4 samples gives 15; -1
-        // means no intersection was sampled yet.
+        // Share of the due mirror checks that were made, scaled to a 0..10 range, e.g. 3 hits over
+        // 4 checks gives 7.5; -1 means no intersection was sampled yet.
         return nSamples != 0 ? (accumulatedSamples / nSamples) * 10f : -1;
     }
 
@@ -74,9 +75,9 @@ public class ScanningBeforeIntersection : Gradeable
 
                 // A roundabout has no priority signs, so multiple samples can be counted when there are multiple exits.
                 // the direction that the car will take still needs to be taken into account.
-                float sampleDone = accumulatedSamples;
-                // Each next lane can add to the score, so one intersection may add several hits,
-                // but nSamples grows only on some branches.
+                int scoredLanes = 0;
+                // Each next lane scored adds its hits and the same number of due checks: the first
+                // lane's through the count after the loop, a later lane's here.
                 foreach (IntersectionLane l in lastLaneForIntersection.NextLanes)
                 {
                     if (l.intersection.Type == IntersectionType.Roundabout)
@@ -95,6 +96,7 @@ public class ScanningBeforeIntersection : Gradeable
                             }
                             else
                             {
+                                // The third due check; the other two are counted after the loop.
                                 nSamples++;
                                 // 3 exits, third exit entered --> scan left right and behind between roads
                                 accumulatedSamples += checkedRight;
@@ -112,9 +114,9 @@ public class ScanningBeforeIntersection : Gradeable
                     }
                     else if (l.Direction == Direction.Left)
                     {
-                        // Comparing with the sum before the loop tells a first scored lane apart
-                        // from a later one at the same intersection.
-                        if(sampleDone == accumulatedSamples)
+                        // Counting the scored lanes tells the first apart from a later one at the
+                        // same intersection.
+                        if(scoredLanes++ == 0)
                         {
                             // Normal T junction, player takes left
                             accumulatedSamples += checkedLeft;
@@ -123,7 +125,7 @@ public class ScanningBeforeIntersection : Gradeable
                         }
                         else
                         {
-                            nSamples++;
+                            nSamples += 2;
                             // Roundabout, Player leaves via the left exit
                             accumulatedSamples += checkedLeft;
                             accumulatedSamples += checkedRear;
@@ -135,7 +137,7 @@ public class ScanningBeforeIntersection : Gradeable
                     {
                         
                                       
-                        if(sampleDone == accumulatedSamples)
+                        if(scoredLanes++ == 0)
                         {                           
                             // No Roundabout, Player takes right exit
                             accumulatedSamples += checkedRight;
@@ -144,7 +146,7 @@ public class ScanningBeforeIntersection : Gradeable
                         else
                         {
                             
-                            nSamples++;
+                            nSamples += 2;
                             // Roundabout, Player leaves via the right exit
                             accumulatedSamples += checkedRight;
                             accumulatedSamples += checkedRear;
@@ -165,9 +167,9 @@ public class ScanningBeforeIntersection : Gradeable
         // Be careful when changing roundabout scanning if that functionality is important, and test it.
         if (roundabout == 0)
         {
-            // Counts one sample for a non-roundabout crossing, in addition to any counted inside
-            // the loop.
-            nSamples++;
+            // Counts the two checks due (a side mirror and the rear) for the first scored lane;
+            // later lanes, and a roundabout exit's third mirror, count theirs inside the loop.
+            nSamples += 2;
             // The introduction level scores but never shows the correction panels.
             if (!DataManager.IntroductionLevel)
             {

@@ -85,7 +85,12 @@ public class AssessmentTests
             return scanning.Evaluate();
         }
         Assert.Equal(0f, Scanning(""));
-        Assert.True(Scanning("21 key LeftArrow") > 0);
+        // Each mirror check due counts once: a left look alone scores as a right look alone, and
+        // looks in all three mirrors give full marks.
+        float left = Scanning("21 key LeftArrow");
+        Assert.True(left > 0);
+        Assert.Equal(left, Scanning("21 key RightArrow"));
+        Assert.Equal(10f, Scanning("23.5 key LeftArrow\n24.5 key DownArrow\n25.5 key RightArrow"));
     }
 
     /// <summary>A web host on the loopback address: any GET gets an empty 200, POST bodies are kept.</summary>
