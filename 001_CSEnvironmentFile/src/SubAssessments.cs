@@ -164,10 +164,9 @@ public class BrakingTooHard : Gradeable
 		}
 		else
 		{
-			// Between 0.6 and 0.8 the credit rises linearly from 0 to 1, so a deceleration of 0.7
-			// earns 0.5. This means a value just under 0.8 earns close to full credit, while just
-			// above it earns only 0.1.
-			this.accumulatedSamples += (deceleration - this.lowerBound) / (this.upperBound - this.lowerBound);
+			// Between 0.6 and 0.8 the credit falls linearly from 1 to 0, so a deceleration of 0.7
+			// earns 0.5.
+			this.accumulatedSamples += (this.upperBound - deceleration) / (this.upperBound - this.lowerBound);
 		}
 		this.nSamples++;
 	}
@@ -377,7 +376,7 @@ public class DrivingTooFast : Gradeable
 		if (num > movingUpdatePkg.lane.SpeedLimit && movingUpdatePkg.lane.RoadType != -1)
 		{
 			// Bounds are rescaled per sample to 110% and 130% of the limit. A speed between those
-			// bounds earns more credit the closer it is to 130%; for example, at a 50 limit, 60
+			// bounds earns less credit the closer it is to 130%; for example, at a 50 limit, 60
 			// km/h gets 0.5.
 			this.lowerBound = 1.1f * movingUpdatePkg.lane.SpeedLimit;
 			this.upperBound = 1.3f * movingUpdatePkg.lane.SpeedLimit;
@@ -391,7 +390,7 @@ public class DrivingTooFast : Gradeable
 			}
 			else
 			{
-				this.accumulatedSamples += (num - this.lowerBound) / (this.upperBound - this.lowerBound);
+				this.accumulatedSamples += (this.upperBound - num) / (this.upperBound - this.lowerBound);
 			}
 			this.nSamples++;
 		}

@@ -93,6 +93,29 @@ public class AssessmentTests
         Assert.Equal(10f, Scanning("23.5 key LeftArrow\n24.5 key DownArrow\n25.5 key RightArrow"));
     }
 
+    [Fact]
+    public void WithinTheirBandsHarderBrakingAndFasterDrivingEarnLessCredit()
+    {
+        TestScene.StartLesson("BusRoute");
+        var lane = Player.Instance.GetComponent<VPPAgent>().Belief.Vehicle.CurrentLane;
+        float Braking(float deceleration)
+        {
+            var braking = new BrakingTooHard();
+            braking.BrakingUpdate(null, new DataManager.BrakingUpdatePkg(deceleration));
+            return braking.Evaluate();
+        }
+        float Speeding(float shareOfLimit)
+        {
+            var speeding = new DrivingTooFast();
+            speeding.SpeedingUpdate(null, new DataManager.MovingUpdatePkg(lane, shareOfLimit * lane.SpeedLimit / 3.6f));
+            return speeding.Evaluate();
+        }
+        Assert.Equal(7.5f, Braking(0.65f), 3);
+        Assert.Equal(2.5f, Braking(0.75f), 3);
+        Assert.Equal(7.5f, Speeding(1.15f), 3);
+        Assert.Equal(2.5f, Speeding(1.25f), 3);
+    }
+
     /// <summary>A web host on the loopback address: any GET gets an empty 200, POST bodies are kept.</summary>
     sealed class LocalHost : IDisposable
     {
