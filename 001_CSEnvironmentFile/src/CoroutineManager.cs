@@ -1,6 +1,6 @@
 /*
  * Lets code that has no MonoBehaviour of its own start coroutines on the scene's single instance.
- * That instance is assigned only in Start, so any call made before then finds it null.
+ * That instance is assigned in Start, or looked up by a call made before then.
  */
 using UnityEngine;
 using System.Collections;
@@ -17,6 +17,8 @@ public class CoroutineManager : MonoBehaviour
 
     public static void StartChildCoroutine(IEnumerator coroutineMethod)
     {
+        if (instance == null)
+            instance = FindObjectOfType<CoroutineManager>();
         instance.StartCoroutine(coroutineMethod);
     }
 
