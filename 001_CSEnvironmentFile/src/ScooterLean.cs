@@ -26,9 +26,9 @@ public class ScooterLean : MonoBehaviour
         //Get the euler angles (the rotation around each of the x, y and z axes) of the model.
         Vector3 newRot = ScooterModelTransform.localEulerAngles;
 
-        // Only positive steering sets a lean target; zero or negative steering falls through to
-        // the return-to-upright branches.
-        if (ScooterScript.GetSteering() > 0)
+        // Steering to either side sets a lean target; zero steering falls through to the
+        // return-to-upright branches.
+        if (ScooterScript.GetSteering() != 0)
         {
             //Take the player's steering and invert it (* -1), so the player leans in the
             //correct direction, then get the total angle by multiplying it by the max angle.

@@ -86,6 +86,10 @@ public class SceneryTests
         var scooter = GameObject.Find("Scooter").transform;
         Assert.Equal(350, scooter.Find("Model").localEulerAngles.z, 2);
         Assert.True(scooter.eulerAngles.z is < 5 or > 355);
+
+        scooter.GetComponent<VehicleOld>().AIInput(-0.5f, 0, 0.2f);
+        Runner.RunFor(3);
+        Assert.Equal(10, scooter.Find("Model").localEulerAngles.z, 2);
     }
 
     [Fact]
