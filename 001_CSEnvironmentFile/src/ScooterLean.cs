@@ -84,8 +84,8 @@ public class ScooterLean : MonoBehaviour
         }
         else
         {
-            //The same thing but for the opposite side.
-            currentAngle -= Mathf.Min(currentAngle * Time.deltaTime, -LeanSpeed * Time.deltaTime);
+            //The same thing but for the opposite side, where the smaller step is the larger negative.
+            currentAngle -= Mathf.Max(currentAngle * Time.deltaTime, -LeanSpeed * Time.deltaTime);
         }
 
         // Writing z back into the Euler angles read above keeps the model's x and y rotation
