@@ -17,9 +17,9 @@ public class TriggerHelper : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        // Sets already filled in, with as many entries as the legacy animators, are kept;
-        // otherwise they are rebuilt from the legacy arrays.
-        if (animationSets != null && animationSets.Length == AnimationObjectToStart.Length) return;
+        // Sets already filled in, with as many entries as the legacy animators or with no legacy
+        // animators at all, are kept; otherwise they are rebuilt from the legacy arrays.
+        if (animationSets != null && (animationSets.Length == AnimationObjectToStart.Length || AnimationObjectToStart.Length == 0)) return;
 
         animationSets = new AnimationSet[AnimationObjectToStart.Length];
         for (int i = 0; i < animationSets.Length; i++)

@@ -73,6 +73,28 @@ public class SceneryTests
     }
 
     [Fact]
+    public void ATriggerPlaysTheAnimationSetsItIsGivenWithoutLegacyArrays()
+    {
+        TestScene.Empty();
+        Host.Build(() =>
+        {
+            var car = new GameObject("Car") { tag = "Player" };
+            car.AddComponent<BoxCollider>();
+            car.AddComponent<Rigidbody>().isKinematic = true;
+            var helper = new GameObject("Gate").AddComponent<TriggerHelper>();
+            helper.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            void Set(string field, object value) => typeof(TriggerHelper).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(helper, value);
+            Set("Tag", "Player");
+            Set("animationSets", new[] { new AnimationSet { animator = new GameObject("Barrier").AddComponent<Animator>(), stateName = "Open" } });
+            Set("AnimationObjectToStart", new Animator[0]);
+            Set("AnimationStateName", new string[0]);
+            Set("AnimationTimerStop", new float[0]);
+        });
+        Runner.RunFor(0.1f);
+        Assert.Contains(TestScene.Lines, l => l.EndsWith("anim Barrier Open"));
+    }
+
+    [Fact]
     public void CarShiftsWithItsRpmAndScooterLeansIntoItsTurnUpright()
     {
         TestScene.StartLesson("Afleiding");
