@@ -94,6 +94,7 @@ public class IxberelPath : MonoBehaviour {
 			List<WayPoint> l = new List<WayPoint>(WayPoints);
 			l.RemoveAt(node);
 			WayPoints = l.ToArray();
+			CalculateTangents();
 		}
 	}
 
@@ -279,7 +280,7 @@ public class IxberelPath : MonoBehaviour {
 
 	///
 	/// Calculate tangents
-	/// Called when: OnEnable, Insert Node, Move Node
+	/// Called when: OnEnable, Insert Node, Move Node, Remove Node
 	/// 
 	public virtual void CalculateTangents() {
 		

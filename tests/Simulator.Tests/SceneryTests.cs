@@ -52,6 +52,22 @@ public class SceneryTests
     }
 
     [Fact]
+    public void APathWithANodeRemovedIsMeasuredAndShapedAnew()
+    {
+        TestScene.Empty();
+        IxberelPath path = null;
+        Host.Build(() =>
+        {
+            path = new GameObject("Path").AddComponent<IxberelPath>();
+            path.WayPoints = new[] { new WayPoint { position = Vector3.zero }, new WayPoint { position = new Vector3(0, 0, 10) }, new WayPoint { position = new Vector3(10, 0, 10) } };
+            path.positionMode = PositionMode.Distance;
+        });
+        Runner.RunFor(0.02f);
+        path.RemoveNode(2);
+        Assert.True(Vector3.Distance(new Vector3(0, 0, 5), path.GetPosition(5)) < 1e-3f);
+    }
+
+    [Fact]
     public void ChaseCameraFollowsTheCarWhoseDriveThroughPlaysAndStopsTheGateAnimationsAndSetsTheBlur()
     {
         TestScene.StartLesson("Afleiding");
