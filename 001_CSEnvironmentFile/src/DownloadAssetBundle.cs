@@ -2,9 +2,9 @@
  * Loads the scene's level content from an asset bundle before play starts. Start pauses audio and
  * sets the introduction flag; for a scene whose name contains "oefenterrein" it marks the level
  * loaded at once. Otherwise DownloadAndCache fetches the bundle through Unity's cache keyed by
- * version, instantiates each GameObject asset not already in the scene, unloads the bundle, sets
- * DataManager.LevelLoaded and resumes audio. Update keeps the feedback text empty once the level
- * is loaded.
+ * version, instantiates each GameObject asset not already in the scene, unloads the bundle and, when
+ * it held assets, sets DataManager.LevelLoaded and resumes audio. Update keeps the feedback text
+ * empty once the level is loaded.
  */
 using System;
 using System.IO;
@@ -170,11 +170,13 @@ public class DownloadAssetBundle : MonoBehaviour
                 {
                     downloadingFeedback.text = "Laden van level is niet gelukt! Geen assets geladen.";
                 }
-
-                // The feedback is cleared and the level marked loaded whatever the loop found.
-                downloadingFeedback.text = string.Empty;
-                DataManager.LevelLoaded = true;
-                AudioListener.pause = false;
+                else
+                {
+                    // A bundle with assets clears the feedback and marks the level loaded.
+                    downloadingFeedback.text = string.Empty;
+                    DataManager.LevelLoaded = true;
+                    AudioListener.pause = false;
+                }
 
                 // Unload everything loaded from the AssetBundle.
                 bundle.Unload(false);

@@ -116,7 +116,7 @@ public class AssessmentTests
         Assert.Equal(2.5f, Speeding(1.25f), 3);
     }
 
-    /// <summary>A web host on the loopback address: any GET gets an empty 200, POST bodies are kept.</summary>
+    /// <summary>A web host on the loopback address serving the checkout: a GET gets the file at its path (an empty 200 where there is none), POST bodies are kept.</summary>
     sealed class LocalHost : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
@@ -139,7 +139,8 @@ public class AssessmentTests
                     if (context.Request.HttpMethod == "POST")
                         lock (Posts) Posts.Add(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
                     context.Response.StatusCode = 200;
-                    context.Response.Close();
+                    var file = System.IO.Path.Combine(Host.DataRoot, context.Request.Url.AbsolutePath.TrimStart('/'));
+                    context.Response.Close(context.Request.HttpMethod == "GET" && System.IO.File.Exists(file) ? System.IO.File.ReadAllBytes(file) : new byte[0], false);
                 }
             });
         }
