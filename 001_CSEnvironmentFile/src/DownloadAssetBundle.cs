@@ -200,6 +200,7 @@ public class DownloadAssetBundle : MonoBehaviour
             yield return null;
         }
         float previousTime = Time.realtimeSinceStartup;
+        yield return null;
 
         while (i < 100)
         {
