@@ -456,14 +456,15 @@ public void UpdateCarSpeed(out float carSpeed) {
         onDestroyCallbacks.Remove(callback);
     }
     /// <summary>
-    /// Calls the listeners in the order they subscribed, then clears the list so that it no longer
-    /// holds references to them.
+    /// Calls the listeners in the order they subscribed, from a copy so that a listener may remove
+    /// itself, then clears the list so that it no longer holds references to them.
     /// </summary>
     public void OnDestroy()
     {
-        for (int i = 0; i < onDestroyCallbacks.Count; i++)
+        OnVehicleDestroyCallback[] callbacks = onDestroyCallbacks.ToArray();
+        for (int i = 0; i < callbacks.Length; i++)
         {
-            onDestroyCallbacks[i].Invoke(this);
+            callbacks[i].Invoke(this);
         }
         onDestroyCallbacks.Clear();
     }
