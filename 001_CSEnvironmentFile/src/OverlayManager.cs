@@ -81,7 +81,7 @@ public class OverlayManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The last message shown wins the panel; it is hidden two seconds after each call.
+	/// The last message shown wins the panel; it is hidden two seconds after the last call.
 	/// </summary>
 	private IEnumerator DisplayMessage(string safetyMessage, Sprite icon)
 	{
@@ -94,8 +94,8 @@ public class OverlayManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Warnings are suppressed in the introduction level. Each call starts its own coroutine, so
-	/// overlapping messages share one panel and the earliest timer hides it.
+	/// Warnings are suppressed in the introduction level. Each call stops the timer of the message
+	/// before it, so the panel stays up two seconds after the newest one.
 	/// </summary>
 	public void DisplaySafetyMessage(string safetyMessage, Sprite icon)
 	{
@@ -103,6 +103,7 @@ public class OverlayManager : MonoBehaviour
 		{
 			return;
 		}
+		base.StopAllCoroutines();
 		base.StartCoroutine(this.DisplayMessage(safetyMessage, icon));
 	}
 }
