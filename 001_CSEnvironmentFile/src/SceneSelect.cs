@@ -79,5 +79,7 @@ public class SceneSelect : MonoBehaviour
             // above.
             SceneManager.LoadScene(Scenes[index]);
         }
+        // The request is released; the bundle it loaded stays loaded.
+        www.Dispose();
     }
 }
