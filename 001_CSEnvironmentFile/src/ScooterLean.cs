@@ -26,9 +26,9 @@ public class ScooterLean : MonoBehaviour
         //Get the euler angles (the rotation around each of the x, y and z axes) of the model.
         Vector3 newRot = ScooterModelTransform.localEulerAngles;
 
-        // Only positive steering sets a lean target; zero or negative steering falls through to
-        // the return-to-upright branches.
-        if (ScooterScript.GetSteering() > 0)
+        // Steering to either side sets a lean target; zero steering falls through to the
+        // return-to-upright branches.
+        if (ScooterScript.GetSteering() != 0)
         {
             //Take the player's steering and invert it (* -1), so the player leans in the
             //correct direction, then get the total angle by multiplying it by the max angle.
@@ -84,8 +84,8 @@ public class ScooterLean : MonoBehaviour
         }
         else
         {
-            //The same thing but for the opposite side.
-            currentAngle -= Mathf.Min(currentAngle * Time.deltaTime, -LeanSpeed * Time.deltaTime);
+            //The same thing but for the opposite side, where the smaller step is the larger negative.
+            currentAngle -= Mathf.Max(currentAngle * Time.deltaTime, -LeanSpeed * Time.deltaTime);
         }
 
         // Writing z back into the Euler angles read above keeps the model's x and y rotation

@@ -85,10 +85,38 @@ public class AssessmentTests
             return scanning.Evaluate();
         }
         Assert.Equal(0f, Scanning(""));
-        Assert.True(Scanning("21 key LeftArrow") > 0);
+        // Each mirror check due counts once: a left look alone scores as a right look alone, and
+        // looks in all three mirrors give full marks.
+        float left = Scanning("21 key LeftArrow");
+        Assert.True(left > 0);
+        Assert.Equal(left, Scanning("21 key RightArrow"));
+        Assert.Equal(10f, Scanning("23.5 key LeftArrow\n24.5 key DownArrow\n25.5 key RightArrow"));
     }
 
-    /// <summary>A web host on the loopback address: any GET gets an empty 200, POST bodies are kept.</summary>
+    [Fact]
+    public void WithinTheirBandsHarderBrakingAndFasterDrivingEarnLessCredit()
+    {
+        TestScene.StartLesson("BusRoute");
+        var lane = Player.Instance.GetComponent<VPPAgent>().Belief.Vehicle.CurrentLane;
+        float Braking(float deceleration)
+        {
+            var braking = new BrakingTooHard();
+            braking.BrakingUpdate(null, new DataManager.BrakingUpdatePkg(deceleration));
+            return braking.Evaluate();
+        }
+        float Speeding(float shareOfLimit)
+        {
+            var speeding = new DrivingTooFast();
+            speeding.SpeedingUpdate(null, new DataManager.MovingUpdatePkg(lane, shareOfLimit * lane.SpeedLimit / 3.6f));
+            return speeding.Evaluate();
+        }
+        Assert.Equal(7.5f, Braking(0.65f), 3);
+        Assert.Equal(2.5f, Braking(0.75f), 3);
+        Assert.Equal(7.5f, Speeding(1.15f), 3);
+        Assert.Equal(2.5f, Speeding(1.25f), 3);
+    }
+
+    /// <summary>A web host on the loopback address serving the checkout: a GET gets the file at its path (an empty 200 where there is none), POST bodies are kept.</summary>
     sealed class LocalHost : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
@@ -111,7 +139,8 @@ public class AssessmentTests
                     if (context.Request.HttpMethod == "POST")
                         lock (Posts) Posts.Add(new System.IO.StreamReader(context.Request.InputStream).ReadToEnd());
                     context.Response.StatusCode = 200;
-                    context.Response.Close();
+                    var file = System.IO.Path.Combine(Host.DataRoot, context.Request.Url.AbsolutePath.TrimStart('/'));
+                    context.Response.Close(context.Request.HttpMethod == "GET" && System.IO.File.Exists(file) ? System.IO.File.ReadAllBytes(file) : new byte[0], false);
                 }
             });
         }

@@ -52,6 +52,22 @@ public class SceneryTests
     }
 
     [Fact]
+    public void APathWithANodeRemovedIsMeasuredAndShapedAnew()
+    {
+        TestScene.Empty();
+        IxberelPath path = null;
+        Host.Build(() =>
+        {
+            path = new GameObject("Path").AddComponent<IxberelPath>();
+            path.WayPoints = new[] { new WayPoint { position = Vector3.zero }, new WayPoint { position = new Vector3(0, 0, 10) }, new WayPoint { position = new Vector3(10, 0, 10) } };
+            path.positionMode = PositionMode.Distance;
+        });
+        Runner.RunFor(0.02f);
+        path.RemoveNode(2);
+        Assert.True(Vector3.Distance(new Vector3(0, 0, 5), path.GetPosition(5)) < 1e-3f);
+    }
+
+    [Fact]
     public void ChaseCameraFollowsTheCarWhoseDriveThroughPlaysAndStopsTheGateAnimationsAndSetsTheBlur()
     {
         TestScene.StartLesson("Afleiding");
@@ -73,6 +89,28 @@ public class SceneryTests
     }
 
     [Fact]
+    public void ATriggerPlaysTheAnimationSetsItIsGivenWithoutLegacyArrays()
+    {
+        TestScene.Empty();
+        Host.Build(() =>
+        {
+            var car = new GameObject("Car") { tag = "Player" };
+            car.AddComponent<BoxCollider>();
+            car.AddComponent<Rigidbody>().isKinematic = true;
+            var helper = new GameObject("Gate").AddComponent<TriggerHelper>();
+            helper.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            void Set(string field, object value) => typeof(TriggerHelper).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(helper, value);
+            Set("Tag", "Player");
+            Set("animationSets", new[] { new AnimationSet { animator = new GameObject("Barrier").AddComponent<Animator>(), stateName = "Open" } });
+            Set("AnimationObjectToStart", new Animator[0]);
+            Set("AnimationStateName", new string[0]);
+            Set("AnimationTimerStop", new float[0]);
+        });
+        Runner.RunFor(0.1f);
+        Assert.Contains(TestScene.Lines, l => l.EndsWith("anim Barrier Open"));
+    }
+
+    [Fact]
     public void CarShiftsWithItsRpmAndScooterLeansIntoItsTurnUpright()
     {
         TestScene.StartLesson("Afleiding");
@@ -86,6 +124,10 @@ public class SceneryTests
         var scooter = GameObject.Find("Scooter").transform;
         Assert.Equal(350, scooter.Find("Model").localEulerAngles.z, 2);
         Assert.True(scooter.eulerAngles.z is < 5 or > 355);
+
+        scooter.GetComponent<VehicleOld>().AIInput(-0.5f, 0, 0.2f);
+        Runner.RunFor(3);
+        Assert.Equal(10, scooter.Find("Model").localEulerAngles.z, 2);
     }
 
     [Fact]
