@@ -355,10 +355,10 @@ public class HandleBiasedIntersection : Plan
 
         Vector3 posOfEnd = Vector3.zero;
 
-        // Divides by the current speed, so a stationary vehicle gets an infinite (or NaN at zero
-        // distance) time. Every "timeToEndIntersection > other" comparison then blocks crossing
-        // until it moves.
-        float timeToStopLine = distanceToStopLine / belief.Vehicle.Speed;
+        // A vehicle standing or slow at the stop line reckons with the speed it will cross at, so
+        // its times stay finite.
+        float speed = Mathf.Max(belief.Vehicle.Speed, speedInCorners / 3.6f * (1 + belief.Driver.Haste));
+        float timeToStopLine = distanceToStopLine / speed;
 
         float timeToEndIntersection = timeToStopLine;
         float timeToEndIntersectionCenter = timeToStopLine;
@@ -367,10 +367,9 @@ public class HandleBiasedIntersection : Plan
         bool frontAgentOnIntersection = false;
         bool leftAgentOnIntersection = false;
 
-        // The slower of the planned intersection speed and the current speed is used, giving a
-        // later, more conservative estimate. speedOnIntersection stays 0 for straight lanes, so
-        // those always use the current speed.
-        if(speedOnIntersection != 0 && speedOnIntersection < belief.Vehicle.Speed)
+        // The slower of the planned intersection speed and the speed above is used.
+        // speedOnIntersection stays 0 for straight lanes, so those use the speed above.
+        if(speedOnIntersection != 0 && speedOnIntersection < speed)
         {
             // Example: 12 m to the center at 5 m/s adds 2.4 s on top of the time to the stop line.
             timeToEndIntersectionCenter += intersectionlaneDistanceToCenter / speedOnIntersection;
@@ -378,8 +377,8 @@ public class HandleBiasedIntersection : Plan
         }
         else
         {
-            timeToEndIntersectionCenter += intersectionlaneDistanceToCenter / belief.Vehicle.Speed;
-            timeToEndIntersection += intersectionlaneDistance / belief.Vehicle.Speed;
+            timeToEndIntersectionCenter += intersectionlaneDistanceToCenter / speed;
+            timeToEndIntersection += intersectionlaneDistance / speed;
         }
 
 

@@ -285,8 +285,11 @@ public class HandleEqualIntersection : Plan {
 		Vector3 nearestOppositeOtherLocation = Vector3.zero;
 		Vector3 nearestOnIntersectionLocation = Vector3.zero;
 
+		// A car standing or slow at the stop line reckons with the speed it will cross at, so its
+		// times stay finite.
+		float speed = Mathf.Max (belief.Vehicle.Speed, speedInCorners / 3.6f * (1 + belief.Driver.Haste));
 		//Calculate overall time in seconds to reach the entering point of the intersection
-		float timeToStopLine = distanceToStopLine/belief.Vehicle.Speed;
+		float timeToStopLine = distanceToStopLine/speed;
 		// A negative distance, when the car is inside its following gap, is clamped so that times
 		// do not go below zero.
 		if (timeToStopLine <= 0f) {
@@ -297,16 +300,16 @@ public class HandleEqualIntersection : Plan {
 		//Calculate overall time in seconds to reach the exiting point of the intersection
 		float timeToEndIntersection = timeToStopLine;
 		float timeToEndIntersectionMain = timeToStopLine;
-		// The lower corner speed is used only when it is set and below the current speed. Example:
+		// The lower corner speed is used only when it is set and below the speed above. Example:
 		// a 36 km/h limit with haste 0.5 gives 10 * 1.5 = 15 m/s.
-		if (speedOnIntersection != 0 && speedOnIntersection < belief.Vehicle.Speed) {
+		if (speedOnIntersection != 0 && speedOnIntersection < speed) {
 			timeToEndIntersection += ((intersectionlaneDistanceToCenter)/speedOnIntersection);
 			timeToEndIntersectionMain += ((intersectionlaneDistance)/speedOnIntersection);
 
 		}
 		else {
-			timeToEndIntersection += ((intersectionlaneDistanceToCenter)/belief.Vehicle.Speed);
-			timeToEndIntersectionMain += ((intersectionlaneDistance)/belief.Vehicle.Speed);
+			timeToEndIntersection += ((intersectionlaneDistanceToCenter)/speed);
+			timeToEndIntersectionMain += ((intersectionlaneDistance)/speed);
 		}
 
 		if (timeToEndIntersection <= 0f) {

@@ -84,6 +84,32 @@ public class TrafficTests
     }
 
     [Fact]
+    public void AnAiCarStandingAtAnEqualIntersectionCrossesBeforeAFarCarFromItsRightArrives()
+    {
+        TestScene.StartLesson("BusRoute");
+        var spawner = Object.FindObjectOfType<VPPTrafficSpawner>();
+        spawner.enabled = false;
+        spawner.DeSpawnAllVehicles();
+        VPPAgent Car(Vector3 at, Vector3 heading, Vector3 goal)
+        {
+            var car = Object.Instantiate(spawner.Agents[0]);
+            car.transform.GetChild(0).position = at;
+            car.transform.GetChild(0).LookAt(at + heading);
+            car.Goal = goal;
+            return car;
+        }
+        // One car standing at the stop line of the south arm to go straight north, one coming
+        // from the east at 10 m/s, 70 m before its own stop line.
+        var standing = Car(new Vector3(200 + RoadBuilder.HalfLane, 0.75f, -23), Vector3.forward, new Vector3(200 + RoadBuilder.HalfLane, 0, 100));
+        var coming = Car(new Vector3(290, 0.75f, RoadBuilder.HalfLane), Vector3.left, new Vector3(100, 0, RoadBuilder.HalfLane));
+        coming.transform.GetChild(0).GetComponent<Rigidbody>().velocity = Vector3.left * 10;
+        // It has crossed while the other car is still east of its lane.
+        while (Time.time < 20 && standing.transform.GetChild(0).position.z < 20)
+            Host.Step();
+        Assert.True(coming.transform.GetChild(0).position.x > 210);
+    }
+
+    [Fact]
     public void AnAiCarDrivesOntoTheRoundaboutLeavesItAtItsExitAndStopsAtTheNextIntersectionsRedLight()
     {
         TestScene.StartLesson("BusRoute");
