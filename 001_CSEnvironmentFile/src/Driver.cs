@@ -181,6 +181,10 @@ public class Driver
                         ApproachedIntersectionLane = null;
                         ApproachedIntersection = null;
                         approachingAnyIntersection = false;
+                        ApproachingEqualIntersection = false;
+                        ApproachingBiasedIntersection = false;
+                        ApproachingTrafficLights = false;
+                        ApproachingRoundabout = false;
                         locationEndOfIntersectionLane = Vector3.zero;
                         currentlyCheckingLane = null;
                     }

@@ -125,6 +125,8 @@ public class TrafficTests
             Host.Step();
             var state = (car.Belief.Driver.ApproachedIntersection?.Type, car.Belief.Driver.OnIntersection);
             if (seen.Count == 0 || seen[^1] != state) seen.Add(state);
+            // Between the two it no longer reports the roundabout's kind.
+            Assert.True(state.Type != null || !car.Belief.Driver.ApproachingRoundabout);
         }
         Assert.Equal(new (IntersectionType?, bool)[] { (IntersectionType.Roundabout, false), (IntersectionType.Roundabout, true), (null, false), (IntersectionType.Lights, false) }, seen);
         Assert.Equal(TrafficLightColor.Red, Lights.TrafficLightController.FindTrafficLight(car.Belief.Driver.ApproachedIntersectionLane).Color);
