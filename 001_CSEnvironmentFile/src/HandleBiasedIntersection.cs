@@ -747,6 +747,8 @@ public class HandleBiasedIntersection : Plan
             onIntersection = false;
             patience = 1;
             deadLock = false;
+            giveWay = true;
+            speedOnIntersection = 0;
             player = null;
             intersection = null;
             intersectionlane = null;

@@ -630,6 +630,7 @@ public class HandleEqualIntersection : Plan {
 			onIntersection = false;
 			patience = 1f;
 			deadLock = false;
+			speedOnIntersection = 0f;
 			player = null;
 			intersection = null;
 			intersectionlane = null;

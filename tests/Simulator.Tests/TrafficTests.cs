@@ -7,6 +7,27 @@ public class TrafficTests
 {
     static Intersection Lights => RoadNetMainManager.Instance.Intersections.Single(i => i.Type == IntersectionType.Lights);
 
+    static VPPTrafficSpawner spawner;
+
+    /// <summary>The bus lesson with its spawner stopped and its cars gone.</summary>
+    static void StartWithoutSpawnedCars()
+    {
+        TestScene.StartLesson("BusRoute");
+        spawner = Object.FindObjectOfType<VPPTrafficSpawner>();
+        spawner.enabled = false;
+        spawner.DeSpawnAllVehicles();
+    }
+
+    /// <summary>One more car of the spawner's kind, standing at a point, heading one way, with its goal.</summary>
+    static VPPAgent Car(Vector3 at, Vector3 heading, Vector3 goal)
+    {
+        var car = Object.Instantiate(spawner.Agents[0]);
+        car.transform.GetChild(0).position = at;
+        car.transform.GetChild(0).LookAt(at + heading);
+        car.Goal = goal;
+        return car;
+    }
+
     [Fact]
     public void RoadNetworkSplitsItsCurvesAnswersLookupsAndCyclesTheLightsWithTheirLamps()
     {
@@ -86,18 +107,7 @@ public class TrafficTests
     [Fact]
     public void AnAiCarStandingAtAnEqualIntersectionCrossesBeforeAFarCarFromItsRightArrives()
     {
-        TestScene.StartLesson("BusRoute");
-        var spawner = Object.FindObjectOfType<VPPTrafficSpawner>();
-        spawner.enabled = false;
-        spawner.DeSpawnAllVehicles();
-        VPPAgent Car(Vector3 at, Vector3 heading, Vector3 goal)
-        {
-            var car = Object.Instantiate(spawner.Agents[0]);
-            car.transform.GetChild(0).position = at;
-            car.transform.GetChild(0).LookAt(at + heading);
-            car.Goal = goal;
-            return car;
-        }
+        StartWithoutSpawnedCars();
         // One car standing at the stop line of the south arm to go straight north, one coming
         // from the east at 10 m/s, 70 m before its own stop line.
         var standing = Car(new Vector3(200 + RoadBuilder.HalfLane, 0.75f, -23), Vector3.forward, new Vector3(200 + RoadBuilder.HalfLane, 0, 100));
@@ -107,6 +117,27 @@ public class TrafficTests
         while (Time.time < 20 && standing.transform.GetChild(0).position.z < 20)
             Host.Step();
         Assert.True(coming.transform.GetChild(0).position.x > 210);
+    }
+
+    [Fact]
+    public void AnAiCarThatCrossedTheMainRoadGivesWayToItWhenItComesBackOnASideRoadWithoutSigns()
+    {
+        StartWithoutSpawnedCars();
+        // The east side road of the biased intersection loses its stop sign.
+        var manager = RoadNetMainManager.Instance;
+        foreach (var lane in manager.Lanes.Concat(manager.Intersections.SelectMany(i => i.IntersectionLanes)))
+            lane.TrafficSigns.Remove(TrafficSigns.Stop);
+        // It turns off the main road into the side road, turns round at its end and comes back.
+        var back = Car(new Vector3(400 + RoadBuilder.HalfLane, 0.75f, 140), Vector3.forward, new Vector3(505, 0, 200 - RoadBuilder.HalfLane)).transform.GetChild(0);
+        while (back.position.z < 201 || back.position.x > 476)
+            Host.Step();
+        // A car on the main road comes from its left: it waits behind its stop line until that
+        // car has crossed.
+        var main = Car(new Vector3(400 + RoadBuilder.HalfLane, 0.75f, 120), Vector3.forward, new Vector3(400 + RoadBuilder.HalfLane, 0, 300)).transform.GetChild(0);
+        main.GetComponent<Rigidbody>().velocity = Vector3.forward * 12;
+        while (main.position.z < 200)
+            Host.Step();
+        Assert.True(back.position.x > 420);
     }
 
     [Fact]
