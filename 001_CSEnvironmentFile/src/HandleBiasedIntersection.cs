@@ -129,10 +129,11 @@ public class HandleBiasedIntersection : Plan
                     {
                         // Keeps whichever action is more cautious: following the leader or slowing
                         // for the corner.
-                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
+                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
                         if(tmp.Throttle < routeAction.Throttle || tmp.Brake > routeAction.Brake)
                         {
-                            routeAction = tmp;
+                            routeAction.Throttle = tmp.Throttle;
+                            routeAction.Brake = tmp.Brake;
                         }
                     }
                 }
@@ -162,10 +163,11 @@ public class HandleBiasedIntersection : Plan
                     routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront,distanceToOtherBumper);
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
+                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
                         if(tmp.Throttle < routeAction.Throttle || tmp.Brake > routeAction.Brake)
                         {
-                            routeAction = tmp;
+                            routeAction.Throttle = tmp.Throttle;
+                            routeAction.Brake = tmp.Brake;
                         }
                     }
                 }

@@ -123,13 +123,13 @@ public class HandleRoundabout : Plan
                         routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToOther);
                         if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                         {
-                            Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
-                            // Keeps the corner action when it is more cautious than following;
-                            // note that the brake is compared with the following action's
-                            // throttle.
-                            if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Throttle)
+                            Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                            // Keeps the corner action, worked out on a copy, when it is more
+                            // cautious than following.
+                            if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                             {
-                                routeAction = cornerRouteAction;
+                                routeAction.Throttle = cornerRouteAction.Throttle;
+                                routeAction.Brake = cornerRouteAction.Brake;
                             }
                         }
                     }
@@ -146,10 +146,11 @@ public class HandleRoundabout : Plan
                 if (distanceToOther <= belief.Vehicle.MinBrakingDistance)
                 {
                     routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToOther);
-                    Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
-                    if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Throttle)
+                    Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                    if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                     {
-                        routeAction = cornerRouteAction;
+                        routeAction.Throttle = cornerRouteAction.Throttle;
+                        routeAction.Brake = cornerRouteAction.Brake;
                     }
                 }
                 else if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)

@@ -88,10 +88,11 @@ public class HandleTrafficLights : Plan
 
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
-                        if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Throttle)
+                        Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Brake)
                         {
-                            routeAction = newRoute;
+                            routeAction.Throttle = newRoute.Throttle;
+                            routeAction.Brake = newRoute.Brake;
                         }
                     }
                 }
@@ -123,10 +124,11 @@ public class HandleTrafficLights : Plan
                         routeAction = PlanHelpers.FollowOther(belief, nearestOtherVehicle, distanceToOther);
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
-                        if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Throttle)
+                        Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Brake)
                         {
-                            routeAction = newRoute;
+                            routeAction.Throttle = newRoute.Throttle;
+                            routeAction.Brake = newRoute.Brake;
                         }
                     }
                 }
@@ -151,9 +153,10 @@ public class HandleTrafficLights : Plan
                 if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                 {
                     Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
-                    if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Throttle)
+                    if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Brake)
                     {
-                        routeAction = newRoute;
+                        routeAction.Throttle = newRoute.Throttle;
+                        routeAction.Brake = newRoute.Brake;
                     }
                 }
             }
