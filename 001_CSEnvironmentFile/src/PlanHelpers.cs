@@ -328,7 +328,7 @@ public class PlanHelpers
         if (otherPossibleLane != null)
         {
             // als er lijnen haaks kruizen
-            if (MathHelpers.IntersectionExists(beforeIntersectionLane.StartVec, beforeIntersectionLane.EndVec, myLane.StartVec, myLane.EndVec))
+            if (MathHelpers.IntersectionExists(otherPossibleLane.StartVec, otherPossibleLane.EndVec, myLane.StartVec, myLane.EndVec))
             {
                 return true;
             }
@@ -341,10 +341,10 @@ public class PlanHelpers
             beforeIntersectionLane = otherPossibleLane;
             // For each later segment of the other path, scans every later segment of our own path,
             // then resets to takenLane for the next pass.
-            while (beforeIntersectionLane.NextLanes != null && (beforeIntersectionLane.NextLanes[0]).RoadType == -1)
+            while (beforeIntersectionLane.NextLanes != null && beforeIntersectionLane.NextLanes.Count > 0 && (beforeIntersectionLane.NextLanes[0]).RoadType == -1)
             {
                 beforeIntersectionLane = beforeIntersectionLane.NextLanes[0];
-                while (myLane.NextLanes != null && (myLane.NextLanes[0]).RoadType == -1)
+                while (myLane.NextLanes != null && myLane.NextLanes.Count > 0 && (myLane.NextLanes[0]).RoadType == -1)
                 {
                     myLane = (IntersectionLane)myLane.NextLanes[0];
                     // als er lijnen snijden
@@ -367,7 +367,7 @@ public class PlanHelpers
     {
         Lane currentLane = interLane;
 
-        while (currentLane.NextLanes != null && (currentLane.NextLanes[0]).RoadType == -1 && currentLane.NextLanes.Count == 1)
+        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
         {
             currentLane = currentLane.NextLanes[0];
         }
@@ -459,8 +459,8 @@ public class PlanHelpers
 
 
     /// <summary>
-    /// Same lane search as GetPossibleIntersectionlaneOther but without the fallback. possibleLane
-    /// can be null here, and reading StartVec on it then throws.
+    /// Same lane search as GetPossibleIntersectionlaneOther but without the fallback. With no lane
+    /// found it returns Vector3.zero.
     /// </summary>
     public static Vector3 GetStartVecIntersectionlaneOther(Vehicle other)
     {
@@ -500,7 +500,7 @@ public class PlanHelpers
             // then the driver is already ON an intersection
             possibleLane = (IntersectionLane)currentLane;
         }
-        return possibleLane.StartVec;
+        return possibleLane != null ? possibleLane.StartVec : Vector3.zero;
     }
     public static IntersectionLane GetPossibleIntersectionlaneOther(Vehicle other)
     {
