@@ -52,11 +52,11 @@ public class StayRight : Plan
         {
             if (!lane.Equals(belief.Vehicle.CurrentLane))  //Es el carril de al lado
             {
-                // Indexing [0] requires the current lane to have at least one next lane and one
-                // previous lane.
-                if (!lane.Equals(belief.Vehicle.CurrentLane.NextLanes[0])) //Es el carril de al lado pero al final
+                // A current lane without next or previous lanes has no first successor or
+                // predecessor to leave out.
+                if (belief.Vehicle.CurrentLane.NextLanes.Count == 0 || !lane.Equals(belief.Vehicle.CurrentLane.NextLanes[0])) //Es el carril de al lado pero al final
                 {
-                    if (!lane.Equals(belief.Vehicle.CurrentLane.PreviousLanes[0])) //Es el carril de la rotonda que no pega incorrectamente
+                    if (belief.Vehicle.CurrentLane.PreviousLanes.Count == 0 || !lane.Equals(belief.Vehicle.CurrentLane.PreviousLanes[0])) //Es el carril de la rotonda que no pega incorrectamente
                     {
                         //Tienen que tener la misma direccion
                         float angle = MathHelpers.GetSignedAngle(belief.Vehicle.CurrentLane.EndVec - belief.Vehicle.CurrentLane.StartVec, lane.EndVec - lane.StartVec);
