@@ -80,8 +80,9 @@ public class ChangeLaneLeft : Plan
             return false;
         }
 
-        // Compares the leading car in km/h against the Haste-adjusted limit; tempTargetlane keeps
-        // any older value when this test fails.
+        // Compares the leading car in km/h against the Haste-adjusted limit; with no left lane
+        // looked up this time, tempTargetlane is cleared.
+        tempTargetlane = null;
         if (((belief.External.AgentInFront.Speed * 3.6f) <
             ((belief.Vehicle.CurrentLane.SpeedLimit) * (1 + belief.Driver.Haste))))
         {
