@@ -40,7 +40,7 @@ public class FollowOther : Plan
     private IEnumerator Horn(VPPAgent agent)
     {
         var claxon = agent.GetComponent<AudioSource>();
-        var otherRigidBody = agent.GetComponentInChildren<Rigidbody>();
+        var otherRigidBody = otherVehicle.belief.Agent.GetComponentInChildren<Rigidbody>();
         // Set before the first wait so that later frames do not start a second horn during the
         // 10-second delay.
         claxonCoroutineActive = true;
