@@ -213,8 +213,7 @@ public class Route : Plan
             distanceToStart > belief.Vehicle.Clearance &&
             Vector3.Dot(belief.Vehicle.Heading, Vector3.Normalize(Path[CurrentPathIndex].StartVec - vehiclePosition)) > 0)
         {
-            // Stops at i > 0, so the first lane of the path is never searched here.
-            for (int i = CurrentPathIndex - 1; i > 0; i--)
+            for (int i = CurrentPathIndex - 1; i >= 0; i--)
             {
                 if (target != Vector3.zero)
                 {
