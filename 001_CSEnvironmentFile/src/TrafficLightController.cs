@@ -139,7 +139,7 @@ public class TrafficLightController : MonoBehaviour {
             }
             l.Color = TrafficLightColor.Red;
         }
-        while (true)
+        while (TrafficLights.Count > 0)
         {
             if (toGreen)
             {
