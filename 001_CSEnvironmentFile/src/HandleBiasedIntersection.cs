@@ -688,7 +688,7 @@ public class HandleBiasedIntersection : Plan
             // Check if we aren't already following someone.
             if(otherAgentInRight != null || othersAlreadyOnIntersection.Count > 0)
             {
-                if(othersAlreadyOnIntersection.Count > 1 || (othersAlreadyOnIntersection.Count == 1 && nearestVehicleInFront != null && !othersAlreadyOnIntersection[0].CurrentLocation.Equals(nearestVehicleInFront.CurrentLocation)))
+                if(othersAlreadyOnIntersection.Count > 1 || (othersAlreadyOnIntersection.Count == 1 && (nearestVehicleInFront == null || !othersAlreadyOnIntersection[0].CurrentLocation.Equals(nearestVehicleInFront.CurrentLocation))))
                 {
                     return false;
                 }

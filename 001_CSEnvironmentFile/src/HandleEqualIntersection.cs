@@ -578,7 +578,7 @@ public class HandleEqualIntersection : Plan {
 			if (nearestLeftOther != null || nearestOnIntersection.Count > 0) {
 				// A single vehicle on the intersection that is the one being followed does not
 				// block entry.
-				if (nearestOnIntersection.Count > 1 || (nearestOnIntersection.Count == 1 && nearestVehicleInFront != null && !nearestOnIntersection[0].CurrentLocation.Equals(nearestVehicleInFront.CurrentLocation))) {
+				if (nearestOnIntersection.Count > 1 || (nearestOnIntersection.Count == 1 && (nearestVehicleInFront == null || !nearestOnIntersection[0].CurrentLocation.Equals(nearestVehicleInFront.CurrentLocation)))) {
 					return false;
 				} 
 			}
