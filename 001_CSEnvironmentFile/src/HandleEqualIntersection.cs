@@ -121,11 +121,12 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, routeAction, speedInCorners, distanceToStopLine);
+						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
 						// Take the corner-speed action only if it is more cautious than the follow
 						// action, so neither limit is lost.
 						if ((speed.Throttle < routeAction.Throttle) || (speed.Brake > routeAction.Brake)) {
-							routeAction = speed;
+							routeAction.Throttle = speed.Throttle;
+							routeAction.Brake = speed.Brake;
 						}
 					}
 				}
@@ -150,9 +151,10 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther (belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, routeAction, speedInCorners, distanceToStopLine);
+						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
 						if ((speed.Throttle < routeAction.Throttle) || (speed.Brake > routeAction.Brake)) {
-							routeAction = speed;
+							routeAction.Throttle = speed.Throttle;
+							routeAction.Brake = speed.Brake;
 						}
 					}
 				}	
@@ -285,8 +287,11 @@ public class HandleEqualIntersection : Plan {
 		Vector3 nearestOppositeOtherLocation = Vector3.zero;
 		Vector3 nearestOnIntersectionLocation = Vector3.zero;
 
+		// A car standing or slow at the stop line reckons with the speed it will cross at, so its
+		// times stay finite.
+		float speed = Mathf.Max (belief.Vehicle.Speed, speedInCorners / 3.6f * (1 + belief.Driver.Haste));
 		//Calculate overall time in seconds to reach the entering point of the intersection
-		float timeToStopLine = distanceToStopLine/belief.Vehicle.Speed;
+		float timeToStopLine = distanceToStopLine/speed;
 		// A negative distance, when the car is inside its following gap, is clamped so that times
 		// do not go below zero.
 		if (timeToStopLine <= 0f) {
@@ -297,16 +302,16 @@ public class HandleEqualIntersection : Plan {
 		//Calculate overall time in seconds to reach the exiting point of the intersection
 		float timeToEndIntersection = timeToStopLine;
 		float timeToEndIntersectionMain = timeToStopLine;
-		// The lower corner speed is used only when it is set and below the current speed. Example:
+		// The lower corner speed is used only when it is set and below the speed above. Example:
 		// a 36 km/h limit with haste 0.5 gives 10 * 1.5 = 15 m/s.
-		if (speedOnIntersection != 0 && speedOnIntersection < belief.Vehicle.Speed) {
+		if (speedOnIntersection != 0 && speedOnIntersection < speed) {
 			timeToEndIntersection += ((intersectionlaneDistanceToCenter)/speedOnIntersection);
 			timeToEndIntersectionMain += ((intersectionlaneDistance)/speedOnIntersection);
 
 		}
 		else {
-			timeToEndIntersection += ((intersectionlaneDistanceToCenter)/belief.Vehicle.Speed);
-			timeToEndIntersectionMain += ((intersectionlaneDistance)/belief.Vehicle.Speed);
+			timeToEndIntersection += ((intersectionlaneDistanceToCenter)/speed);
+			timeToEndIntersectionMain += ((intersectionlaneDistance)/speed);
 		}
 
 		if (timeToEndIntersection <= 0f) {
@@ -573,7 +578,7 @@ public class HandleEqualIntersection : Plan {
 			if (nearestLeftOther != null || nearestOnIntersection.Count > 0) {
 				// A single vehicle on the intersection that is the one being followed does not
 				// block entry.
-				if (nearestOnIntersection.Count > 1 || (nearestOnIntersection.Count == 1 && nearestVehicleInFront != null && !nearestOnIntersection[0].CurrentLocation.Equals(nearestVehicleInFront.CurrentLocation))) {
+				if (nearestOnIntersection.Count > 1 || (nearestOnIntersection.Count == 1 && (nearestVehicleInFront == null || !nearestOnIntersection[0].CurrentLocation.Equals(nearestVehicleInFront.CurrentLocation)))) {
 					return false;
 				} 
 			}
@@ -627,6 +632,7 @@ public class HandleEqualIntersection : Plan {
 			onIntersection = false;
 			patience = 1f;
 			deadLock = false;
+			speedOnIntersection = 0f;
 			player = null;
 			intersection = null;
 			intersectionlane = null;
