@@ -380,13 +380,19 @@ public static partial class Scenes
         }
         for (int i = 0; i < 3; i++)
         {
-            var passenger = Obj("Passenger" + (i + 1), null, new Vector3(128 + 2 * i, 0, -6.5f));
-            Add<Rigidbody>(passenger).isKinematic = true;
-            Add<Animator>(passenger);
-            Add<CapsuleCollider>(passenger);
-            Add<Passenger>(passenger);
+            WaitingPassenger("Passenger" + (i + 1), new Vector3(128 + 2 * i, 0, -6.5f));
         }
         Traffic(bus);
+    }
+
+    /// <summary>A passenger waiting to board, as the bus lesson places them by its stop.</summary>
+    public static void WaitingPassenger(string name, Vector3 position)
+    {
+        var passenger = Obj(name, null, position);
+        Add<Rigidbody>(passenger).isKinematic = true;
+        Add<Animator>(passenger);
+        Add<CapsuleCollider>(passenger);
+        Add<Passenger>(passenger);
     }
 
     /// <summary>The AI traffic around the player (Scenes.Traffic.cs).</summary>

@@ -8,17 +8,6 @@ public class BusStopAndCrashTests
 
     static void Joystick(float value) => Object.FindObjectOfType<Joystick>().Vertical = value;
 
-    /// <summary>A waiting passenger as the bus lesson builds one.</summary>
-    static void Waiting(string name, Vector3 position)
-    {
-        var passenger = new GameObject(name);
-        passenger.transform.position = position;
-        passenger.AddComponent<Rigidbody>().isKinematic = true;
-        passenger.AddComponent<Animator>();
-        passenger.AddComponent<CapsuleCollider>();
-        passenger.AddComponent<Passenger>();
-    }
-
     /// <summary>The bus driven from the bay to the stop, where its doors open.</summary>
     static void DriveToTheStopAndOpenTheDoors()
     {
@@ -71,7 +60,7 @@ public class BusStopAndCrashTests
         TestScene.StartLesson("BusRoute");
         for (int i = 0; i < 7; i++)
         {
-            Waiting("Extra" + i, new Vector3(114 + 2 * i, 0, -6.5f));
+            Scenes.WaitingPassenger("Extra" + i, new Vector3(114 + 2 * i, 0, -6.5f));
         }
         DriveToTheStopAndOpenTheDoors();
         Runner.RunFor(40f);
@@ -91,7 +80,7 @@ public class BusStopAndCrashTests
         PassengerManager manager = null;
         Host.Build(() =>
         {
-            Waiting("Passenger", Vector3.zero);
+            Scenes.WaitingPassenger("Passenger", Vector3.zero);
             manager = new GameObject("Bus").AddComponent<PassengerManager>();
             manager.boardingWayPoints = manager.seats = manager.busStops = new GameObject("Points");
             new GameObject("Door").transform.parent = manager.boardingWayPoints.transform;
