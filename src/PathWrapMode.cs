@@ -1,4 +1,3 @@
-// C#
 /// <summary>
 /// What an IxberelPath does with a position past its ends.
 /// </summary>

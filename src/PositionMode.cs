@@ -1,4 +1,3 @@
-// C#
 /// <summary>
 /// How an IxberelPath reads its position: by segment index or by distance along the path.
 /// </summary>

@@ -1,4 +1,3 @@
-// C#
 /// <summary>
 /// How an IxberelPath computes its tangents.
 /// </summary>

@@ -1,4 +1,3 @@
-// C#
 using UnityEngine;
 
 /// <summary>
