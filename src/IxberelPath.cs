@@ -1,4 +1,3 @@
-// C#
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -348,7 +347,7 @@ public class IxberelPath : MonoBehaviour {
 
 		// A closed path has one segment per node. The last segment runs from the final node back
 		// to node 0.
-		_pos = Mathf.Repeat(_pos, (float)WayPoints.Length);
+		_pos = Mathf.Repeat(_pos, WayPoints.Length);
 		int pre = Mathf.FloorToInt(_pos);
 		if (pre != WayPoints.Length - 1)
 			return Hermite(WayPoints[pre], WayPoints[pre + 1], _pos % 1f);
@@ -359,7 +358,7 @@ public class IxberelPath : MonoBehaviour {
 	private Vector3 GetPositionOpen(float _pos, PathWrapMode wrap) {
 
 		int last = WayPoints.Length - 1;
-		_pos = ClampPosition(_pos, (float)last, wrap);
+		_pos = ClampPosition(_pos, last, wrap);
 		int pre = Mathf.FloorToInt(_pos);
 		// pre equals last only when the position is clamped to the very end. Returning the node
 		// directly avoids indexing past the array.
@@ -406,14 +405,14 @@ public class IxberelPath : MonoBehaviour {
 			if (closed && WayPoints.Length > 2) {
 				// Both samples are wrapped on their own, so a tangent taken near position 0 still
 				// spans the seam.
-				float p0 = Mathf.Repeat(_pos - acc, (float)WayPoints.Length);
-				float p1 = Mathf.Repeat(_pos + acc, (float)WayPoints.Length);
+				float p0 = Mathf.Repeat(_pos - acc, WayPoints.Length);
+				float p1 = Mathf.Repeat(_pos + acc, WayPoints.Length);
 				tan = (GetPositionClosed(p1) - GetPositionClosed(p0)).normalized;
 			}
 			else {
 				// Sampling is ±0.02 in segment units around the wrapped position. Near an end, the
 				// clamped sample makes the chord shorter, but normalizing keeps the direction.
-				_pos = ClampPosition(_pos, (float)(WayPoints.Length - 1), wrapMode);
+				_pos = ClampPosition(_pos, WayPoints.Length - 1, wrapMode);
 				tan = (GetPositionOpen(_pos + acc, PathWrapMode.Clamp) - GetPositionOpen(_pos - acc, PathWrapMode.Clamp)).normalized;
 			}
 		}
