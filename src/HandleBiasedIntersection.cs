@@ -247,7 +247,7 @@ public class HandleBiasedIntersection : Plan
                 {
                     // Same lane group on the same intersection means a direct leader. RoadType -1
                     // is excluded from this shortcut.
-                    if (other.CurrentLane.LaneGroupNumber.Equals(belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != -1)
+                    if (other.CurrentLane.LaneGroupNumber.Equals(belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != RoadType.INTERSECTION)
                     {
                         // If we are headed in the same direction we can drive straight thru the intersection with the amount of speed,
                         // as long that we have the throttle to BFSpeed...
@@ -288,7 +288,7 @@ public class HandleBiasedIntersection : Plan
                         }
                         else
                         {
-                            if(other.CurrentLane.RoadType == -1)
+                            if(other.CurrentLane.RoadType == RoadType.INTERSECTION)
                             {
                                 if(distance < distanceToOtherBumper)
                                 {
@@ -311,7 +311,7 @@ public class HandleBiasedIntersection : Plan
                     // Here we have an agent infront of us however, we cannot yet deduce if it is going to reside On our intersectionlane...
                     // Therefore, if we are on a route we assume it is, else just not on the same lane
 
-                    if(belief.Vehicle.CurrentLane.RoadType == -1)
+                    if(belief.Vehicle.CurrentLane.RoadType == RoadType.INTERSECTION)
                     {
                         float angle = MathHelpers.GetSignedAngle(other.Heading, belief.Vehicle.Heading);
 
@@ -427,7 +427,7 @@ public class HandleBiasedIntersection : Plan
                             frontOther = posOfEnd;
                         }
                     }
-                    else if(other.IsOnIntersection || other.CurrentLane.RoadType == -1)
+                    else if(other.IsOnIntersection || other.CurrentLane.RoadType == RoadType.INTERSECTION)
                     {
                         othersAlreadyOnIntersection.Add(other);
                     }

@@ -214,7 +214,7 @@ public class HandleEqualIntersection : Plan {
 
 				if (other.ApproachedIntersection != null && Equals(other.ApproachedIntersection, belief.Driver.ApproachedIntersection)) {
 					// A vehicle in the same lane group is followed whatever its heading.
-					if (other.CurrentLane.LaneGroupNumber.Equals (belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != -1) {
+					if (other.CurrentLane.LaneGroupNumber.Equals (belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != RoadType.INTERSECTION) {
 
 						if (distanceBetweenOthers < distanceToOtherBumper) {
 							nearestVehicleInFront = other;
@@ -237,7 +237,7 @@ public class HandleEqualIntersection : Plan {
 						} else {
 							// A crossing vehicle is followed only when its lane's RoadType is -1,
 							// the same value the safety check groups with IsOnIntersection.
-							if (((other.CurrentLane.RoadType == -1) && (distanceBetweenOthers < distanceToOtherBumper))) {
+							if (((other.CurrentLane.RoadType == RoadType.INTERSECTION) && (distanceBetweenOthers < distanceToOtherBumper))) {
 								if (other.VehicleType == VehicleTypes.Bus) {
 									distanceBetweenOthers -= 3;
 								}
@@ -247,7 +247,7 @@ public class HandleEqualIntersection : Plan {
 						}
 					} 
 				}
-				else if (belief.Vehicle.CurrentLane.RoadType == -1) {
+				else if (belief.Vehicle.CurrentLane.RoadType == RoadType.INTERSECTION) {
 					float signedAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
 					if (signedAngle > -10 && signedAngle < 10) {
 						if (distanceBetweenOthers < distanceToOtherBumper) {
@@ -369,7 +369,7 @@ public class HandleEqualIntersection : Plan {
 						}
 
 						// Check wether the agent is standing infront of me on intersection
-						if (other.IsOnIntersection || other.CurrentLane.RoadType == -1) {
+						if (other.IsOnIntersection || other.CurrentLane.RoadType == RoadType.INTERSECTION) {
 							nearestOnIntersection.Add (other);
 						}
 					}

@@ -273,7 +273,7 @@ public class HandleRoundabout : Plan
                         {
                             // For a vehicle crossing at a steeper angle, the code checks only for
                             // RoadType -1, which it treats as a lane entering the roundabout.
-                            if(other.CurrentLane.RoadType == -1)
+                            if(other.CurrentLane.RoadType == RoadType.INTERSECTION)
                             {
                                 //Is trying to get on the roundabout
                                 if (distanceToOther < distanceToNearestOther)

@@ -140,7 +140,7 @@ public class HandleTrafficLights : Plan
         {
             // Past the stop line, reaching a lane whose RoadType is not -1 means the car has
             // crossed and the plan may complete.
-            if (belief.Vehicle.CurrentLane.RoadType != -1)
+            if (belief.Vehicle.CurrentLane.RoadType != RoadType.INTERSECTION)
             {
                 leavingIntersection = true;
             }
@@ -215,7 +215,7 @@ public class HandleTrafficLights : Plan
                 {
 
                     distanceToOther = Vector3.Distance(belief.Vehicle.CurrentFrontLocation, other.CurrentBackLocation) - belief.Driver.PreferredFollowingDistance;
-                    if (other.CurrentLane.LaneGroupNumber.Equals(belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != -1)
+                    if (other.CurrentLane.LaneGroupNumber.Equals(belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != RoadType.INTERSECTION)
                     { //Intersection consideration
                         if (other.VehicleType == VehicleTypes.Bus)
                         {
@@ -249,7 +249,7 @@ public class HandleTrafficLights : Plan
                         }
                         else
                         {
-                                if (other.CurrentLane.RoadType == -1 && distanceToOther < distanceToNearestOther)
+                                if (other.CurrentLane.RoadType == RoadType.INTERSECTION && distanceToOther < distanceToNearestOther)
                                 {
                                     //Is trying to get on the roundabout
                                     if (other.VehicleType == VehicleTypes.Bus)
@@ -261,7 +261,7 @@ public class HandleTrafficLights : Plan
                                 }
                         }
                     }
-                } else if (other.CurrentLane != null && other.CurrentLane.RoadType != -1)
+                } else if (other.CurrentLane != null && other.CurrentLane.RoadType != RoadType.INTERSECTION)
                 {
 
 

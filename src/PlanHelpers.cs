@@ -299,14 +299,14 @@ public class PlanHelpers
 
         // RoadType -1 marks intersection lanes. A vehicle already on one uses its current lane
         // directly.
-        if (beforeIntersectionLane.RoadType != -1)
+        if (beforeIntersectionLane.RoadType != RoadType.INTERSECTION)
         {
             // Walks forward along the first successor until the next lanes are intersection lanes.
             // If no successor matches the direction, otherPossibleLane stays null and the result
             // is false.
             while (beforeIntersectionLane.NextLanes != null && beforeIntersectionLane.NextLanes.Count > 0)
             {
-                if ((beforeIntersectionLane.NextLanes[0]).RoadType == -1)
+                if ((beforeIntersectionLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     foreach (IntersectionLane inter in beforeIntersectionLane.NextLanes)
                     {
@@ -341,10 +341,10 @@ public class PlanHelpers
             beforeIntersectionLane = otherPossibleLane;
             // For each later segment of the other path, scans every later segment of our own path,
             // then resets to takenLane for the next pass.
-            while (beforeIntersectionLane.NextLanes != null && beforeIntersectionLane.NextLanes.Count > 0 && (beforeIntersectionLane.NextLanes[0]).RoadType == -1)
+            while (beforeIntersectionLane.NextLanes != null && beforeIntersectionLane.NextLanes.Count > 0 && (beforeIntersectionLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
             {
                 beforeIntersectionLane = beforeIntersectionLane.NextLanes[0];
-                while (myLane.NextLanes != null && myLane.NextLanes.Count > 0 && (myLane.NextLanes[0]).RoadType == -1)
+                while (myLane.NextLanes != null && myLane.NextLanes.Count > 0 && (myLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     myLane = (IntersectionLane)myLane.NextLanes[0];
                     // als er lijnen snijden
@@ -367,7 +367,7 @@ public class PlanHelpers
     {
         Lane currentLane = interLane;
 
-        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
         }
@@ -385,7 +385,7 @@ public class PlanHelpers
         float distance = Vector3.Distance(interLane.StartVec, interLane.EndVec);
 
         // This is to ensure there is not a fork in the optional lanes.
-        while (currentLane != null && currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane != null && currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
             distance += Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
@@ -408,7 +408,7 @@ public class PlanHelpers
         {
             distanceToCenterOfLane = distance;
         }
-        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
             distanceToEndOfLane = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
@@ -439,7 +439,7 @@ public class PlanHelpers
         {
             distanceToCenterOfLane = distance;
         }
-        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
             distanceToEndOfLane = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
@@ -467,7 +467,7 @@ public class PlanHelpers
         Lane currentLane = other.CurrentLane;
 
         IntersectionLane possibleLane = null;
-        if (currentLane.RoadType != -1)
+        if (currentLane.RoadType != RoadType.INTERSECTION)
         {
             Direction driverdirection = Direction.Straight;
             if (other.IsLeftIndicatorOn)
@@ -480,7 +480,7 @@ public class PlanHelpers
             }
             while (currentLane.NextLanes != null && currentLane.NextLanes.Count > 0)
             {
-                if ((currentLane.NextLanes[0]).RoadType == -1)
+                if ((currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     foreach (IntersectionLane inter in currentLane.NextLanes)
                     {
@@ -507,7 +507,7 @@ public class PlanHelpers
         Lane currentLane = other.CurrentLane;
 
         IntersectionLane possibleLane = null;
-        if (currentLane.RoadType != -1)
+        if (currentLane.RoadType != RoadType.INTERSECTION)
         {
             Direction driverdirection = Direction.Straight;
             if (other.IsLeftIndicatorOn)
@@ -520,7 +520,7 @@ public class PlanHelpers
             }
             while (currentLane.NextLanes != null && currentLane.NextLanes.Count > 0)
             {
-                if ((currentLane.NextLanes[0]).RoadType == -1)
+                if ((currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     foreach (IntersectionLane inter in currentLane.NextLanes)
                     {
