@@ -486,7 +486,7 @@ public class PlanHelpers
                     {
                         if (inter.Direction == driverdirection)
                         {
-                            possibleLane = (IntersectionLane)inter;
+                            possibleLane = inter;
                             break;
                         }
                     }
@@ -526,7 +526,7 @@ public class PlanHelpers
                     {
                         if (inter.Direction == driverdirection)
                         {
-                            possibleLane = (IntersectionLane)inter;
+                            possibleLane = inter;
                             break;
                         }
                     }
