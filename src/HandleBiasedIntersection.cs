@@ -81,7 +81,7 @@ public class HandleBiasedIntersection : Plan
 
 
         // Check if we haven't left the intersectionLane yet.
-        if(Vector3.Dot(belief.Vehicle.Heading, (Vector3)(intersectionlane.StartVec - belief.Vehicle.CurrentFrontLocation)) > 0)
+        if(Vector3.Dot(belief.Vehicle.Heading, intersectionlane.StartVec - belief.Vehicle.CurrentFrontLocation) > 0)
         {
             onIntersection = false;
             triedToBrake = false; 
@@ -146,7 +146,7 @@ public class HandleBiasedIntersection : Plan
 
             // Once the rear bumper passes the lane end point, leaving is flagged, and PlanComplete
             // finishes the plan on its next check.
-            if(Vector3.Dot(belief.Vehicle.Heading, (Vector3)(endPointOfIntersectionLane - belief.Vehicle.CurrentBackLocation)) < 0)
+            if(Vector3.Dot(belief.Vehicle.Heading, endPointOfIntersectionLane - belief.Vehicle.CurrentBackLocation) < 0)
             {
                 leavingIntersection = true;
                 onIntersection = false;
