@@ -52,7 +52,7 @@ public class PlanHelpers
     public static float MaintainSpeed(Belief belief, float desiredSpeed)
     {
         float throttle = 0;
-        float brake = 0;
+        float newThrottle = 0;
         if (belief.Driver.RouteAction != null)
                 throttle = belief.Driver.RouteAction.Throttle;
 
@@ -60,28 +60,28 @@ public class PlanHelpers
         // and slowing down.
         if (belief.Vehicle.Speed < desiredSpeed - 0.1f)
         {
-            brake = throttle + Time.deltaTime;
+            newThrottle = throttle + Time.deltaTime;
         }
         else if (belief.Vehicle.Speed > desiredSpeed + 0.1f)
         {
-            brake = throttle - Time.deltaTime;
+            newThrottle = throttle - Time.deltaTime;
         }
         else if (belief.Vehicle.Engine.data.Get(SignalTypes.CoolantRPM, SignalValues.ActualEngine) < 0)
         {
-            brake = throttle + Time.deltaTime;
+            newThrottle = throttle + Time.deltaTime;
         }
         else if (belief.Vehicle.Engine.data.Get(SignalTypes.CoolantRPM, SignalValues.ActualEngine) > 0)
         {
-            brake = throttle - Time.deltaTime;
+            newThrottle = throttle - Time.deltaTime;
         }
         else
         {
-            brake = throttle;
+            newThrottle = throttle;
         }
         // The clamp keeps the result in 0..1, because the deltaTime steps can push it outside that
         // range.
-        brake = Mathf.Clamp01(brake);
-        return brake;
+        newThrottle = Mathf.Clamp01(newThrottle);
+        return newThrottle;
     }
 
     /// <summary>
