@@ -395,7 +395,7 @@ public class PlanHelpers
     public static float GetDistanceOfIntersectionLane(IntersectionLane interLane, out float distanceToCenterOfLane)
     {
         Lane currentLane = interLane;
-        float distanceToEndOfLane = Vector3.Distance(interLane.StartVec, interLane.EndVec);
+        float segmentLength = Vector3.Distance(interLane.StartVec, interLane.EndVec);
         float distance = Vector3.Distance(interLane.StartVec, interLane.EndVec);
 
         // The center distance for each segment is limited to that segment's length, so a center
@@ -411,15 +411,15 @@ public class PlanHelpers
         while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
-            distanceToEndOfLane = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
-            distance += distanceToEndOfLane;
-            if (distanceToEndOfLane > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
+            segmentLength = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
+            distance += segmentLength;
+            if (segmentLength > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
             {
                 distanceToCenterOfLane += Vector3.Distance(currentLane.StartVec, interLane.CenterPosition);
             }
             else
             {
-                distanceToCenterOfLane += distanceToEndOfLane;
+                distanceToCenterOfLane += segmentLength;
             }
         }
 
@@ -428,7 +428,7 @@ public class PlanHelpers
     public static float GetDistanceOfIntersectionLane(IntersectionLane interLane, out float distanceToCenterOfLane, out Vector3 endOfIntersectionLane)
     {
         Lane currentLane = interLane;
-        float distanceToEndOfLane = Vector3.Distance(interLane.StartVec, interLane.EndVec);
+        float segmentLength = Vector3.Distance(interLane.StartVec, interLane.EndVec);
         float distance = Vector3.Distance(interLane.StartVec, interLane.EndVec);
 
         if (distance > Vector3.Distance(interLane.StartVec, interLane.CenterPosition))
@@ -442,15 +442,15 @@ public class PlanHelpers
         while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
-            distanceToEndOfLane = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
-            distance += distanceToEndOfLane;
-            if (distanceToEndOfLane > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
+            segmentLength = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
+            distance += segmentLength;
+            if (segmentLength > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
             {
                 distanceToCenterOfLane += Vector3.Distance(currentLane.StartVec, interLane.CenterPosition);
             }
             else
             {
-                distanceToCenterOfLane += distanceToEndOfLane;
+                distanceToCenterOfLane += segmentLength;
             }
         }
         endOfIntersectionLane = currentLane.EndVec;
