@@ -552,15 +552,15 @@ public class PlanHelpers
     /// </summary>
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float timeSelf, float timeOther, float extraWidth)
     {
-        var selfBounds = self.Heading * self.Speed * timeSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * self.Speed * timeSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         var size = self.VehicleSize;
         size.x += extraWidth;
         Bounds selfArea = new Bounds(selfendPoint,size);
-        var travelBounds = otherVehicle.Heading * otherVehicle.Speed * timeOther;
-        var travelendPoint = otherVehicle.CurrentLocation + travelBounds;
-        Bounds travelArea = new Bounds(travelendPoint, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        var otherOffset = otherVehicle.Heading * otherVehicle.Speed * timeOther;
+        var otherEndPoint = otherVehicle.CurrentLocation + otherOffset;
+        Bounds otherArea = new Bounds(otherEndPoint, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
@@ -573,14 +573,13 @@ public class PlanHelpers
     /// </summary>
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float distanceSelf, float extraWidth)
     {
-        var selfBounds = self.Heading * distanceSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * distanceSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         var size = self.VehicleSize;
         size.x += extraWidth;
         Bounds selfArea = new Bounds(selfendPoint, size);
-        var travelBounds = otherVehicle.CurrentLocation;
-        Bounds travelArea = new Bounds(travelBounds, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        Bounds otherArea = new Bounds(otherVehicle.CurrentLocation, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
@@ -589,12 +588,11 @@ public class PlanHelpers
 
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float distanceSelf)
     {
-        var selfBounds = self.Heading * distanceSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * distanceSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         Bounds selfArea = new Bounds(selfendPoint, self.VehicleSize);
-        var travelBounds = otherVehicle.CurrentLocation;
-        Bounds travelArea = new Bounds(travelBounds, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        Bounds otherArea = new Bounds(otherVehicle.CurrentLocation, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
@@ -607,13 +605,13 @@ public class PlanHelpers
     /// </summary>
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float timeSelf, float timeOther,float speedSelf, float speedOther)
     {
-        var selfBounds = self.Heading * speedSelf * timeSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * speedSelf * timeSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         Bounds selfArea = new Bounds(selfendPoint,self.VehicleSize);
-        var travelBounds = otherVehicle.Heading * speedOther * timeOther;
-        var travelendPoint = otherVehicle.CurrentLocation + travelBounds;
-        Bounds travelArea = new Bounds(travelendPoint, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        var otherOffset = otherVehicle.Heading * speedOther * timeOther;
+        var otherEndPoint = otherVehicle.CurrentLocation + otherOffset;
+        Bounds otherArea = new Bounds(otherEndPoint, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
