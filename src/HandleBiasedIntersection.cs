@@ -129,11 +129,11 @@ public class HandleBiasedIntersection : Plan
                     {
                         // Keeps whichever action is more cautious: following the leader or slowing
                         // for the corner.
-                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if(tmp.Throttle < routeAction.Throttle || tmp.Brake > routeAction.Brake)
+                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if(cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                         {
-                            routeAction.Throttle = tmp.Throttle;
-                            routeAction.Brake = tmp.Brake;
+                            routeAction.Throttle = cornerRouteAction.Throttle;
+                            routeAction.Brake = cornerRouteAction.Brake;
                         }
                     }
                 }
@@ -163,11 +163,11 @@ public class HandleBiasedIntersection : Plan
                     routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront,distanceToOtherBumper);
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if(tmp.Throttle < routeAction.Throttle || tmp.Brake > routeAction.Brake)
+                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if(cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                         {
-                            routeAction.Throttle = tmp.Throttle;
-                            routeAction.Brake = tmp.Brake;
+                            routeAction.Throttle = cornerRouteAction.Throttle;
+                            routeAction.Brake = cornerRouteAction.Brake;
                         }
                     }
                 }
