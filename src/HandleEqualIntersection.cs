@@ -121,12 +121,12 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+						Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
 						// Take the corner-speed action only if it is more cautious than the follow
 						// action, so neither limit is lost.
-						if ((speed.Throttle < routeAction.Throttle) || (speed.Brake > routeAction.Brake)) {
-							routeAction.Throttle = speed.Throttle;
-							routeAction.Brake = speed.Brake;
+						if ((cornerRouteAction.Throttle < routeAction.Throttle) || (cornerRouteAction.Brake > routeAction.Brake)) {
+							routeAction.Throttle = cornerRouteAction.Throttle;
+							routeAction.Brake = cornerRouteAction.Brake;
 						}
 					}
 				}
@@ -151,10 +151,10 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther (belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-						if ((speed.Throttle < routeAction.Throttle) || (speed.Brake > routeAction.Brake)) {
-							routeAction.Throttle = speed.Throttle;
-							routeAction.Brake = speed.Brake;
+						Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+						if ((cornerRouteAction.Throttle < routeAction.Throttle) || (cornerRouteAction.Brake > routeAction.Brake)) {
+							routeAction.Throttle = cornerRouteAction.Throttle;
+							routeAction.Brake = cornerRouteAction.Brake;
 						}
 					}
 				}	
