@@ -88,11 +88,11 @@ public class HandleTrafficLights : Plan
 
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Brake)
+                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                         {
-                            routeAction.Throttle = newRoute.Throttle;
-                            routeAction.Brake = newRoute.Brake;
+                            routeAction.Throttle = cornerRouteAction.Throttle;
+                            routeAction.Brake = cornerRouteAction.Brake;
                         }
                     }
                 }
@@ -124,11 +124,11 @@ public class HandleTrafficLights : Plan
                         routeAction = PlanHelpers.FollowOther(belief, nearestOtherVehicle, distanceToOther);
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Brake)
+                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                         {
-                            routeAction.Throttle = newRoute.Throttle;
-                            routeAction.Brake = newRoute.Brake;
+                            routeAction.Throttle = cornerRouteAction.Throttle;
+                            routeAction.Brake = cornerRouteAction.Brake;
                         }
                     }
                 }
@@ -152,11 +152,11 @@ public class HandleTrafficLights : Plan
                 }
                 if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                 {
-                    Action newRoute = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
-                    if (newRoute.Throttle < routeAction.Throttle || newRoute.Brake > routeAction.Brake)
+                    Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, routeAction, speedInCorners, distanceToStopLine);
+                    if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                     {
-                        routeAction.Throttle = newRoute.Throttle;
-                        routeAction.Brake = newRoute.Brake;
+                        routeAction.Throttle = cornerRouteAction.Throttle;
+                        routeAction.Brake = cornerRouteAction.Brake;
                     }
                 }
             }
