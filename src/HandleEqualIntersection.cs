@@ -272,8 +272,8 @@ public class HandleEqualIntersection : Plan {
 	private bool determineIfIntersectionIsSafe(Belief belief, float distanceToStopLine) {
 		float otherDistance = 0f;
 		float signedAngle = 0f;
-		float sawAngle = 0f;
-		float gotAngle = 0f;
+		float angleToOther = 0f;
+		float otherAngle = 0f;
 			
 		float nearestLeftOtherDistance = Single.MaxValue;
 		float nearestRightOtherDistance = Single.MaxValue;
@@ -334,10 +334,10 @@ public class HandleEqualIntersection : Plan {
 					Vector3 otherLocation = other.CurrentFrontLocation;
 					otherDistance = Vector3.Distance (otherLocation, belief.Vehicle.CurrentFrontLocation);
 					signedAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
-					sawAngle = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize (otherLocation - belief.Vehicle.CurrentFrontLocation));
+					angleToOther = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize (otherLocation - belief.Vehicle.CurrentFrontLocation));
 
 					// Check wether the agent is on my left side
-					if (signedAngle > -100f && signedAngle < -80f && sawAngle < 0f && !other.IsOnIntersection) {
+					if (signedAngle > -100f && signedAngle < -80f && angleToOther < 0f && !other.IsOnIntersection) {
 						if (otherDistance < nearestLeftOtherDistance) {
 							nearestLeftOtherDistance = otherDistance;
 							nearestLeftOther = other;
@@ -346,7 +346,7 @@ public class HandleEqualIntersection : Plan {
 					}
 
 					// Check wether the agent is on my right side
-					else if (signedAngle < 100f && signedAngle > 80f && sawAngle > 0f && !other.IsOnIntersection) {
+					else if (signedAngle < 100f && signedAngle > 80f && angleToOther > 0f && !other.IsOnIntersection) {
 						if (otherDistance < nearestRightOtherDistance) {
 							nearestRightOtherDistance = otherDistance;
 							nearestRightOther = other;
@@ -504,11 +504,11 @@ public class HandleEqualIntersection : Plan {
 		//check every agent on the intersection that could be in the way 
 		foreach (Vehicle other in nearestOnIntersection) {
 
-			gotAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
+			otherAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
 
 			// The vehicle being followed is skipped while it heads within 45 degrees of this car,
 			// since following it already keeps the gap.
-			if (nearestVehicleInFront != null && other.CurrentLocation.Equals (nearestVehicleInFront.CurrentLocation) && gotAngle > -45 && gotAngle<45 ) {
+			if (nearestVehicleInFront != null && other.CurrentLocation.Equals (nearestVehicleInFront.CurrentLocation) && otherAngle > -45 && otherAngle<45 ) {
 				continue;
 			}
 
