@@ -421,11 +421,9 @@ public class HandleRoundabout : Plan
     /// </summary>
     private float calculateTimeToStopLineOther(Vehicle other)
     {
-        float time = 0;
         Lane currentLane = other.CurrentLane;
         Lane potentialLane = currentLane;
-        float distanceToEndVec = Vector3.Distance(other.CurrentFrontLocation, currentLane.EndVec);
-        float distance = distanceToEndVec;
+        float distance = Vector3.Distance(other.CurrentFrontLocation, currentLane.EndVec);
 
         while (potentialLane.NextLanes != null && potentialLane.NextLanes.Count == 1)
         {
@@ -433,10 +431,7 @@ public class HandleRoundabout : Plan
             distance += Vector3.Distance(potentialLane.StartVec, potentialLane.EndVec);
         }
 
-        float speed = other.Speed;
-        time = distance / other.Speed;
-
-        return time;
+        return distance / other.Speed;
     }
 
 
