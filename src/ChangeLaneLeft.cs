@@ -129,10 +129,10 @@ public class ChangeLaneLeft : Plan
         {
             if (lane.RoadType == 0 && !lane.Equals(belief.Vehicle.CurrentLane))
             {
-                var toTargetLaneAngle = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize(lane.EndVec - belief.Vehicle.CurrentLocation));
-                var toNextLaneNodeAngle = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize(lane.StartVec - belief.Vehicle.CurrentLocation));
+                var toLaneEndAngle = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize(lane.EndVec - belief.Vehicle.CurrentLocation));
+                var toLaneStartAngle = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize(lane.StartVec - belief.Vehicle.CurrentLocation));
 
-                if (toTargetLaneAngle > 0f && toTargetLaneAngle <= 90.0f && toNextLaneNodeAngle > 90.0f && toNextLaneNodeAngle <= 180.0f)
+                if (toLaneEndAngle > 0f && toLaneEndAngle <= 90.0f && toLaneStartAngle > 90.0f && toLaneStartAngle <= 180.0f)
                 {
                     return lane;
                 }
