@@ -81,7 +81,7 @@ public class HandleBiasedIntersection : Plan
 
 
         // Check if we haven't left the intersectionLane yet.
-        if(Vector3.Dot(belief.Vehicle.Heading, (Vector3)(intersectionlane.StartVec - belief.Vehicle.CurrentFrontLocation)) > 0)
+        if(Vector3.Dot(belief.Vehicle.Heading, intersectionlane.StartVec - belief.Vehicle.CurrentFrontLocation) > 0)
         {
             onIntersection = false;
             triedToBrake = false; 
@@ -129,11 +129,11 @@ public class HandleBiasedIntersection : Plan
                     {
                         // Keeps whichever action is more cautious: following the leader or slowing
                         // for the corner.
-                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if(tmp.Throttle < routeAction.Throttle || tmp.Brake > routeAction.Brake)
+                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if(cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                         {
-                            routeAction.Throttle = tmp.Throttle;
-                            routeAction.Brake = tmp.Brake;
+                            routeAction.Throttle = cornerRouteAction.Throttle;
+                            routeAction.Brake = cornerRouteAction.Brake;
                         }
                     }
                 }
@@ -146,7 +146,7 @@ public class HandleBiasedIntersection : Plan
 
             // Once the rear bumper passes the lane end point, leaving is flagged, and PlanComplete
             // finishes the plan on its next check.
-            if(Vector3.Dot(belief.Vehicle.Heading, (Vector3)(endPointOfIntersectionLane - belief.Vehicle.CurrentBackLocation)) < 0)
+            if(Vector3.Dot(belief.Vehicle.Heading, endPointOfIntersectionLane - belief.Vehicle.CurrentBackLocation) < 0)
             {
                 leavingIntersection = true;
                 onIntersection = false;
@@ -163,11 +163,11 @@ public class HandleBiasedIntersection : Plan
                     routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront,distanceToOtherBumper);
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action tmp = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if(tmp.Throttle < routeAction.Throttle || tmp.Brake > routeAction.Brake)
+                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+                        if(cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
                         {
-                            routeAction.Throttle = tmp.Throttle;
-                            routeAction.Brake = tmp.Brake;
+                            routeAction.Throttle = cornerRouteAction.Throttle;
+                            routeAction.Brake = cornerRouteAction.Brake;
                         }
                     }
                 }
@@ -247,7 +247,7 @@ public class HandleBiasedIntersection : Plan
                 {
                     // Same lane group on the same intersection means a direct leader. RoadType -1
                     // is excluded from this shortcut.
-                    if (other.CurrentLane.LaneGroupNumber.Equals(belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != -1)
+                    if (other.CurrentLane.LaneGroupNumber.Equals(belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != RoadType.INTERSECTION)
                     {
                         // If we are headed in the same direction we can drive straight thru the intersection with the amount of speed,
                         // as long that we have the throttle to BFSpeed...
@@ -288,7 +288,7 @@ public class HandleBiasedIntersection : Plan
                         }
                         else
                         {
-                            if(other.CurrentLane.RoadType == -1)
+                            if(other.CurrentLane.RoadType == RoadType.INTERSECTION)
                             {
                                 if(distance < distanceToOtherBumper)
                                 {
@@ -311,7 +311,7 @@ public class HandleBiasedIntersection : Plan
                     // Here we have an agent infront of us however, we cannot yet deduce if it is going to reside On our intersectionlane...
                     // Therefore, if we are on a route we assume it is, else just not on the same lane
 
-                    if(belief.Vehicle.CurrentLane.RoadType == -1)
+                    if(belief.Vehicle.CurrentLane.RoadType == RoadType.INTERSECTION)
                     {
                         float angle = MathHelpers.GetSignedAngle(other.Heading, belief.Vehicle.Heading);
 
@@ -427,7 +427,7 @@ public class HandleBiasedIntersection : Plan
                             frontOther = posOfEnd;
                         }
                     }
-                    else if(other.IsOnIntersection || other.CurrentLane.RoadType == -1)
+                    else if(other.IsOnIntersection || other.CurrentLane.RoadType == RoadType.INTERSECTION)
                     {
                         othersAlreadyOnIntersection.Add(other);
                     }

@@ -121,12 +121,12 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+						Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
 						// Take the corner-speed action only if it is more cautious than the follow
 						// action, so neither limit is lost.
-						if ((speed.Throttle < routeAction.Throttle) || (speed.Brake > routeAction.Brake)) {
-							routeAction.Throttle = speed.Throttle;
-							routeAction.Brake = speed.Brake;
+						if ((cornerRouteAction.Throttle < routeAction.Throttle) || (cornerRouteAction.Brake > routeAction.Brake)) {
+							routeAction.Throttle = cornerRouteAction.Throttle;
+							routeAction.Brake = cornerRouteAction.Brake;
 						}
 					}
 				}
@@ -151,10 +151,10 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther (belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action speed = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-						if ((speed.Throttle < routeAction.Throttle) || (speed.Brake > routeAction.Brake)) {
-							routeAction.Throttle = speed.Throttle;
-							routeAction.Brake = speed.Brake;
+						Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
+						if ((cornerRouteAction.Throttle < routeAction.Throttle) || (cornerRouteAction.Brake > routeAction.Brake)) {
+							routeAction.Throttle = cornerRouteAction.Throttle;
+							routeAction.Brake = cornerRouteAction.Brake;
 						}
 					}
 				}	
@@ -214,7 +214,7 @@ public class HandleEqualIntersection : Plan {
 
 				if (other.ApproachedIntersection != null && Equals(other.ApproachedIntersection, belief.Driver.ApproachedIntersection)) {
 					// A vehicle in the same lane group is followed whatever its heading.
-					if (other.CurrentLane.LaneGroupNumber.Equals (belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != -1) {
+					if (other.CurrentLane.LaneGroupNumber.Equals (belief.Vehicle.CurrentLane.LaneGroupNumber) && belief.Vehicle.CurrentLane.RoadType != RoadType.INTERSECTION) {
 
 						if (distanceBetweenOthers < distanceToOtherBumper) {
 							nearestVehicleInFront = other;
@@ -237,7 +237,7 @@ public class HandleEqualIntersection : Plan {
 						} else {
 							// A crossing vehicle is followed only when its lane's RoadType is -1,
 							// the same value the safety check groups with IsOnIntersection.
-							if (((other.CurrentLane.RoadType == -1) && (distanceBetweenOthers < distanceToOtherBumper))) {
+							if (((other.CurrentLane.RoadType == RoadType.INTERSECTION) && (distanceBetweenOthers < distanceToOtherBumper))) {
 								if (other.VehicleType == VehicleTypes.Bus) {
 									distanceBetweenOthers -= 3;
 								}
@@ -247,7 +247,7 @@ public class HandleEqualIntersection : Plan {
 						}
 					} 
 				}
-				else if (belief.Vehicle.CurrentLane.RoadType == -1) {
+				else if (belief.Vehicle.CurrentLane.RoadType == RoadType.INTERSECTION) {
 					float signedAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
 					if (signedAngle > -10 && signedAngle < 10) {
 						if (distanceBetweenOthers < distanceToOtherBumper) {
@@ -272,8 +272,8 @@ public class HandleEqualIntersection : Plan {
 	private bool determineIfIntersectionIsSafe(Belief belief, float distanceToStopLine) {
 		float otherDistance = 0f;
 		float signedAngle = 0f;
-		float sawAngle = 0f;
-		float gotAngle = 0f;
+		float angleToOther = 0f;
+		float otherAngle = 0f;
 			
 		float nearestLeftOtherDistance = Single.MaxValue;
 		float nearestRightOtherDistance = Single.MaxValue;
@@ -334,10 +334,10 @@ public class HandleEqualIntersection : Plan {
 					Vector3 otherLocation = other.CurrentFrontLocation;
 					otherDistance = Vector3.Distance (otherLocation, belief.Vehicle.CurrentFrontLocation);
 					signedAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
-					sawAngle = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize (otherLocation - belief.Vehicle.CurrentFrontLocation));
+					angleToOther = MathHelpers.GetSignedAngle(belief.Vehicle.Heading, Vector3.Normalize (otherLocation - belief.Vehicle.CurrentFrontLocation));
 
 					// Check wether the agent is on my left side
-					if (signedAngle > -100f && signedAngle < -80f && sawAngle < 0f && !other.IsOnIntersection) {
+					if (signedAngle > -100f && signedAngle < -80f && angleToOther < 0f && !other.IsOnIntersection) {
 						if (otherDistance < nearestLeftOtherDistance) {
 							nearestLeftOtherDistance = otherDistance;
 							nearestLeftOther = other;
@@ -346,7 +346,7 @@ public class HandleEqualIntersection : Plan {
 					}
 
 					// Check wether the agent is on my right side
-					else if (signedAngle < 100f && signedAngle > 80f && sawAngle > 0f && !other.IsOnIntersection) {
+					else if (signedAngle < 100f && signedAngle > 80f && angleToOther > 0f && !other.IsOnIntersection) {
 						if (otherDistance < nearestRightOtherDistance) {
 							nearestRightOtherDistance = otherDistance;
 							nearestRightOther = other;
@@ -369,7 +369,7 @@ public class HandleEqualIntersection : Plan {
 						}
 
 						// Check wether the agent is standing infront of me on intersection
-						if (other.IsOnIntersection || other.CurrentLane.RoadType == -1) {
+						if (other.IsOnIntersection || other.CurrentLane.RoadType == RoadType.INTERSECTION) {
 							nearestOnIntersection.Add (other);
 						}
 					}
@@ -504,11 +504,11 @@ public class HandleEqualIntersection : Plan {
 		//check every agent on the intersection that could be in the way 
 		foreach (Vehicle other in nearestOnIntersection) {
 
-			gotAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
+			otherAngle = MathHelpers.GetSignedAngle (other.Heading, belief.Vehicle.Heading);
 
 			// The vehicle being followed is skipped while it heads within 45 degrees of this car,
 			// since following it already keeps the gap.
-			if (nearestVehicleInFront != null && other.CurrentLocation.Equals (nearestVehicleInFront.CurrentLocation) && gotAngle > -45 && gotAngle<45 ) {
+			if (nearestVehicleInFront != null && other.CurrentLocation.Equals (nearestVehicleInFront.CurrentLocation) && otherAngle > -45 && otherAngle<45 ) {
 				continue;
 			}
 

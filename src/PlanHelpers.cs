@@ -52,7 +52,7 @@ public class PlanHelpers
     public static float MaintainSpeed(Belief belief, float desiredSpeed)
     {
         float throttle = 0;
-        float brake = 0;
+        float newThrottle = 0;
         if (belief.Driver.RouteAction != null)
                 throttle = belief.Driver.RouteAction.Throttle;
 
@@ -60,28 +60,28 @@ public class PlanHelpers
         // and slowing down.
         if (belief.Vehicle.Speed < desiredSpeed - 0.1f)
         {
-            brake = throttle + Time.deltaTime;
+            newThrottle = throttle + Time.deltaTime;
         }
         else if (belief.Vehicle.Speed > desiredSpeed + 0.1f)
         {
-            brake = throttle - Time.deltaTime;
+            newThrottle = throttle - Time.deltaTime;
         }
         else if (belief.Vehicle.Engine.data.Get(SignalTypes.CoolantRPM, SignalValues.ActualEngine) < 0)
         {
-            brake = throttle + Time.deltaTime;
+            newThrottle = throttle + Time.deltaTime;
         }
         else if (belief.Vehicle.Engine.data.Get(SignalTypes.CoolantRPM, SignalValues.ActualEngine) > 0)
         {
-            brake = throttle - Time.deltaTime;
+            newThrottle = throttle - Time.deltaTime;
         }
         else
         {
-            brake = throttle;
+            newThrottle = throttle;
         }
         // The clamp keeps the result in 0..1, because the deltaTime steps can push it outside that
         // range.
-        brake = Mathf.Clamp01(brake);
-        return brake;
+        newThrottle = Mathf.Clamp01(newThrottle);
+        return newThrottle;
     }
 
     /// <summary>
@@ -299,14 +299,14 @@ public class PlanHelpers
 
         // RoadType -1 marks intersection lanes. A vehicle already on one uses its current lane
         // directly.
-        if (beforeIntersectionLane.RoadType != -1)
+        if (beforeIntersectionLane.RoadType != RoadType.INTERSECTION)
         {
             // Walks forward along the first successor until the next lanes are intersection lanes.
             // If no successor matches the direction, otherPossibleLane stays null and the result
             // is false.
             while (beforeIntersectionLane.NextLanes != null && beforeIntersectionLane.NextLanes.Count > 0)
             {
-                if ((beforeIntersectionLane.NextLanes[0]).RoadType == -1)
+                if ((beforeIntersectionLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     foreach (IntersectionLane inter in beforeIntersectionLane.NextLanes)
                     {
@@ -341,10 +341,10 @@ public class PlanHelpers
             beforeIntersectionLane = otherPossibleLane;
             // For each later segment of the other path, scans every later segment of our own path,
             // then resets to takenLane for the next pass.
-            while (beforeIntersectionLane.NextLanes != null && beforeIntersectionLane.NextLanes.Count > 0 && (beforeIntersectionLane.NextLanes[0]).RoadType == -1)
+            while (beforeIntersectionLane.NextLanes != null && beforeIntersectionLane.NextLanes.Count > 0 && (beforeIntersectionLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
             {
                 beforeIntersectionLane = beforeIntersectionLane.NextLanes[0];
-                while (myLane.NextLanes != null && myLane.NextLanes.Count > 0 && (myLane.NextLanes[0]).RoadType == -1)
+                while (myLane.NextLanes != null && myLane.NextLanes.Count > 0 && (myLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     myLane = (IntersectionLane)myLane.NextLanes[0];
                     // als er lijnen snijden
@@ -367,7 +367,7 @@ public class PlanHelpers
     {
         Lane currentLane = interLane;
 
-        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
         }
@@ -385,7 +385,7 @@ public class PlanHelpers
         float distance = Vector3.Distance(interLane.StartVec, interLane.EndVec);
 
         // This is to ensure there is not a fork in the optional lanes.
-        while (currentLane != null && currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane != null && currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
             distance += Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
@@ -395,7 +395,7 @@ public class PlanHelpers
     public static float GetDistanceOfIntersectionLane(IntersectionLane interLane, out float distanceToCenterOfLane)
     {
         Lane currentLane = interLane;
-        float distanceToEndOfLane = Vector3.Distance(interLane.StartVec, interLane.EndVec);
+        float segmentLength = Vector3.Distance(interLane.StartVec, interLane.EndVec);
         float distance = Vector3.Distance(interLane.StartVec, interLane.EndVec);
 
         // The center distance for each segment is limited to that segment's length, so a center
@@ -408,18 +408,18 @@ public class PlanHelpers
         {
             distanceToCenterOfLane = distance;
         }
-        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
-            distanceToEndOfLane = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
-            distance += distanceToEndOfLane;
-            if (distanceToEndOfLane > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
+            segmentLength = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
+            distance += segmentLength;
+            if (segmentLength > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
             {
                 distanceToCenterOfLane += Vector3.Distance(currentLane.StartVec, interLane.CenterPosition);
             }
             else
             {
-                distanceToCenterOfLane += distanceToEndOfLane;
+                distanceToCenterOfLane += segmentLength;
             }
         }
 
@@ -428,7 +428,7 @@ public class PlanHelpers
     public static float GetDistanceOfIntersectionLane(IntersectionLane interLane, out float distanceToCenterOfLane, out Vector3 endOfIntersectionLane)
     {
         Lane currentLane = interLane;
-        float distanceToEndOfLane = Vector3.Distance(interLane.StartVec, interLane.EndVec);
+        float segmentLength = Vector3.Distance(interLane.StartVec, interLane.EndVec);
         float distance = Vector3.Distance(interLane.StartVec, interLane.EndVec);
 
         if (distance > Vector3.Distance(interLane.StartVec, interLane.CenterPosition))
@@ -439,18 +439,18 @@ public class PlanHelpers
         {
             distanceToCenterOfLane = distance;
         }
-        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == -1)
+        while (currentLane.NextLanes != null && currentLane.NextLanes.Count == 1 && (currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
         {
             currentLane = currentLane.NextLanes[0];
-            distanceToEndOfLane = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
-            distance += distanceToEndOfLane;
-            if (distanceToEndOfLane > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
+            segmentLength = Vector3.Distance(currentLane.StartVec, currentLane.EndVec);
+            distance += segmentLength;
+            if (segmentLength > Vector3.Distance(currentLane.StartVec, interLane.CenterPosition))
             {
                 distanceToCenterOfLane += Vector3.Distance(currentLane.StartVec, interLane.CenterPosition);
             }
             else
             {
-                distanceToCenterOfLane += distanceToEndOfLane;
+                distanceToCenterOfLane += segmentLength;
             }
         }
         endOfIntersectionLane = currentLane.EndVec;
@@ -467,7 +467,7 @@ public class PlanHelpers
         Lane currentLane = other.CurrentLane;
 
         IntersectionLane possibleLane = null;
-        if (currentLane.RoadType != -1)
+        if (currentLane.RoadType != RoadType.INTERSECTION)
         {
             Direction driverdirection = Direction.Straight;
             if (other.IsLeftIndicatorOn)
@@ -480,13 +480,13 @@ public class PlanHelpers
             }
             while (currentLane.NextLanes != null && currentLane.NextLanes.Count > 0)
             {
-                if ((currentLane.NextLanes[0]).RoadType == -1)
+                if ((currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     foreach (IntersectionLane inter in currentLane.NextLanes)
                     {
                         if (inter.Direction == driverdirection)
                         {
-                            possibleLane = (IntersectionLane)inter;
+                            possibleLane = inter;
                             break;
                         }
                     }
@@ -507,7 +507,7 @@ public class PlanHelpers
         Lane currentLane = other.CurrentLane;
 
         IntersectionLane possibleLane = null;
-        if (currentLane.RoadType != -1)
+        if (currentLane.RoadType != RoadType.INTERSECTION)
         {
             Direction driverdirection = Direction.Straight;
             if (other.IsLeftIndicatorOn)
@@ -520,13 +520,13 @@ public class PlanHelpers
             }
             while (currentLane.NextLanes != null && currentLane.NextLanes.Count > 0)
             {
-                if ((currentLane.NextLanes[0]).RoadType == -1)
+                if ((currentLane.NextLanes[0]).RoadType == RoadType.INTERSECTION)
                 {
                     foreach (IntersectionLane inter in currentLane.NextLanes)
                     {
                         if (inter.Direction == driverdirection)
                         {
-                            possibleLane = (IntersectionLane)inter;
+                            possibleLane = inter;
                             break;
                         }
                     }
@@ -552,15 +552,15 @@ public class PlanHelpers
     /// </summary>
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float timeSelf, float timeOther, float extraWidth)
     {
-        var selfBounds = self.Heading * self.Speed * timeSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * self.Speed * timeSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         var size = self.VehicleSize;
         size.x += extraWidth;
         Bounds selfArea = new Bounds(selfendPoint,size);
-        var travelBounds = otherVehicle.Heading * otherVehicle.Speed * timeOther;
-        var travelendPoint = otherVehicle.CurrentLocation + travelBounds;
-        Bounds travelArea = new Bounds(travelendPoint, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        var otherOffset = otherVehicle.Heading * otherVehicle.Speed * timeOther;
+        var otherEndPoint = otherVehicle.CurrentLocation + otherOffset;
+        Bounds otherArea = new Bounds(otherEndPoint, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
@@ -573,14 +573,13 @@ public class PlanHelpers
     /// </summary>
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float distanceSelf, float extraWidth)
     {
-        var selfBounds = self.Heading * distanceSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * distanceSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         var size = self.VehicleSize;
         size.x += extraWidth;
         Bounds selfArea = new Bounds(selfendPoint, size);
-        var travelBounds = otherVehicle.CurrentLocation;
-        Bounds travelArea = new Bounds(travelBounds, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        Bounds otherArea = new Bounds(otherVehicle.CurrentLocation, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
@@ -589,12 +588,11 @@ public class PlanHelpers
 
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float distanceSelf)
     {
-        var selfBounds = self.Heading * distanceSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * distanceSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         Bounds selfArea = new Bounds(selfendPoint, self.VehicleSize);
-        var travelBounds = otherVehicle.CurrentLocation;
-        Bounds travelArea = new Bounds(travelBounds, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        Bounds otherArea = new Bounds(otherVehicle.CurrentLocation, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
@@ -607,13 +605,13 @@ public class PlanHelpers
     /// </summary>
     public static bool checkPossibleCrash(Vehicle self, Vehicle otherVehicle, float timeSelf, float timeOther,float speedSelf, float speedOther)
     {
-        var selfBounds = self.Heading * speedSelf * timeSelf;
-        var selfendPoint = self.CurrentLocation + selfBounds;
+        var selfOffset = self.Heading * speedSelf * timeSelf;
+        var selfendPoint = self.CurrentLocation + selfOffset;
         Bounds selfArea = new Bounds(selfendPoint,self.VehicleSize);
-        var travelBounds = otherVehicle.Heading * speedOther * timeOther;
-        var travelendPoint = otherVehicle.CurrentLocation + travelBounds;
-        Bounds travelArea = new Bounds(travelendPoint, otherVehicle.VehicleSize);
-        if (selfArea.Intersects(travelArea))
+        var otherOffset = otherVehicle.Heading * speedOther * timeOther;
+        var otherEndPoint = otherVehicle.CurrentLocation + otherOffset;
+        Bounds otherArea = new Bounds(otherEndPoint, otherVehicle.VehicleSize);
+        if (selfArea.Intersects(otherArea))
         {
             return true;
         }
