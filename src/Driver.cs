@@ -134,11 +134,11 @@ public class Driver
                 {
                     distanceToEndLane += Vector3.Distance(currentDistanceCheckStart, currentlyCheckingLane.EndVec);
                     currentDistanceCheckStart = currentlyCheckingLane.EndVec;
-                    if (currentlyCheckingLane.NextLanes != null && currentlyCheckingLane.NextLanes.Count == 1 && currentlyCheckingLane.NextLanes[0].RoadType != -1)
+                    if (currentlyCheckingLane.NextLanes != null && currentlyCheckingLane.NextLanes.Count == 1 && currentlyCheckingLane.NextLanes[0].RoadType != RoadType.INTERSECTION)
                     {
                         currentlyCheckingLane = currentlyCheckingLane.NextLanes[0];
                     }                    
-                    else if (currentlyCheckingLane.NextLanes != null && currentlyCheckingLane.NextLanes.Count > 0 && currentlyCheckingLane.RoadType != -1)
+                    else if (currentlyCheckingLane.NextLanes != null && currentlyCheckingLane.NextLanes.Count > 0 && currentlyCheckingLane.RoadType != RoadType.INTERSECTION)
                     {
                         // At a branch, the route path picks which intersection lane is taken; a
                         // lane with RoadType -1 is an intersection lane.

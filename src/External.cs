@@ -96,7 +96,7 @@ public class External
                             // now see if the other agen is pretty close to the lane as well
                             if (MathHelpers.DistanceToPoint(otherVehicle.CurrentLocation, otherVehicle.CurrentLane.StartVec, otherVehicle.CurrentLane.EndVec) < 3.6f)
                             {
-                                if (otherVehicle.CurrentLane.RoadType == -1)
+                                if (otherVehicle.CurrentLane.RoadType == RoadType.INTERSECTION)
                                 {
                                     // when it's on an intersection need to check if it actually is heading roughtly the same place
                                     float signedAngle = MathHelpers.GetSignedAngle(otherVehicle.Heading, belief.Vehicle.Heading);

@@ -188,7 +188,7 @@ public class FollowOther : Plan
         if (otherVehicle.Speed < belief.Vehicle.Speed || otherVehicle.VehicleType == VehicleTypes.Bus)
         {
             // Let's evaluate if we are in the wrong lane without a bus at the end of the tile.
-            if (otherVehicle.CurrentLane.RoadType != -1 && belief.Vehicle.CurrentLane.RoadType != -1)
+            if (otherVehicle.CurrentLane.RoadType != RoadType.INTERSECTION && belief.Vehicle.CurrentLane.RoadType != RoadType.INTERSECTION)
             {
                 distanceToOther = Vector3.Distance(belief.Vehicle.CurrentFrontLocation, otherVehicle.CurrentBackLocation);
                 if (otherVehicle.VehicleType == VehicleTypes.Bus)

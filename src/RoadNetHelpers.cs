@@ -138,7 +138,7 @@ public static class RoadNetHelpers
             // whatever Copy wrote.
             originalLane.Copy(newLane);
 
-            newLane.RoadType = -1;
+            newLane.RoadType = RoadType.INTERSECTION;
             newLane.intersection = originalLane.intersection;
             newLane.Direction = originalLane.Direction;
             if (originalLane.LaneGroupNumber > 0)

@@ -378,7 +378,7 @@ public class Route : Plan
         
         // Slow down for a lane ahead with a lower speed limit.
         if (currentLane != null && currentLane.SpeedLimit < belief.Vehicle.CurrentLane.SpeedLimit &&
-            belief.Vehicle.Speed > currentLane.SpeedLimit / 3.6f && currentLane.RoadType != -1)
+            belief.Vehicle.Speed > currentLane.SpeedLimit / 3.6f && currentLane.RoadType != RoadType.INTERSECTION)
         {
             routeAction = PlanHelpers.HandleSpeedInRegularCorners2(belief, routeAction, currentLane.SpeedLimit);
         }
@@ -405,7 +405,7 @@ public class Route : Plan
                 {
                     var endPoint =  UnityEngine.Random.Range(0, belief.External.RoadNetManager.Lanes.Count);
                     var randomEnd = belief.External.RoadNetManager.Lanes[endPoint];
-                    if (randomEnd.RoadType != -1)
+                    if (randomEnd.RoadType != RoadType.INTERSECTION)
                     {
                         newGoal = randomEnd.EndVec;
                     }

@@ -358,7 +358,7 @@ public class VPPAgent : MonoBehaviour {
 
         // A RoadType of -1 marks an intersection lane, which is what makes the cast below valid.
         // Inside one, the lane before it is taken from PreviousLanes[0].
-        if (lane.RoadType == -1) {
+        if (lane.RoadType == RoadType.INTERSECTION) {
 
             IntersectionLane intersectionLane = (IntersectionLane)lane;
 
@@ -371,7 +371,7 @@ public class VPPAgent : MonoBehaviour {
             // Follows forward only along unbranched non-intersection lanes while the summed
             // distance is under 100. Example: 40 m to the current lane end plus a 70 m next lane
             // gives 110, so the walk stops there.
-            while (lane.NextLanes != null && lane.NextLanes.Count == 1 && (lane.NextLanes[0].RoadType != -1 && distance < 100)) {
+            while (lane.NextLanes != null && lane.NextLanes.Count == 1 && (lane.NextLanes[0].RoadType != RoadType.INTERSECTION && distance < 100)) {
                 lane = lane.NextLanes[0];
                 distance += Vector3.Distance(lane.StartVec, lane.EndVec);
             }
@@ -380,7 +380,7 @@ public class VPPAgent : MonoBehaviour {
 
             // The intersection counts only when the first next lane of the last lane walked is an
             // intersection lane.
-            if (lane.NextLanes != null && lane.NextLanes.Count > 0 && lane.NextLanes[0].RoadType == -1) {
+            if (lane.NextLanes != null && lane.NextLanes.Count > 0 && lane.NextLanes[0].RoadType == RoadType.INTERSECTION) {
 
                 IntersectionLane intersectionLane = (IntersectionLane)lane.NextLanes[0];
 
