@@ -313,20 +313,20 @@ public class VPPAgent : MonoBehaviour {
 
     private void handleInput(float steerInput, float throttleInput, float brakeInput) {
 
-        int[] currentCarControll = Engine.data.Get(0);
+        int[] currentCarControll = Engine.data.Get(Channel.Input);
         int[] raceData = Engine.data.Get(2);
 
         float handbrake = 0;
 
         // Inputs become fixed-point integers scaled by 10000, so a steer of 0.5 is written as
         // 5000. Fractions below 1/10000 are truncated to zero.
-        currentCarControll[0] = (int)(steerInput * 10000);
-        currentCarControll[1] = (int)(throttleInput * 10000);
-        currentCarControll[2] = (int)(brakeInput * 10000);
+        currentCarControll[InputData.Steer] = (int)(steerInput * 10000);
+        currentCarControll[InputData.Throttle] = (int)(throttleInput * 10000);
+        currentCarControll[InputData.Brake] = (int)(brakeInput * 10000);
         // Handbrake is always zero here, and the same value goes to slots 3 and 4.
-        currentCarControll[3] = (int)(handbrake * 10000);
+        currentCarControll[InputData.Handbrake] = (int)(handbrake * 10000);
         currentCarControll[4] = (int)(handbrake * 10000);
-        currentCarControll[8] = 1;
+        currentCarControll[InputData.Key] = 1;
 
         // Brake lights follow the brake input: any positive brake switches them and the Belief
         // flag on.
