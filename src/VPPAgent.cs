@@ -53,7 +53,7 @@ public class VPPAgent : MonoBehaviour {
     /// Set once the car has been placed on its nearest lane; human and computer cars each set it on
     /// their first FixedUpdate.
     /// </summary>
-    private bool initialize = false;
+    private bool initialized = false;
 
     public void Start() {
 
@@ -119,7 +119,7 @@ public class VPPAgent : MonoBehaviour {
     /// </summary>
     public void FixedUpdate() {
         if(!Human) {
-            if (!initialize) {
+            if (!initialized) {
                 initiateGoal();
             }
             updateBeliefs();
@@ -128,12 +128,12 @@ public class VPPAgent : MonoBehaviour {
             filterNewPlans();
             executePlans();
         } else {
-            if (!initialize) {
+            if (!initialized) {
 
                 // Human cars get no route or plans, only a starting lane and indicator objects,
                 // and they check for intersections on every step instead of through a coroutine.
                 Belief.Vehicle.InitializeVehicle(Belief.External.RoadNetManager.Tree.NearestNeighbour(this.Engine.gameObject.transform.position, Belief.Vehicle.VehicleType), this.LeftIndicator, this.RightIndicator);
-                initialize = true;
+                initialized = true;
             }
 
             if (Follow) {
@@ -179,7 +179,7 @@ public class VPPAgent : MonoBehaviour {
 
         startCoRoutines();
 
-        initialize = true;
+        initialized = true;
 
     }
 
