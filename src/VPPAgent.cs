@@ -155,7 +155,7 @@ public class VPPAgent : MonoBehaviour {
 
         Lane lane = Belief.External.RoadNetManager.Tree.NearestNeighbour(this.Engine.gameObject.transform.position, Belief.Vehicle.VehicleType);
 
-        Belief.Vehicle.InitializeVehicle(Belief.External.RoadNetManager.Tree.NearestNeighbour(this.Engine.gameObject.transform.position, Belief.Vehicle.VehicleType), this.LeftIndicator, this.RightIndicator);
+        Belief.Vehicle.InitializeVehicle(lane, this.LeftIndicator, this.RightIndicator);
 
         // The indicator coroutine starts only when both indicator objects exist and the driver
         // obeys rules.
