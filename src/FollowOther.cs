@@ -77,9 +77,9 @@ public class FollowOther : Plan
         }
         // Get the steering, braking and throttle from the operation below.
         Action followOtherAction = belief.Driver.RouteAction;
-        float speed2 = otherVehicle.Speed;
-        float speed1 = belief.Vehicle.Speed;
-        float distToStop = belief.Driver.PreferredFollowingDistance * speed1;
+        float otherSpeed = otherVehicle.Speed;
+        float ownSpeed = belief.Vehicle.Speed;
+        float distToStop = belief.Driver.PreferredFollowingDistance * ownSpeed;
         var distThreshold = belief.Driver.PreferredFollowingDistance;
         // The gap is a time headway times speed, but never below PreferredFollowingDistance
         // itself, so it cannot shrink to zero near standstill.
@@ -88,31 +88,31 @@ public class FollowOther : Plan
 
         // When the speeds are within 0.2 m/s, the car always brakes by the kinematic deceleration
         // (v2² - v1²) / 2d, scaled so that 8 m/s² means full brake.
-        if (speed1 < speed2 + 0.2f && speed1 > speed2 - 0.2f)
+        if (ownSpeed < otherSpeed + 0.2f && ownSpeed > otherSpeed - 0.2f)
         {
             // If distanceError is 0 this divides by zero and the brake becomes NaN or saturated.
-            var a = ((Mathf.Pow(speed2, 2) - Mathf.Pow(speed1, 2)) / (2 * distanceError));
+            var a = ((Mathf.Pow(otherSpeed, 2) - Mathf.Pow(ownSpeed, 2)) / (2 * distanceError));
             followOtherAction.Throttle = 0.0f;
             followOtherAction.Brake = Mathf.Clamp01(Mathf.Abs(a) / 8.0f);
-            if((speed2 < 0.1f && distanceToOther < distToStop) || 
-                (distanceToOther < distToStop && speed2 < speed1 && speed2/speed1 < 0.2f))
+            if((otherSpeed < 0.1f && distanceToOther < distToStop) || 
+                (distanceToOther < distToStop && otherSpeed < ownSpeed && otherSpeed/ownSpeed < 0.2f))
             {
                 followOtherAction.Brake = 1.0f;
             }
         }
         else
         {
-            followOtherAction.Throttle = PlanHelpers.MaintainSpeed(belief, speed2);
+            followOtherAction.Throttle = PlanHelpers.MaintainSpeed(belief, otherSpeed);
             
             if (distanceToOther < distToStop)
             {
-                var a = ((Mathf.Pow(speed2, 2) - Mathf.Pow(speed1, 2)) / (2 * distanceError));
+                var a = ((Mathf.Pow(otherSpeed, 2) - Mathf.Pow(ownSpeed, 2)) / (2 * distanceError));
                 followOtherAction.Throttle = 0.0f;
 				followOtherAction.Brake = Mathf.Clamp01(Mathf.Abs(a) / 8.0f);
             }
 
-            if ((speed2 < 0.1f && distanceToOther < distToStop) || 
-                (distanceToOther < distToStop && speed2 < speed1 && speed2/speed1 < 0.2f))
+            if ((otherSpeed < 0.1f && distanceToOther < distToStop) || 
+                (distanceToOther < distToStop && otherSpeed < ownSpeed && otherSpeed/ownSpeed < 0.2f))
             {
                 followOtherAction.Throttle = 0.0f;
                 followOtherAction.Brake = 1.0f;
