@@ -202,7 +202,7 @@ public class Route : Plan
         Vector2 pointB;
         Vector2 intersectOne = new Vector2();
         Vector2 intersectTwo = new Vector2();
-        Lane currentLane = null;
+        Lane pathLane = null;
         // Starts as the distance to the current lane's end; the forward loop adds lane lengths to
         // it, reaching the end of the whole path.
         distanceToEnd = Vector3.Distance(vehiclePosition, Path[CurrentPathIndex].EndVec);
@@ -220,9 +220,9 @@ public class Route : Plan
                     break;
                 }
 
-                currentLane = Path[i];
-                pointA = new Vector2(currentLane.StartVec.x, currentLane.StartVec.z); // Turn Vec3 to Vec2.
-                pointB = new Vector2(currentLane.EndVec.x, currentLane.EndVec.z);
+                pathLane = Path[i];
+                pointA = new Vector2(pathLane.StartVec.x, pathLane.StartVec.z); // Turn Vec3 to Vec2.
+                pointB = new Vector2(pathLane.EndVec.x, pathLane.EndVec.z);
                 // The target is where a circle of radius Clearance round the vehicle crosses a
                 // lane's segment in the ground plane, a look-ahead point.
                 int intersections = MathHelpers.FindLineCircleIntersections(vehiclePosition.x, vehiclePosition.z, belief.Vehicle.Clearance, pointA, pointB, out intersectOne, out intersectTwo);
@@ -253,8 +253,8 @@ public class Route : Plan
                 {
                     // With two crossings, the one nearer the lane's end is further along the lane,
                     // so the vehicle aims ahead rather than behind.
-                    float distanceOneToEnd = Vector2.Distance(intersectOne, new Vector2(currentLane.EndVec.x, currentLane.EndVec.z));
-                    float distanceTwoToEnd = Vector2.Distance(intersectTwo, new Vector2(currentLane.EndVec.x, currentLane.EndVec.z));
+                    float distanceOneToEnd = Vector2.Distance(intersectOne, new Vector2(pathLane.EndVec.x, pathLane.EndVec.z));
+                    float distanceTwoToEnd = Vector2.Distance(intersectTwo, new Vector2(pathLane.EndVec.x, pathLane.EndVec.z));
                     if (distanceOneToEnd <= distanceTwoToEnd)
                     {
                         if (MathHelpers.pointIsOnLine(pointA, pointB, intersectOne))
@@ -287,9 +287,9 @@ public class Route : Plan
                     break;
                 }
 
-                currentLane = Path[i];
-                pointA = new Vector2(currentLane.StartVec.x, currentLane.StartVec.z);
-                pointB = new Vector2(currentLane.EndVec.x, currentLane.EndVec.z);
+                pathLane = Path[i];
+                pointA = new Vector2(pathLane.StartVec.x, pathLane.StartVec.z);
+                pointB = new Vector2(pathLane.EndVec.x, pathLane.EndVec.z);
                 int intersections = MathHelpers.FindLineCircleIntersections(vehiclePosition.x, vehiclePosition.z, belief.Vehicle.Clearance, pointA, pointB, out intersectOne, out intersectTwo);
 
                 if (intersections == 0)
@@ -314,8 +314,8 @@ public class Route : Plan
                 }
                 else if (intersections == 2)
                 {
-                    float distanceOneToEnd = Vector2.Distance(intersectOne, new Vector2(currentLane.EndVec.x, currentLane.EndVec.z));
-                    float distanceTwoToEnd = Vector2.Distance(intersectTwo, new Vector2(currentLane.EndVec.x, currentLane.EndVec.z));
+                    float distanceOneToEnd = Vector2.Distance(intersectOne, new Vector2(pathLane.EndVec.x, pathLane.EndVec.z));
+                    float distanceTwoToEnd = Vector2.Distance(intersectTwo, new Vector2(pathLane.EndVec.x, pathLane.EndVec.z));
                     if (distanceOneToEnd <= distanceTwoToEnd)
                     {
                         if (MathHelpers.pointIsOnLine(pointA, pointB, intersectOne))
@@ -339,7 +339,7 @@ public class Route : Plan
                 // Calculated remaining distance to the end of the path.
                 if (i + 1 < Path.Count)
                 {
-                    distanceToEnd += Vector3.Distance(currentLane.EndVec, Path[i + 1].EndVec);
+                    distanceToEnd += Vector3.Distance(pathLane.EndVec, Path[i + 1].EndVec);
                 }
             }
         }
@@ -377,10 +377,10 @@ public class Route : Plan
         routeAction.Throttle = PlanHelpers.MaintainSpeed(belief, desiredSpeed);
         
         // Slow down for a lane ahead with a lower speed limit.
-        if (currentLane != null && currentLane.SpeedLimit < belief.Vehicle.CurrentLane.SpeedLimit &&
-            belief.Vehicle.Speed > currentLane.SpeedLimit / 3.6f && currentLane.RoadType != RoadType.INTERSECTION)
+        if (pathLane != null && pathLane.SpeedLimit < belief.Vehicle.CurrentLane.SpeedLimit &&
+            belief.Vehicle.Speed > pathLane.SpeedLimit / 3.6f && pathLane.RoadType != RoadType.INTERSECTION)
         {
-            routeAction = PlanHelpers.HandleSpeedInRegularCorners2(belief, routeAction, currentLane.SpeedLimit);
+            routeAction = PlanHelpers.HandleSpeedInRegularCorners2(belief, routeAction, pathLane.SpeedLimit);
         }
         
         return routeAction;
