@@ -403,8 +403,8 @@ public class Route : Plan
                 // forever if every lane has RoadType -1.
                 while(newGoal == Vector3.zero)
                 {
-                    var endPoint =  UnityEngine.Random.Range(0, belief.External.RoadNetManager.Lanes.Count);
-                    var randomEnd = belief.External.RoadNetManager.Lanes[endPoint];
+                    var endIndex =  UnityEngine.Random.Range(0, belief.External.RoadNetManager.Lanes.Count);
+                    var randomEnd = belief.External.RoadNetManager.Lanes[endIndex];
                     if (randomEnd.RoadType != RoadType.INTERSECTION)
                     {
                         newGoal = randomEnd.EndVec;
