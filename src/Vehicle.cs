@@ -13,7 +13,7 @@ public class Vehicle
         this.belief = belief;
         VehicleType = VehicleTypes.Car;
         // Reads belief.Agent, so the belief must have its agent set before this runs.
-        this.Engine = (VPVehicleController)belief.Agent.GetComponentInChildren<VPVehicleController>();
+        this.Engine = belief.Agent.GetComponentInChildren<VPVehicleController>();
         CurrentLocation = Engine.centerOfMass.transform.position;
         _previousVehiclePosition = this.CurrentLocation;
     }
