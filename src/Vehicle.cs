@@ -77,16 +77,16 @@ public class Vehicle
     {
         if (belief.Agent.Human)
         {
-            var oldLane = CurrentLane;
+            var lane = CurrentLane;
             // Wait 0.5 seconds before looking up the nearest lane, because KDTree NearestNeighbour takes long to calculate
             if (timer > 0.5f)
             {
-                oldLane = belief.External.RoadNetManager.Tree.NearestNeighbour(CurrentLocation);
+                lane = belief.External.RoadNetManager.Tree.NearestNeighbour(CurrentLocation);
 
                 var currentBack = new Vector2(belief.Vehicle.CurrentBackLocation.x, belief.Vehicle.CurrentBackLocation.z);
                 var currentFront = new Vector2(belief.Vehicle.CurrentFrontLocation.x, belief.Vehicle.CurrentFrontLocation.z);
-                var start = new Vector2(oldLane.StartVec.x, oldLane.StartVec.z);
-                var end = new Vector2(oldLane.EndVec.x, oldLane.EndVec.z);
+                var start = new Vector2(lane.StartVec.x, lane.StartVec.z);
+                var end = new Vector2(lane.EndVec.x, lane.EndVec.z);
 
                 // Both distances are stored negated.
                 DistanceToCurrentLaneBack = -MathHelpers.DistanceToPointVec2(currentBack, start, end);
@@ -97,7 +97,7 @@ public class Vehicle
                 timer += Time.deltaTime;
             }
 
-            CurrentLane = oldLane;
+            CurrentLane = lane;
 
             // DistanceTraveled is tracked only for human-controlled vehicles.
             DistanceTraveled += Vector3.Distance(_previousVehiclePosition, CurrentLocation);
