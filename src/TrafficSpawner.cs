@@ -143,7 +143,7 @@ public class TrafficSpawner : MonoBehaviour
             {
                 // Kept inactive while configured so that nothing on it runs before the AI
                 // references, ID and pose are set.
-                TrafficVehicle instance = (TrafficVehicle) Instantiate(vehicle);
+                TrafficVehicle instance = Instantiate(vehicle);
                 instance.transform.root.gameObject.SetActive(false);
 
                 //handle vehicle's A.I. specific stuff here
