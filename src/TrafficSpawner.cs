@@ -94,8 +94,8 @@ public class TrafficSpawner : MonoBehaviour
     private bool SpawnVehicle()
     {
         // we select a random vehicle from the vehicle array
-        int indexcar = UnityEngine.Random.Range(0, Vehicles.Length);
-        TrafficVehicle vehicle = Vehicles[indexcar];
+        int vehicleIndex = UnityEngine.Random.Range(0, Vehicles.Length);
+        TrafficVehicle vehicle = Vehicles[vehicleIndex];
 
         // With MaxRespawnAttemptsPerVehiclePerFrame at zero or below, nothing ever spawns.
         for (int spawnAttempts = 0; spawnAttempts < MaxRespawnAttemptsPerVehiclePerFrame; spawnAttempts++)
