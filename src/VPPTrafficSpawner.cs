@@ -80,7 +80,7 @@ public class VPPTrafficSpawner : MonoBehaviour
             if ((distance > MinSpawnRange) &&
                 (distance < MaxSpawnRange) &&
                 randomLane.AllowedVehicles.Contains(instance.VehicleType) &&
-                !(Physics.CheckSphere(spawnLocation, MinimumSpawningClearance, (int)ClearanceLayers)) &&
+                !(Physics.CheckSphere(spawnLocation, MinimumSpawningClearance, ClearanceLayers)) &&
                 (Vector3.Dot(this.transform.position - spawnLocation, (randomLane.EndVec - randomLane.StartVec)) > 0) &&
                 (Vector3.Dot(spawnLocation - this.transform.position, this.transform.forward) > 0))
             {
