@@ -60,9 +60,9 @@ public class VPPTrafficSpawner : MonoBehaviour
     /// </summary>
     private bool SpawnVehicle()
     {
-        int randomVehicle = UnityEngine.Random.Range(0, Agents.Count);
+        int vehicleIndex = UnityEngine.Random.Range(0, Agents.Count);
 
-        VPPAgent instance = Agents[randomVehicle];
+        VPPAgent prefab = Agents[vehicleIndex];
 
         for (int i = 0; i < MaxRespawnAttemptsPerAgentPerFrame; i++)
         {
@@ -79,12 +79,12 @@ public class VPPTrafficSpawner : MonoBehaviour
             // dot products are 20000 and 100, so the point passes.
             if ((distance > MinSpawnRange) &&
                 (distance < MaxSpawnRange) &&
-                randomLane.AllowedVehicles.Contains(instance.VehicleType) &&
+                randomLane.AllowedVehicles.Contains(prefab.VehicleType) &&
                 !(Physics.CheckSphere(spawnLocation, MinimumSpawningClearance, ClearanceLayers)) &&
                 (Vector3.Dot(this.transform.position - spawnLocation, (randomLane.EndVec - randomLane.StartVec)) > 0) &&
                 (Vector3.Dot(spawnLocation - this.transform.position, this.transform.forward) > 0))
             {
-                VPPAgent clone = Instantiate(instance);
+                VPPAgent clone = Instantiate(prefab);
                 // A clone named Car(Clone) becomes Car(0), then Car(1) and so on.
                 clone.name = clone.name.Replace("Clone", nameCounter.ToString());
                 if (nightTime && clone.VehicleLights != null)
