@@ -134,11 +134,11 @@ public class VPPTrafficSpawner : MonoBehaviour
             {
                 var distance = Vector3.Distance(this.transform.position, agentInstance.Engine.centerOfMass.position);
                 var offPath = agentInstance.Belief.Vehicle.OffPath;
-                // heightCheck is true for a vehicle behind the observer's facing and farther than
+                // behindObserver is true for a vehicle behind the observer's facing and farther than
                 // MinSpawnRange. Example: observer at the origin facing +z with MinSpawnRange 50;
                 // a vehicle at z=-60 is removed, one at z=-30 stays.
-                bool heightCheck = (Vector3.Dot(agentInstance.Engine.centerOfMass.position - this.transform.position, this.transform.forward) < 0) && (distance > MinSpawnRange);
-                if ((distance > DespawnRange) || offPath || heightCheck)
+                bool behindObserver = (Vector3.Dot(agentInstance.Engine.centerOfMass.position - this.transform.position, this.transform.forward) < 0) && (distance > MinSpawnRange);
+                if ((distance > DespawnRange) || offPath || behindObserver)
                 {
                     // Deactivating first hides the vehicle at once, since Destroy only takes
                     // effect at the end of the frame. The i-- after RemoveAt keeps the loop from
