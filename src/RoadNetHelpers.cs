@@ -96,27 +96,23 @@ public static class RoadNetHelpers
     /// </summary>
     public static List<Lane> handleCurvedLane(Lane originalLane)
     {
-        List<Lane> result = new List<Lane>();
         Lane prevLane = originalLane.PreviousLanes[0];
         prevLane.NextLanes.Remove(originalLane);
 
         Lane nextLane = originalLane.NextLanes[0];
         nextLane.PreviousLanes.Remove(originalLane);
 
-        result = createCurvedLane(originalLane, prevLane, nextLane);
-        return result;
+        return createCurvedLane(originalLane, prevLane, nextLane);
     }
     public static List<IntersectionLane> handleCurvedLane(IntersectionLane originalLane)
     {
-        List<IntersectionLane> result = new List<IntersectionLane>();
         Lane prevLane = originalLane.PreviousLanes[0];
         prevLane.NextLanes.Remove(originalLane);
 
         Lane nextLane = originalLane.NextLanes[0];
         nextLane.PreviousLanes.Remove(originalLane);
 
-        result = createCurvedLane(originalLane, prevLane, nextLane);
-        return result;
+        return createCurvedLane(originalLane, prevLane, nextLane);
     }
 
 
