@@ -56,10 +56,10 @@ public class TrafficLightController : MonoBehaviour {
     {
         if (!isInitialized)
         {
-            Intersection tempInt = roadnetManager.Intersections.Find(x => x.CenterPosition == intersection.CenterPosition);
+            Intersection managerIntersection = roadnetManager.Intersections.Find(x => x.CenterPosition == intersection.CenterPosition);
             // The field takes the manager's intersection with the same center when one exists, but
             // the lanes below are read from the argument.
-            this.Intersection = tempInt != null ? tempInt : intersection;
+            this.Intersection = managerIntersection != null ? managerIntersection : intersection;
             foreach (IntersectionLane intersectionLane in intersection.IntersectionLanes)
             {
                 if (intersectionLane.PreviousLanes.Count == 1 && intersectionLane.PreviousLanes[0].RoadType >= 0)
