@@ -65,9 +65,9 @@ public class TrafficLightController : MonoBehaviour {
                 if (intersectionLane.PreviousLanes.Count == 1 && intersectionLane.PreviousLanes[0].RoadType >= 0)
                 {
                     List<IntersectionLane> oversee = new List<IntersectionLane>();
-                    foreach (Lane w in intersectionLane.PreviousLanes[0].NextLanes)
+                    foreach (Lane nextLane in intersectionLane.PreviousLanes[0].NextLanes)
                     {
-                        oversee.Add((IntersectionLane)w);
+                        oversee.Add((IntersectionLane)nextLane);
                     }
                     TrafficLight trafficLight = new TrafficLight(oversee);
                     if (!TrafficLights.Exists(x => x.LightPosition.x == trafficLight.LightPosition.x && x.LightPosition.z == trafficLight.LightPosition.z))
