@@ -53,7 +53,7 @@ public class VPPAgent : MonoBehaviour {
     /// Set once the car has been placed on its nearest lane; human and computer cars each set it on
     /// their first FixedUpdate.
     /// </summary>
-    private bool initialize = false;
+    private bool initialized = false;
 
     public void Start() {
 
@@ -119,7 +119,7 @@ public class VPPAgent : MonoBehaviour {
     /// </summary>
     public void FixedUpdate() {
         if(!Human) {
-            if (!initialize) {
+            if (!initialized) {
                 initiateGoal();
             }
             updateBeliefs();
@@ -128,12 +128,12 @@ public class VPPAgent : MonoBehaviour {
             filterNewPlans();
             executePlans();
         } else {
-            if (!initialize) {
+            if (!initialized) {
 
                 // Human cars get no route or plans, only a starting lane and indicator objects,
                 // and they check for intersections on every step instead of through a coroutine.
                 Belief.Vehicle.InitializeVehicle(Belief.External.RoadNetManager.Tree.NearestNeighbour(this.Engine.gameObject.transform.position, Belief.Vehicle.VehicleType), this.LeftIndicator, this.RightIndicator);
-                initialize = true;
+                initialized = true;
             }
 
             if (Follow) {
@@ -155,7 +155,7 @@ public class VPPAgent : MonoBehaviour {
 
         Lane lane = Belief.External.RoadNetManager.Tree.NearestNeighbour(this.Engine.gameObject.transform.position, Belief.Vehicle.VehicleType);
 
-        Belief.Vehicle.InitializeVehicle(Belief.External.RoadNetManager.Tree.NearestNeighbour(this.Engine.gameObject.transform.position, Belief.Vehicle.VehicleType), this.LeftIndicator, this.RightIndicator);
+        Belief.Vehicle.InitializeVehicle(lane, this.LeftIndicator, this.RightIndicator);
 
         // The indicator coroutine starts only when both indicator objects exist and the driver
         // obeys rules.
@@ -179,7 +179,7 @@ public class VPPAgent : MonoBehaviour {
 
         startCoRoutines();
 
-        initialize = true;
+        initialized = true;
 
     }
 
@@ -313,20 +313,20 @@ public class VPPAgent : MonoBehaviour {
 
     private void handleInput(float steerInput, float throttleInput, float brakeInput) {
 
-        int[] currentCarControll = Engine.data.Get(0);
+        int[] currentCarControll = Engine.data.Get(Channel.Input);
         int[] raceData = Engine.data.Get(2);
 
         float handbrake = 0;
 
         // Inputs become fixed-point integers scaled by 10000, so a steer of 0.5 is written as
         // 5000. Fractions below 1/10000 are truncated to zero.
-        currentCarControll[0] = (int)(steerInput * 10000);
-        currentCarControll[1] = (int)(throttleInput * 10000);
-        currentCarControll[2] = (int)(brakeInput * 10000);
+        currentCarControll[InputData.Steer] = (int)(steerInput * 10000);
+        currentCarControll[InputData.Throttle] = (int)(throttleInput * 10000);
+        currentCarControll[InputData.Brake] = (int)(brakeInput * 10000);
         // Handbrake is always zero here, and the same value goes to slots 3 and 4.
-        currentCarControll[3] = (int)(handbrake * 10000);
+        currentCarControll[InputData.Handbrake] = (int)(handbrake * 10000);
         currentCarControll[4] = (int)(handbrake * 10000);
-        currentCarControll[8] = 1;
+        currentCarControll[InputData.Key] = 1;
 
         // Brake lights follow the brake input: any positive brake switches them and the Belief
         // flag on.
@@ -358,7 +358,7 @@ public class VPPAgent : MonoBehaviour {
 
         // A RoadType of -1 marks an intersection lane, which is what makes the cast below valid.
         // Inside one, the lane before it is taken from PreviousLanes[0].
-        if (lane.RoadType == -1) {
+        if (lane.RoadType == RoadType.INTERSECTION) {
 
             IntersectionLane intersectionLane = (IntersectionLane)lane;
 
@@ -371,7 +371,7 @@ public class VPPAgent : MonoBehaviour {
             // Follows forward only along unbranched non-intersection lanes while the summed
             // distance is under 100. Example: 40 m to the current lane end plus a 70 m next lane
             // gives 110, so the walk stops there.
-            while (lane.NextLanes != null && lane.NextLanes.Count == 1 && (lane.NextLanes[0].RoadType != -1 && distance < 100)) {
+            while (lane.NextLanes != null && lane.NextLanes.Count == 1 && (lane.NextLanes[0].RoadType != RoadType.INTERSECTION && distance < 100)) {
                 lane = lane.NextLanes[0];
                 distance += Vector3.Distance(lane.StartVec, lane.EndVec);
             }
@@ -380,7 +380,7 @@ public class VPPAgent : MonoBehaviour {
 
             // The intersection counts only when the first next lane of the last lane walked is an
             // intersection lane.
-            if (lane.NextLanes != null && lane.NextLanes.Count > 0 && lane.NextLanes[0].RoadType == -1) {
+            if (lane.NextLanes != null && lane.NextLanes.Count > 0 && lane.NextLanes[0].RoadType == RoadType.INTERSECTION) {
 
                 IntersectionLane intersectionLane = (IntersectionLane)lane.NextLanes[0];
 
