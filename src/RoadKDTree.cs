@@ -239,8 +239,7 @@ public class RoadKDTree
 		else if(pointset.Count == 1)
 			return new RoadKDTreeNode(pointset[0], 0, null, null, RoadKDTreeNodeType.Leaf);
 		
-		int depthSelect = depth % 3;
-		switch(depthSelect)
+		switch(depth % 3)
 		{
 			case 0:
 				var resultList1 = SplitByX(pointset);
@@ -281,20 +280,20 @@ public class RoadKDTree
 		int medianIndex = Mathf.FloorToInt(pointset.Count/2f);
 		median = pointset[medianIndex].Point.x;
 		
-		var list1 = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
-		var list2 = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
+		var side1List = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
+		var side2List = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
 		
 		for(int i = 0; i < medianIndex; i++)
 		{
-			list1.Add(pointset[i]);
+			side1List.Add(pointset[i]);
 		}
 		
 		for(int i = medianIndex+1; i < pointset.Count; i++)
 		{
-			list2.Add(pointset[i]);
+			side2List.Add(pointset[i]);
 		}
 		
-		return new RoadKDTreeSplitList(list1, list2, median, medianIndex);
+		return new RoadKDTreeSplitList(side1List, side2List, median, medianIndex);
 	}
 	
 	private RoadKDTreeSplitList SplitByY(List<RoadKDTreeEntry> pointset)
@@ -304,20 +303,20 @@ public class RoadKDTree
 		int medianIndex = Mathf.FloorToInt(pointset.Count/2f);
 		median = pointset[medianIndex].Point.y;
 		
-		var list1 = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
-		var list2 = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
+		var side1List = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
+		var side2List = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
 		
 		for(int i = 0; i < medianIndex; i++)
 		{
-			list1.Add(pointset[i]);
+			side1List.Add(pointset[i]);
 		}
 		
 		for(int i = medianIndex+1; i < pointset.Count; i++)
 		{
-			list2.Add(pointset[i]);
+			side2List.Add(pointset[i]);
 		}
 		
-		return new RoadKDTreeSplitList(list1, list2, median, medianIndex);
+		return new RoadKDTreeSplitList(side1List, side2List, median, medianIndex);
 	}
 	
 	private RoadKDTreeSplitList SplitByZ(List<RoadKDTreeEntry> pointset)
@@ -327,20 +326,20 @@ public class RoadKDTree
 		int medianIndex = Mathf.FloorToInt(pointset.Count/2f);
 		median = pointset[medianIndex].Point.z;
 		
-		var list1 = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
-		var list2 = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
+		var side1List = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
+		var side2List = new List<RoadKDTreeEntry>(Mathf.CeilToInt(pointset.Count/2f));
 		
 		for(int i = 0; i < medianIndex; i++)
 		{
-			list1.Add(pointset[i]);
+			side1List.Add(pointset[i]);
 		}
 		
 		for(int i = medianIndex+1; i < pointset.Count; i++)
 		{
-			list2.Add(pointset[i]);
+			side2List.Add(pointset[i]);
 		}
 		
-		return new RoadKDTreeSplitList(list1, list2, median, medianIndex);
+		return new RoadKDTreeSplitList(side1List, side2List, median, medianIndex);
 	}
 }
 
