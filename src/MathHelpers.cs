@@ -67,7 +67,7 @@ public static class MathHelpers {
 
 
     public static float ConvertToRadians(float angle) {
-        return (Mathf.PI / 180) * angle;
+        return Mathf.Deg2Rad * angle;
     }
 
     /// <summary>
@@ -133,10 +133,10 @@ public static class MathHelpers {
     /// within 0.0001. Example: A(0,0), B(4,0), C(2,0) gives 2 + 2 = 4.
     /// </summary>
     public static bool pointIsOnLine(Vector2 LineA, Vector2 LineB, Vector2 PointC) {
-        float distanceAB = Vector2.Distance(LineA, PointC) + Vector2.Distance(LineB, PointC);
-        float distanceBC = Vector2.Distance(LineA, LineB);
+        float distanceACB = Vector2.Distance(LineA, PointC) + Vector2.Distance(LineB, PointC);
+        float distanceAB = Vector2.Distance(LineA, LineB);
 
-        if (distanceAB <= distanceBC + 0.0001f && distanceAB >= distanceBC - 0.0001f) {
+        if (distanceACB <= distanceAB + 0.0001f && distanceACB >= distanceAB - 0.0001f) {
             return true;
 
         } else {
@@ -147,10 +147,10 @@ public static class MathHelpers {
 
     }
     public static bool pointIsOnLine(Vector3 LineA, Vector3 LineB, Vector3 PointC) {
-        float distanceAB = Vector3.Distance(LineA, PointC) + Vector3.Distance(LineB, PointC);
-        float distanceBC = Vector3.Distance(LineA, LineB);
+        float distanceACB = Vector3.Distance(LineA, PointC) + Vector3.Distance(LineB, PointC);
+        float distanceAB = Vector3.Distance(LineA, LineB);
 
-        if (distanceAB <= distanceBC + 0.0001f && distanceAB >= distanceBC - 0.0001f) {
+        if (distanceACB <= distanceAB + 0.0001f && distanceACB >= distanceAB - 0.0001f) {
             return true;
 
         } else {
@@ -166,10 +166,10 @@ public static class MathHelpers {
     /// ellipse around the segment.
     /// </summary>
     public static bool pointIsNearLine(Vector3 LineA, Vector3 LineB, Vector3 PointC, float Distance) {
-        float distanceAB = Vector3.Distance(LineA, PointC) + Vector3.Distance(LineB, PointC);
-        float distanceBC = Vector3.Distance(LineA, LineB);
+        float distanceACB = Vector3.Distance(LineA, PointC) + Vector3.Distance(LineB, PointC);
+        float distanceAB = Vector3.Distance(LineA, LineB);
 
-        if (distanceAB <= distanceBC + Distance && distanceAB >= distanceBC - Distance) {
+        if (distanceACB <= distanceAB + Distance && distanceACB >= distanceAB - Distance) {
             return true;
 
         } else {
@@ -238,9 +238,8 @@ public static class MathHelpers {
         Vector2 lineDir = (lineEnd - lineStart).normalized;
         lineDir = new Vector2(-lineDir.y, lineDir.x);
         Vector2 hitDir = point - lineStart;
-        float dot = Vector2.Dot(lineDir, hitDir);
 
-        return dot;
+        return Vector2.Dot(lineDir, hitDir);
 
 
     }
@@ -252,9 +251,8 @@ public static class MathHelpers {
     public static float DirectionLeftRight(Vector3 fwd, Vector3 targetDir, Vector3 up) {
         //We could just use signed angle, but this means its faster. 
         Vector3 perp = Vector3.Cross(fwd, targetDir);
-        float dir = Vector3.Dot(perp, up);
 
-        return dir;
+        return Vector3.Dot(perp, up);
 
     }
 
@@ -270,9 +268,7 @@ public static class MathHelpers {
         float x3 = point.x;
         float y3 = point.z;
 
-        float D = (x1 - x2) * (y3 - y2) - (y1 - y2) * (x3 - x2);
-
-        return D;
+        return (x1 - x2) * (y3 - y2) - (y1 - y2) * (x3 - x2);
 
     }
 
@@ -297,9 +293,7 @@ public static class MathHelpers {
     /// about 20.4 m. Friction must exceed 0.1 for a positive result.
     /// </summary>
     public static float CalculateBrakingDistance(float velocity, float tireFriction) {
-        float distance = velocity * velocity / (2 * (tireFriction - 0.1f) * 9.81f);
-
-        return distance;
+        return velocity * velocity / (2 * (tireFriction - 0.1f) * 9.81f);
     }
 
     /// <summary>
