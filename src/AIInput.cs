@@ -127,8 +127,7 @@ public class AIInput : MonoBehaviour
             Gizmos.color = Color.magenta;
             for (int i = 0; i < reservedLocations.Count; i++)
             {
-                LocationInRoadnet loc = reservedLocations[i];
-                Gizmos.DrawWireSphere(loc.LineSegment.PointB, 1f);
+                Gizmos.DrawWireSphere(reservedLocations[i].LineSegment.PointB, 1f);
             }
         }
 
@@ -136,23 +135,23 @@ public class AIInput : MonoBehaviour
         Gizmos.DrawWireSphere(PathPlanTarget, 1f);
     }
 
-    private void OnTriggerStay(Collider obj)
+    private void OnTriggerStay(Collider other)
     {
         // Only tagged, non-trigger colliders outside this car's own hierarchy count, so the car
         // never brakes for its own parts or for trigger volumes.
-        if (!LayersAndTagHelpers.ContainsTag(ref TagsToBrakeFor, obj.tag) || obj.transform.root == transform.root || obj.GetComponent<Collider>().isTrigger)
+        if (!LayersAndTagHelpers.ContainsTag(ref TagsToBrakeFor, other.tag) || other.transform.root == transform.root || other.GetComponent<Collider>().isTrigger)
         {
             return;
         }
 
-        Vector3 pointHit = obj.ClosestPointOnBounds(trackedGameObject.GameObjectToTrack.transform.position);
+        Vector3 pointHit = other.ClosestPointOnBounds(trackedGameObject.GameObjectToTrack.transform.position);
         float distance = Vector3.Distance(pointHit, trackedGameObject.GameObjectToTrack.transform.position);
         float timeToCollision = GetTimeToCollision(distance);
         if (timeToCollision < colliderInMyWayAccelerationPoint.TimeToCollision)
         {
             // Keeps only the most urgent obstacle this physics step. The collider must have an
             // attached Rigidbody or reading its velocity throws.
-            colliderInMyWayAccelerationPoint = new AccelerationPoint(pointHit, distance, timeToCollision, obj.GetComponent<Collider>().attachedRigidbody.velocity.magnitude);
+            colliderInMyWayAccelerationPoint = new AccelerationPoint(pointHit, distance, timeToCollision, other.GetComponent<Collider>().attachedRigidbody.velocity.magnitude);
         }
     }
 
@@ -238,8 +237,7 @@ public class AIInput : MonoBehaviour
         if (pathfinder.CurrentPath != null)
         {
             PathNode oldNode = pathfinder.CurrentPath.GetCurrentNode();
-            bool stillOnPath = StillOnPath(oldNode);
-            if (!stillOnPath)
+            if (!StillOnPath(oldNode))
             {
                 // On wrong-direction driving the path is kept and no replan happens, so the car
                 // keeps its reservations.
@@ -411,8 +409,8 @@ public class AIInput : MonoBehaviour
         Vector3 currentPosition = new Vector3(trackedGameObject.GameObjectToTrack.transform.position.x, 0, trackedGameObject.GameObjectToTrack.transform.position.z);
         float currentLineSegmentLength = 0;
         int iterator = pathfinder.CurrentPath.GetCurrentIndex();
-        PathNode lastNode = pathfinder.CurrentPath.GetCurrentNode();
-        PathNode iteratorNode = null;
+        PathNode currentNode = pathfinder.CurrentPath.GetCurrentNode();
+        PathNode previousNode = null;
         // Walks the path from the current node until the summed segment lengths reach
         // PathLookAheadDistance or the path ends.
         while (currentLineSegmentLength < PathLookAheadDistance)
@@ -446,7 +444,7 @@ public class AIInput : MonoBehaviour
             {
                 // Red lights are only honoured on the first connector after a road, not on
                 // connectors further inside a junction.
-                if (!lastNode.Location.IsConnector && node.Location.IsLocationReservedByTrafficLight())
+                if (!currentNode.Location.IsConnector && node.Location.IsLocationReservedByTrafficLight())
                 {
                     float timeToCollision = GetTimeToCollision(distanceToLocationEndPoint);
                     if (timeToCollision < newAccPoint.TimeToCollision)
@@ -456,7 +454,7 @@ public class AIInput : MonoBehaviour
                 }
                 // Right-of-way is checked only when both the previous node and the current node
                 // are roads.
-                if (iteratorNode != null && !iteratorNode.Location.IsConnector && !lastNode.Location.IsConnector && CheckForJunctionBraking(node.Location))
+                if (previousNode != null && !previousNode.Location.IsConnector && !currentNode.Location.IsConnector && CheckForJunctionBraking(node.Location))
                 {
                     float timeToCollision = GetTimeToCollision(distanceToLocationEndPoint);
                     if (timeToCollision < newAccPoint.TimeToCollision)
@@ -475,7 +473,7 @@ public class AIInput : MonoBehaviour
                     }
                 }
             }
-            iteratorNode = node;
+            previousNode = node;
             currentLineSegmentLength += node.Location.LineSegment.Length;
             iterator++;
         }
@@ -551,8 +549,7 @@ public class AIInput : MonoBehaviour
         float acceleration = (desiredSpeed - trackedGameObject.CurrentSpeed) / timeToCollision;
         //It is obvious that acceleration is negative (since deceleration is meant)
         acceleration = -acceleration;
-        float brakeAmount = (acceleration / maxDeceleration);
-        return Mathf.Clamp01(brakeAmount);
+        return Mathf.Clamp01(acceleration / maxDeceleration);
     }
 
     bool CheckForJunctionBraking(LocationInRoadnet desiredConnectorLocation)
@@ -567,9 +564,9 @@ public class AIInput : MonoBehaviour
             TSConnectorOtherPoints[] connectedPoints = myConnector.points[j].otherConnectorsPoints;
             for (int k = 0; k < connectedPoints.Length; k++)
             {
-                int checkFrom = connectedPoints[k].lane;
-                int checkTo = connectedPoints[k].connector;
-                TSLaneConnector otherConnector = iTSManager.lanes[checkFrom].connectors[checkTo];
+                int otherLane = connectedPoints[k].lane;
+                int otherConnectorIndex = connectedPoints[k].connector;
+                TSLaneConnector otherConnector = iTSManager.lanes[otherLane].connectors[otherConnectorIndex];
                 // Any occupied crossing connector that this car does not have precedence over
                 // makes it stop.
                 if (otherConnector.reservedByID.Count > 0 && !CheckRightOfWay(myConnector, otherConnector))
