@@ -46,21 +46,20 @@ public class RoadInfoDetector : MonoBehaviour
         if (!currentLocation.IsInvalid() && currentLocation.Lane != null)
         {
             currentLocation.LineSegment.DebugDrawLine(LineColor, LineHeight);
-            TSPoints loc;
+            TSPoints point;
             if (currentLocation.IsConnector)
             {
                 // Connector locations index the connector's points; lane locations index the
                 // lane's points.
-                loc = currentLocation.Connector.points[currentLocation.PointIndex];
+                point = currentLocation.Connector.points[currentLocation.PointIndex];
             }
             else
             {
-                loc = currentLocation.Lane.points[currentLocation.PointIndex];
+                point = currentLocation.Lane.points[currentLocation.PointIndex];
             }
-            if (loc.carWhoReserved != null)
+            if (point.carWhoReserved != null)
             {
-                GameObject car = loc.carWhoReserved.gameObject as GameObject;
-                CarName = car.name;
+                CarName = point.carWhoReserved.gameObject.name;
             }
             else
             {
