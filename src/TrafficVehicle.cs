@@ -20,7 +20,7 @@ public class TrafficVehicle : MonoBehaviour
 
 		// The controller is created first and this object becomes its child, so transform.root
 		// refers to the vehicle instance from here on.
-		vehicleInstance = (VPVehicleController) Instantiate(VehiclePrefab, transform.position, transform.rotation);
+		vehicleInstance = Instantiate(VehiclePrefab, transform.position, transform.rotation);
 		transform.parent = vehicleInstance.transform;
 		AI.SetVehicleScript(vehicleInstance);
 		Transform[] children = transform.root.GetComponentsInChildren<Transform>();
