@@ -32,27 +32,27 @@ public class ScooterLean : MonoBehaviour
         {
             //Take the player's steering and invert it (* -1), so the player leans in the
             //correct direction, then get the total angle by multiplying it by the max angle.
-            float Remotetion = -ScooterScript.GetSteering() * MaxAngle;
+            float destination = -ScooterScript.GetSteering() * MaxAngle;
 
             //The destination variable tells how much in terms of overall angle we
             //want to reach. In contrast, difference tells us how much we need to
             //add relative to what we currently have saved.
-            float Rdifference = Remotetion - currentAngle;
+            float difference = destination - currentAngle;
 
             //This is necessary to determine whether we can just take the difference.
-            float AbsRDifference = Mathf.Abs(Rdifference);
+            float absDifference = Mathf.Abs(difference);
 
             //Positive?
-            if (Rdifference >= 0)
+            if (difference >= 0)
             {
                 //Can we just take the difference to add to our total angle, or is that too much
                 //that it would go off beyond what we want?
                 //If it's not too much, let's just do difference.
-                if (AbsRDifference < (LeanSpeed * Time.deltaTime))
+                if (absDifference < (LeanSpeed * Time.deltaTime))
                 {
                     // The remaining gap is smaller than one frame's step, so snap exactly to the
                     // target instead of overshooting.
-                    currentAngle += Rdifference;
+                    currentAngle += difference;
                 }
                 else
                 {
@@ -64,10 +64,10 @@ public class ScooterLean : MonoBehaviour
             else
             {
                 //The same but for the opposite side here.
-                if (AbsRDifference < (LeanSpeed * Time.deltaTime))
+                if (absDifference < (LeanSpeed * Time.deltaTime))
                 {
-                    // Same snap, with Rdifference negative here.
-                    currentAngle += Rdifference;
+                    // Same snap, with difference negative here.
+                    currentAngle += difference;
                 }
                 else
                 {
