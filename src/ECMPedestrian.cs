@@ -104,8 +104,8 @@ public class ECMPedestrian : MonoBehaviour
     {
         if (DeletedFromECM)
         {
-            int id = ECMDLLWrapper.ECM_AddCharacter(transform.localPosition.x, transform.localPosition.z, 0);
-            SetID(id, true);
+            int newId = ECMDLLWrapper.ECM_AddCharacter(transform.localPosition.x, transform.localPosition.z, 0);
+            SetID(newId, true);
             SetGoalParamsAndGoal(goal, goalRadius, false);
             IsDeviating = false;
             DeletedFromECM = false;
@@ -250,10 +250,8 @@ public class ECMPedestrian : MonoBehaviour
         lastECMTargetDirection = ecmTargetDirection;
 
         // Height is kept from the scene because the simulator has no vertical axis.
-        Vector3 position = new Vector3((float)stepData.x, gameObject.transform.localPosition.y, (float)stepData.y);
-        Vector3 direction = new Vector3((float)stepData.dirx, 0.0f, (float)stepData.diry);
-        ecmTargetPosition = position;
-        ecmTargetDirection = direction;
+        ecmTargetPosition = new Vector3((float)stepData.x, gameObject.transform.localPosition.y, (float)stepData.y);
+        ecmTargetDirection = new Vector3((float)stepData.dirx, 0.0f, (float)stepData.diry);
         // Marks the start of the interpolation window used in Update.
         lastECMUpdateTime = Time.time;
     }
