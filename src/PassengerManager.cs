@@ -86,7 +86,6 @@ public class PassengerManager : MonoBehaviour
         {
             readyForBoardingUpdate(this, new ReadyForBoardingUpdatePkg(boardingWayPointTransforms,
                 delegate {
-                    Transform freeSeat = null;
                     for (var i = 0; i < takenSeats.Length; ++i)
                     {
                         if (!takenSeats[i])
@@ -96,7 +95,7 @@ public class PassengerManager : MonoBehaviour
                         }
                     }
 
-                    return freeSeat;
+                    return null;
 
                 },
                 delegate{
