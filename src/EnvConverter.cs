@@ -113,14 +113,14 @@ public class EnvConverter : MonoBehaviour
         List<WalkableArea> walkableAreas = new List<WalkableArea>();
         for (int i = 0; i < mesh.triangles.Length; i += 3)
         {
-            int triangle1 = mesh.triangles[i];
-            int triangle2 = mesh.triangles[i + 1];
-            int triangle3 = mesh.triangles[i + 2];
+            int vertexIndex1 = mesh.triangles[i];
+            int vertexIndex2 = mesh.triangles[i + 1];
+            int vertexIndex3 = mesh.triangles[i + 2];
             // Vertices are transformed by the object's local transform only; parent transforms are
             // not applied.
-            Vector3 verticeOne = TransformVector(mesh.vertices[triangle1], transformer);
-            Vector3 verticeTwo = TransformVector(mesh.vertices[triangle2], transformer);
-            Vector3 verticeThree = TransformVector(mesh.vertices[triangle3], transformer);
+            Vector3 verticeOne = TransformVector(mesh.vertices[vertexIndex1], transformer);
+            Vector3 verticeTwo = TransformVector(mesh.vertices[vertexIndex2], transformer);
+            Vector3 verticeThree = TransformVector(mesh.vertices[vertexIndex3], transformer);
 
             Point2D point2DOne = GetPoint(verticeOne);
             Point2D point2DTwo = GetPoint(verticeTwo);
