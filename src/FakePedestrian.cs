@@ -27,7 +27,7 @@ public class FakePedestrian : MonoBehaviour
     AnimatorStateInfo currentBaseState;
     AnimatorStateInfo layer2CurrentState;
     CapsuleCollider col;
-    Vector3 direction;
+    Vector3 lookTarget;
 
     [System.NonSerialized] public BusStop lastBusStop;
     [System.NonSerialized] public float distanceToBus;
@@ -92,8 +92,8 @@ public class FakePedestrian : MonoBehaviour
                 transform.position = Vector3.MoveTowards(transform.position, nextNode.Location.LineSegment.PointB, Speed * Time.deltaTime);
                 // The look target keeps the pedestrian's own height so it turns only around the
                 // vertical axis.
-                direction = new Vector3(nextNode.Location.LineSegment.PointB.x, transform.position.y, nextNode.Location.LineSegment.PointB.z);
-                transform.LookAt(direction);
+                lookTarget = new Vector3(nextNode.Location.LineSegment.PointB.x, transform.position.y, nextNode.Location.LineSegment.PointB.z);
+                transform.LookAt(lookTarget);
                 // A MinNextNodeRange of zero or less would never advance, because the distance can
                 // only reach zero.
                 if (Vector3.Distance(transform.position, nextNode.Location.LineSegment.PointB) < MinNextNodeRange)
