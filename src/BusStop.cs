@@ -18,17 +18,17 @@ public class BusStop : MonoBehaviour {
         }
 	}
 
-    void OnTriggerEnter(Collider obj)
+    void OnTriggerEnter(Collider other)
     {
-        if (obj.CompareTag(PlayerTag) && busScript != null)
+        if (other.CompareTag(PlayerTag) && busScript != null)
         {
             busScript.SetBusStop(this);
         }
     }
 
-    void OnTriggerExit(Collider obj)
+    void OnTriggerExit(Collider other)
     {
-        if (obj.CompareTag(PlayerTag) && busScript != null)
+        if (other.CompareTag(PlayerTag) && busScript != null)
         {
             busScript.SetBusStop(null);
         }

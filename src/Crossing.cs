@@ -120,24 +120,24 @@ public class Crossing : MonoBehaviour {
         }
     }
 
-    void OnTriggerEnter(Collider obj)
+    void OnTriggerEnter(Collider other)
     {
         // Other trigger volumes overlapping this one are ignored, and only solid colliders count.
-        if (obj.isTrigger)
+        if (other.isTrigger)
         {
             return;
         }
 
-        if (LayersAndTagHelpers.ContainsTag(ref VehicleTags, obj.tag))
+        if (LayersAndTagHelpers.ContainsTag(ref VehicleTags, other.tag))
         {
             // The tagged collider may sit on any part of the vehicle, so the VehicleOld is looked
             // up from the root downward.
-            VehicleOld v = obj.transform.root.GetComponentInChildren<VehicleOld>();
+            VehicleOld v = other.transform.root.GetComponentInChildren<VehicleOld>();
             OnVehicleEnter(v);
         }
-        else if (LayersAndTagHelpers.ContainsTag(ref PedestrianTags, obj.tag))
+        else if (LayersAndTagHelpers.ContainsTag(ref PedestrianTags, other.tag))
         {
-            ECMPedestrian p = obj.gameObject.GetComponent<ECMPedestrian>();
+            ECMPedestrian p = other.gameObject.GetComponent<ECMPedestrian>();
             if (!p.DeletedFromECM)
             {
                 OnPedestrianEnter(p);
@@ -145,21 +145,21 @@ public class Crossing : MonoBehaviour {
         }
     }
 
-    void OnTriggerExit(Collider obj)
+    void OnTriggerExit(Collider other)
     {
-        if (obj.isTrigger)
+        if (other.isTrigger)
         {
             return;
         }
 
-        if (LayersAndTagHelpers.ContainsTag(ref VehicleTags, obj.tag))
+        if (LayersAndTagHelpers.ContainsTag(ref VehicleTags, other.tag))
         {
-            VehicleOld v = obj.transform.root.GetComponentInChildren<VehicleOld>();
+            VehicleOld v = other.transform.root.GetComponentInChildren<VehicleOld>();
             OnVehicleExit(v);
         }
-        else if (LayersAndTagHelpers.ContainsTag(ref PedestrianTags, obj.tag))
+        else if (LayersAndTagHelpers.ContainsTag(ref PedestrianTags, other.tag))
         {
-            ECMPedestrian p = obj.gameObject.GetComponent<ECMPedestrian>();
+            ECMPedestrian p = other.gameObject.GetComponent<ECMPedestrian>();
             OnPedestrianExit(p);
         }
     }

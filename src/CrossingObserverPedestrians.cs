@@ -24,24 +24,24 @@ public class CrossingObserverPedestrians : MonoBehaviour {
         this.crossing = crossing;
     }
 
-    void OnTriggerEnter(Collider obj)
+    void OnTriggerEnter(Collider other)
     {
-        if (obj.isTrigger)
+        if (other.isTrigger)
         {
             return;
         }
 
-        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, obj.tag))
+        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, other.tag))
         {
             // Only pedestrians facing within 90 degrees of the observer's forward are tracked, so
             // one heading at 120 degrees to it is ignored.
-            float angle = Vector3.Angle(obj.transform.forward, this.transform.forward);
+            float angle = Vector3.Angle(other.transform.forward, this.transform.forward);
             if (angle > 90)
             {
                 return;
             }
 
-            ECMPedestrian p = obj.GetComponent< ECMPedestrian>();
+            ECMPedestrian p = other.GetComponent< ECMPedestrian>();
             if (p.DeletedFromECM)
             {
                 return;
@@ -53,16 +53,16 @@ public class CrossingObserverPedestrians : MonoBehaviour {
         }
     }
 
-    void OnTriggerExit(Collider obj)
+    void OnTriggerExit(Collider other)
     {
-        if (obj.isTrigger)
+        if (other.isTrigger)
         {
             return;
         }
 
-        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, obj.tag))
+        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, other.tag))
         {
-            ECMPedestrian p = obj.GetComponent<ECMPedestrian>();
+            ECMPedestrian p = other.GetComponent<ECMPedestrian>();
             // Exit has no heading or deletion filter, so the crossing is told even about a
             // pedestrian that was never added; Remove then finds nothing.
             OnPedestrianExit(p);

@@ -24,16 +24,16 @@ public class CrossingObserverVehicles : MonoBehaviour {
         this.crossing = crossing;
     }
 
-    void OnTriggerEnter(Collider obj)
+    void OnTriggerEnter(Collider other)
     {
-        if (obj.isTrigger)
+        if (other.isTrigger)
         {
             return;
         }
 
-        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, obj.tag))
+        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, other.tag))
         {
-            VehicleOld v = obj.transform.root.GetComponentInChildren<VehicleOld>();
+            VehicleOld v = other.transform.root.GetComponentInChildren<VehicleOld>();
             // Added before the crossing is notified, so ClearOfVehicles already counts this
             // vehicle.
             Vehicles.Add(v);
@@ -43,16 +43,16 @@ public class CrossingObserverVehicles : MonoBehaviour {
         }
     }
 
-    void OnTriggerExit(Collider obj)
+    void OnTriggerExit(Collider other)
     {
-        if (obj.isTrigger)
+        if (other.isTrigger)
         {
             return;
         }
 
-        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, obj.tag))
+        if (LayersAndTagHelpers.ContainsTag(ref TagsToObserve, other.tag))
         {
-            VehicleOld v = obj.transform.root.GetComponentInChildren<VehicleOld>();
+            VehicleOld v = other.transform.root.GetComponentInChildren<VehicleOld>();
             OnVehicleExit(v);
         }
     }
