@@ -20,7 +20,7 @@ public class WrongWay : Gradeable
     public override float Evaluate()
     {
         // Each wrongWayUpdate event adds one to this count.
-        return (float)wrongway;
+        return wrongway;
     }
 
     private void WrongWayUpdate(object sender, EventArgs e)
