@@ -263,7 +263,7 @@ public class KeyboardMouseInput : MonoBehaviour
                 if (shouldStartVehicle && !StartVehicle) {
                     shouldStartVehicle = false;
                     StartVehicle = true;
-                    VehicleScript.data.Get(0)[6] = reverseToggle == 1 ? 4 : 2;
+                    VehicleScript.data.Get(Channel.Input)[InputData.AutomaticGear] = reverseToggle == 1 ? 4 : 2;
                 }
 
                 // Handle Reverse
@@ -360,7 +360,7 @@ public class KeyboardMouseInput : MonoBehaviour
     {
 
         // Raw value divided by 1000; the 0.1 threshold below corresponds to a raw 100.
-        float speed = VehicleScript.data.Get(1, 5)/1000f;
+        float speed = VehicleScript.data.Get(Channel.Vehicle, VehicleData.Speed)/1000f;
         
         // Gas overdruk
         if (acceleration > 0 && speed > 0.1f)
@@ -495,7 +495,7 @@ public class KeyboardMouseInput : MonoBehaviour
         float lane_center_distance;
         float right_line_distance;
 
-        int[] d0 = VehicleScript.data.Get(0);
+        int[] inputChannel = VehicleScript.data.Get(Channel.Input);
         lane_center_distance = 0f;
         right_line_distance = 0f;
 
@@ -524,7 +524,7 @@ public class KeyboardMouseInput : MonoBehaviour
         // gear state flip between 4 and 2.
         if (throttleInput < 0)
         {
-            if (d0[6] == 4)
+            if (inputChannel[InputData.AutomaticGear] == 4)
             {
                 if (currentSpeed > 0.1f)
                 {
@@ -533,17 +533,17 @@ public class KeyboardMouseInput : MonoBehaviour
                 }
                 else
                 {
-                    d0[6] = 2;
+                    inputChannel[InputData.AutomaticGear] = 2;
                 }
             }
-            if (d0[6] == 2)
+            if (inputChannel[InputData.AutomaticGear] == 2)
             {
                 // Once in state 2, the engine gets positive throttle and the direction comes from
                 // the state.
                 throttleInput = Mathf.Abs(throttleInput);
             }
         }
-        else if (throttleInput > 0 && d0[6] == 2)
+        else if (throttleInput > 0 && inputChannel[InputData.AutomaticGear] == 2)
         {
             if (currentSpeed > 0.1f)
             {
@@ -552,7 +552,7 @@ public class KeyboardMouseInput : MonoBehaviour
             }
             else
             {
-                d0[6] = 4;
+                inputChannel[InputData.AutomaticGear] = 4;
             }
         }
 
@@ -568,14 +568,14 @@ public class KeyboardMouseInput : MonoBehaviour
         }
 
         // Inputs are stored as fixed point ×10000. Example: steering 0.5 becomes 5000.
-        d0[0] = (int)(steerInput * 10000);
-        d0[1] = (int)(throttleInput * 10000);
-        d0[2] = (int)(brakeInput * 10000);
-        d0[3] = (int)(lane_center_distance * 10000);
-        d0[4] = (int)(right_line_distance * 10000);
+        inputChannel[InputData.Steer] = (int)(steerInput * 10000);
+        inputChannel[InputData.Throttle] = (int)(throttleInput * 10000);
+        inputChannel[InputData.Brake] = (int)(brakeInput * 10000);
+        inputChannel[3] = (int)(lane_center_distance * 10000);
+        inputChannel[4] = (int)(right_line_distance * 10000);
 
         // Slot 8 is set to 1 every frame that input is written.
-        d0[8] = 1;
+        inputChannel[InputData.Key] = 1;
         lastExternalSteer = externalSteer;
         return steerInput;
     }
