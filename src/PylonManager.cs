@@ -89,32 +89,30 @@ public class PylonManager : MonoBehaviour
 				// While reversing, active cones further than 10 units from the bus grow linearly
 				// up to double size at 60 units. For example, at 35 units t = 0.5, giving a scale
 				// of (1.5, 1.5, 1.45). Otherwise they return to the base scale of (1, 1, 0.95).
-				foreach (object obj in base.transform)
+				foreach (Transform course in base.transform)
 				{
-					Transform transform = (Transform)obj;
-					if (transform.gameObject.activeSelf)
+					if (course.gameObject.activeSelf)
 					{
-						foreach (object obj2 in transform)
+						foreach (Transform pylon in course)
 						{
-							Transform transform2 = (Transform)obj2;
-							if (transform2.gameObject.activeSelf)
+							if (pylon.gameObject.activeSelf)
 							{
 								if (PlayerBusScript.BusInstance.Reverse)
 								{
-									float num = Vector3.Distance(this.playerVehicle.transform.position, transform2.position);
-									if (num > 10f)
+									float distance = Vector3.Distance(this.playerVehicle.transform.position, pylon.position);
+									if (distance > 10f)
 									{
-										float t = Mathf.Clamp01((num - 10f) / 50f);
-										transform2.localScale = new Vector3(1f + t, 1f + t, 0.95f + t);
+										float t = Mathf.Clamp01((distance - 10f) / 50f);
+										pylon.localScale = new Vector3(1f + t, 1f + t, 0.95f + t);
 									}
 									else
 									{
-										transform2.localScale = new Vector3(1f, 1f, 0.95f);
+										pylon.localScale = new Vector3(1f, 1f, 0.95f);
 									}
 								}
 								else
 								{
-									transform2.localScale = new Vector3(1f, 1f, 0.95f);
+									pylon.localScale = new Vector3(1f, 1f, 0.95f);
 								}
 							}
 						}
@@ -153,7 +151,7 @@ public class PylonManager : MonoBehaviour
 		{
 			this.PylonsHitPerScenario[this.ScenarioIndex]++;
 		}
-		Transform transform = this.StartPositionsParent.transform.GetChild(this.ScenarioIndex).gameObject.transform;
+		Transform startPosition = this.StartPositionsParent.transform.GetChild(this.ScenarioIndex).gameObject.transform;
 		PlayerBusScript.BusInstance.Reverse = false;
 		if (PlayerBusScript.BusInstance.MirrorManager != null)
 		{
@@ -163,10 +161,10 @@ public class PylonManager : MonoBehaviour
 		PlayerBusScript.BusInstance.gameObject.GetComponent<KeyboardMouseInput>().StartVehicle = false;
 		base.StartCoroutine(this.ShowStartEngineText());
 		Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
-		this.playerVehicle.transform.position = new Vector3(transform.position.x, transform.position.y, transform.position.z);
+		this.playerVehicle.transform.position = new Vector3(startPosition.position.x, startPosition.position.y, startPosition.position.z);
 		// Only the horizontal forward of the start marker is used, so a tilted marker cannot pitch
 		// the bus.
-		this.playerVehicle.transform.rotation = Quaternion.LookRotation(new Vector3(transform.forward.x, 0f, transform.forward.z));
+		this.playerVehicle.transform.rotation = Quaternion.LookRotation(new Vector3(startPosition.forward.x, 0f, startPosition.forward.z));
 		this.playerVehicle.gameObject.GetComponent<Rigidbody>().velocity = Vector3.zero;
 	}
 
@@ -368,17 +366,17 @@ public class PylonManager : MonoBehaviour
 	/// </summary>
 	private void setGameobjectsForCurrentScenario()
 	{
-		foreach (object obj in base.transform)
+		foreach (Transform course in base.transform)
 		{
-			((Transform)obj).gameObject.SetActive(false);
+			course.gameObject.SetActive(false);
 		}
-		foreach (object obj2 in this.StartPositionsParent.transform)
+		foreach (Transform startPosition in this.StartPositionsParent.transform)
 		{
-			((Transform)obj2).gameObject.SetActive(false);
+			startPosition.gameObject.SetActive(false);
 		}
-		foreach (object obj3 in this.EndPositionsParent.transform)
+		foreach (Transform endPosition in this.EndPositionsParent.transform)
 		{
-			((Transform)obj3).gameObject.SetActive(false);
+			endPosition.gameObject.SetActive(false);
 		}
 		this.StartPositionsParent.transform.GetChild(this.ScenarioIndex).gameObject.SetActive(true);
 		this.EndPositionsParent.transform.GetChild(this.ScenarioIndex).gameObject.SetActive(true);
