@@ -405,12 +405,12 @@ public class SteerAssistant : MonoBehaviour
         Vector2 vectorFromStartToEnd = (endPoint - startPoint);
 
         // Squared length of the segment, not its distance.
-        float distance = (vectorFromStartToEnd.x * vectorFromStartToEnd.x) + (vectorFromStartToEnd.y * vectorFromStartToEnd.y);
+        float sqrLength = (vectorFromStartToEnd.x * vectorFromStartToEnd.x) + (vectorFromStartToEnd.y * vectorFromStartToEnd.y);
 
         float dotProduct = Vector2.Dot(vectorFromStartToEnd, heading);
 
-        float finaldistance = Mathf.Clamp01(dotProduct / distance);
+        float fraction = Mathf.Clamp01(dotProduct / sqrLength);
 
-        return (startPoint + vectorFromStartToEnd * finaldistance);
+        return (startPoint + vectorFromStartToEnd * fraction);
     }
 }
