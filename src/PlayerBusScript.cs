@@ -303,12 +303,12 @@ public sealed class PlayerBusScript : Player
             // least two seconds apart.
             if (timeLeftForLeaving < 0 && takenSeats.Count > 0 && sittingDownSeats.Count == 0)
             {
-                var leavingPed = takenSeats[0];
+                var leavingSeat = takenSeats[0];
                 // A passenger whose lastBusStop is this stop stays seated, but the countdown
                 // restarts anyway, so the same front seat is tried again next time.
-                if (leavingPed.Ped.lastBusStop != lastBusStop)
+                if (leavingSeat.Ped.lastBusStop != lastBusStop)
                 {
-                    pedLeaveBus(leavingPed);
+                    pedLeaveBus(leavingSeat);
                 }
                 timeLeftForLeaving = EnteringSpeed;
             }
