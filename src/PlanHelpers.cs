@@ -66,11 +66,11 @@ public class PlanHelpers
         {
             newThrottle = throttle - Time.deltaTime;
         }
-        else if (belief.Vehicle.Engine.data.Get(SignalTypes.CoolantRPM, SignalValues.ActualEngine) < 0)
+        else if (belief.Vehicle.Engine.data.Get(Channel.Vehicle, VehicleData.EngineRpm) < 0)
         {
             newThrottle = throttle + Time.deltaTime;
         }
-        else if (belief.Vehicle.Engine.data.Get(SignalTypes.CoolantRPM, SignalValues.ActualEngine) > 0)
+        else if (belief.Vehicle.Engine.data.Get(Channel.Vehicle, VehicleData.EngineRpm) > 0)
         {
             newThrottle = throttle - Time.deltaTime;
         }

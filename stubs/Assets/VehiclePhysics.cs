@@ -34,17 +34,6 @@ public static class VehicleData
     public const int EngineRpm = 10;
 }
 
-/// <summary>Names the plans read the engine rpm by.</summary>
-public static class SignalTypes
-{
-    public const int CoolantRPM = Channel.Vehicle;
-}
-
-public static class SignalValues
-{
-    public const int ActualEngine = VehicleData.EngineRpm;
-}
-
 public class DataBus
 {
     readonly int[][] channels = { new int[16], new int[16], new int[16] };
