@@ -22,7 +22,7 @@ public class AccelerateTooFast : Gradeable
 	/// </summary>
 	public override float Evaluate()
 	{
-		return (this.nSamples != 0) ? (this.accumulatedSamples / (float)this.nSamples * 10f) : -1f;
+		return (this.nSamples != 0) ? (this.accumulatedSamples / this.nSamples * 10f) : -1f;
 	}
 
 	private void AccelerateUpdate(object sender, EventArgs e)
@@ -148,7 +148,7 @@ public class BrakingTooHard : Gradeable
 
 	public override float Evaluate()
 	{
-		return (this.nSamples != 0) ? (this.accumulatedSamples / (float)this.nSamples * 10f) : -1f;
+		return (this.nSamples != 0) ? (this.accumulatedSamples / this.nSamples * 10f) : -1f;
 	}
 
 	public void BrakingUpdate(object sender, EventArgs e)
@@ -197,7 +197,7 @@ public class CheckedRearMirror : Gradeable
 
 	public override float Evaluate()
 	{
-		return (this.nSamples != 0) ? (this.accumulatedSamples / (float)this.nSamples * 10f) : -1f;
+		return (this.nSamples != 0) ? (this.accumulatedSamples / this.nSamples * 10f) : -1f;
 	}
 
 	private void CheckedRearMirrorUpdate(object sender, EventArgs e)
@@ -238,7 +238,7 @@ public class CollisionOther : Gradeable
 
 	public override float Evaluate()
 	{
-		return (float)this.nSamples;
+		return this.nSamples;
 	}
 
 	private void CollisionUpdate(object sender, EventArgs e)
@@ -273,7 +273,7 @@ public class CollisionSR : Gradeable
 
 	public override float Evaluate()
 	{
-		return (float)this.nSamples;
+		return this.nSamples;
 	}
 
 	private void CollisionUpdate(object sender, EventArgs e)
@@ -312,7 +312,7 @@ public class CorneringTooFast : Gradeable
 
 	public override float Evaluate()
 	{
-		return (this.nSamples != 0) ? (this.accumulatedSamples / (float)this.nSamples * 10f) : -1f;
+		return (this.nSamples != 0) ? (this.accumulatedSamples / this.nSamples * 10f) : -1f;
 	}
 
 	private void CorneringUpdate(object sender, EventArgs e)
@@ -364,7 +364,7 @@ public class DrivingTooFast : Gradeable
 
 	public override float Evaluate()
 	{
-		return (this.nSamples != 0) ? (this.accumulatedSamples / (float)this.nSamples * 10f) : -1f;
+		return (this.nSamples != 0) ? (this.accumulatedSamples / this.nSamples * 10f) : -1f;
 	}
 
 	public void SpeedingUpdate(object sender, EventArgs e)
@@ -372,25 +372,25 @@ public class DrivingTooFast : Gradeable
 		DataManager.MovingUpdatePkg movingUpdatePkg = (DataManager.MovingUpdatePkg)e;
 		// Converts m/s to km/h. Only samples above the lane limit on lanes with a road type are
 		// counted, so driving at or below the limit adds no samples.
-		float num = movingUpdatePkg.velocity * 3.6f;
-		if (num > movingUpdatePkg.lane.SpeedLimit && movingUpdatePkg.lane.RoadType != -1)
+		float speedKmh = movingUpdatePkg.velocity * 3.6f;
+		if (speedKmh > movingUpdatePkg.lane.SpeedLimit && movingUpdatePkg.lane.RoadType != RoadType.INTERSECTION)
 		{
 			// Bounds are rescaled per sample to 110% and 130% of the limit. A speed between those
 			// bounds earns less credit the closer it is to 130%; for example, at a 50 limit, 60
 			// km/h gets 0.5.
 			this.lowerBound = 1.1f * movingUpdatePkg.lane.SpeedLimit;
 			this.upperBound = 1.3f * movingUpdatePkg.lane.SpeedLimit;
-			if (num < this.lowerBound)
+			if (speedKmh < this.lowerBound)
 			{
 				this.accumulatedSamples += 1f;
 			}
-			else if (num > this.upperBound)
+			else if (speedKmh > this.upperBound)
 			{
 				this.accumulatedSamples += 0.1f;
 			}
 			else
 			{
-				this.accumulatedSamples += (this.upperBound - num) / (this.upperBound - this.lowerBound);
+				this.accumulatedSamples += (this.upperBound - speedKmh) / (this.upperBound - this.lowerBound);
 			}
 			this.nSamples++;
 		}
@@ -424,7 +424,7 @@ public class LaneKeeping : Gradeable
 	{
 		// lanePosition is treated as a deviation, so an average deviation of 0.2 scores 8.
 		// Deviations above 1 can push the score below zero.
-		return (this.nSamples != 0) ? ((1f - this.accumulatedSamples / (float)this.nSamples) * 10f) : -1f;
+		return (this.nSamples != 0) ? ((1f - this.accumulatedSamples / this.nSamples) * 10f) : -1f;
 	}
 
 	public void LanePositionUpdate(object sender, EventArgs e)
@@ -462,7 +462,7 @@ public class Offroad : Gradeable
 
 	public override float Evaluate()
 	{
-		return (float)this.nOffroad;
+		return this.nOffroad;
 	}
 
 	/// <summary>
@@ -547,12 +547,12 @@ public class PassengersPickedUp : Gradeable
 		{
 			return -1f;
 		}
-		float num = this.accumulatedSamples / (float)this.nSamples * 10f;
-		if (num > 10f)
+		float score = this.accumulatedSamples / this.nSamples * 10f;
+		if (score > 10f)
 		{
-			num = 10f;
+			score = 10f;
 		}
-		return num;
+		return score;
 	}
 
 	public void PassengersPickedUpUpdate(object sender, EventArgs e)
