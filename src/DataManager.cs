@@ -403,13 +403,13 @@ public class DataManager : MonoBehaviour {
 					}
 					break;
 				case "BrakingTooHard":
-					Text scoreTextBrake1 = _scoreList.FindChild("Brake").FindChild("Score").GetComponent<Text>();
+					Text scoreTextBrake = _scoreList.FindChild("Brake").FindChild("Score").GetComponent<Text>();
 					if (result >= 0) {
 						finalScore += result;
 						++gradedScenarioCount;
-						scoreTextBrake1.text = result > 1 ? result.ToString(FORMAT_SCORE) : "1.0";
+						scoreTextBrake.text = result > 1 ? result.ToString(FORMAT_SCORE) : "1.0";
 					} else {
-						scoreTextBrake1.text = string.Empty;
+						scoreTextBrake.text = string.Empty;
 					}
 					break;
 				case "CollisionSR":
@@ -683,11 +683,11 @@ public class DataManager : MonoBehaviour {
 
 				bool onIntersection = false;
 				// RoadType -1 marks an intersection lane.
-				if (currentLane.RoadType == -1) {
+				if (currentLane.RoadType == RoadType.INTERSECTION) {
 					onIntersection = true;
 				}
 				foreach (var lane in currentLane.NextLanes) {
-					if (lane.RoadType == -1) {
+					if (lane.RoadType == RoadType.INTERSECTION) {
 						// Squared distance: under 200 means within about 14.1 m of the start of
 						// the next intersection lane.
 						if ((player.transform.position - lane.StartVec).sqrMagnitude < 200) {
@@ -758,7 +758,7 @@ public class DataManager : MonoBehaviour {
 				
 				#region Sharp corner detection
 				// Play audio if next corner is sharp (under 30 km/h) and braking distance is correct
-				if (!playingSharpCornerAudio && !approachingSharpCorner && nextLane.RoadType != -1) {
+				if (!playingSharpCornerAudio && !approachingSharpCorner && nextLane.RoadType != RoadType.INTERSECTION) {
 			
 					if (approachedIntersection != null && endedLane != null && approachedIntersectionTemp != null && 
 					    approachingIntersection && Vector3.Distance(endedLane.EndVec, playerVehicle.CurrentLocation) < 50) {
@@ -773,7 +773,7 @@ public class DataManager : MonoBehaviour {
 					// Walks single-successor, non-intersection lanes ahead for up to 200 m of
 					// summed distance. A lane limit under 30 km/h marks a sharp corner.
 					while (nextLane.NextLanes != null && nextLane.NextLanes.Count == 1 && 
-					       nextLane.NextLanes[0].RoadType != -1 && 
+					       nextLane.NextLanes[0].RoadType != RoadType.INTERSECTION && 
 					       distance < sharpCornerBrakingDistance && 
 					       !approachingSharpCorner) {
 						
@@ -819,7 +819,7 @@ public class DataManager : MonoBehaviour {
 						#region Too Fast Detection
 						if (!playingTooFastAudio && !_audioSource.isPlaying &&
 						    playerVehicle.Speed * 3.6f > currentLane.SpeedLimit * 1.1f && 
-						    currentLane.RoadType != -1) {
+						    currentLane.RoadType != RoadType.INTERSECTION) {
 							playingTooFastAudio = true;
 							StartCoroutine(PlayTooFast());
 						}
@@ -827,7 +827,7 @@ public class DataManager : MonoBehaviour {
 
 						#region Wrong Way
 						// Moving against the current lane's direction counts once each time it begins.
-						bool wrongWay = currentLane.RoadType != -1 &&
+						bool wrongWay = currentLane.RoadType != RoadType.INTERSECTION &&
 						    Vector3.Dot(playerRigidbody.velocity, currentLane.EndVec - currentLane.StartVec) < 0;
 						if (wrongWay && !wasWrongWay && wrongWayUpdate != null) {
 							wrongWayUpdate(this, EventArgs.Empty);
@@ -836,7 +836,7 @@ public class DataManager : MonoBehaviour {
 						#endregion
 						
 						#region Lane Keeping
-						if (currentLane.RoadType != -1 && playerVehicle.Speed > 5) {
+						if (currentLane.RoadType != RoadType.INTERSECTION && playerVehicle.Speed > 5) {
 							float deviationFront = playerVehicle.DistanceToCurrentLaneFront;
 							float deviationBack = playerVehicle.DistanceToCurrentLaneBack;
 

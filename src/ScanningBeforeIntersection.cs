@@ -70,7 +70,7 @@ public class ScanningBeforeIntersection : Gradeable
             }
             // RoadType -1 marks an intersection lane; this is the moment the approach ends and
             // scoring happens.
-            if(agent.Belief.Vehicle.CurrentLane.RoadType == -1) // Checking if agent already entered intersection
+            if(agent.Belief.Vehicle.CurrentLane.RoadType == RoadType.INTERSECTION) // Checking if agent already entered intersection
             {
 
                 // A roundabout has no priority signs, so multiple samples can be counted when there are multiple exits.
