@@ -356,33 +356,33 @@ public class MenuManager : MonoBehaviour
 
     private void SetPlattegrondImage(RawImage image)
     {
-        Texture image2 = null;
+        Texture texture = null;
         // ScenarioIndex 0 loads Scenario2, so the resource number is always the index plus 2
         // (index 5 gives Scenario7). An index outside 0..5, or a missing resource, leaves the
         // current texture unchanged.
         switch (PylonManager.Instance.ScenarioIndex)
         {
             case 0:
-                image2 = Resources.Load<Texture>("Plattegrond/Scenario2");
+                texture = Resources.Load<Texture>("Plattegrond/Scenario2");
                 break;
             case 1:
-                image2 = Resources.Load<Texture>("Plattegrond/Scenario3");
+                texture = Resources.Load<Texture>("Plattegrond/Scenario3");
                 break;
             case 2:
-                image2 = Resources.Load<Texture>("Plattegrond/Scenario4");
+                texture = Resources.Load<Texture>("Plattegrond/Scenario4");
                 break;
             case 3:
-                image2 = Resources.Load<Texture>("Plattegrond/Scenario5");
+                texture = Resources.Load<Texture>("Plattegrond/Scenario5");
                 break;
             case 4:
-                image2 = Resources.Load<Texture>("Plattegrond/Scenario6");
+                texture = Resources.Load<Texture>("Plattegrond/Scenario6");
                 break;
             case 5:
-                image2 = Resources.Load<Texture>("Plattegrond/Scenario7");
+                texture = Resources.Load<Texture>("Plattegrond/Scenario7");
                 break;
         }
-        if (image2 != null)
-            image.texture = image2;
+        if (texture != null)
+            image.texture = texture;
     }
 
     //Open or close the UI
