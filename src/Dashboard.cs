@@ -68,7 +68,7 @@ public class Dashboard : MonoBehaviour
         {
             // Engine RPM is read scaled by 0.001, so 3000 RPM arrives here as 3 and is divided by
             // _maxRpm before mapping to an angle.
-            float scaledRpm = _controller.data.Get(Channel.Vehicle, (int)VehicleData.EngineRpm) * 0.001f;
+            float scaledRpm = _controller.data.Get(Channel.Vehicle, VehicleData.EngineRpm) * 0.001f;
             RotateObject(RPMNeedle, originalRPMLocalRotation, _needleAxis, scaledRpm, _maxRpm, _maxRpmAngle);
         }
         if (SpeedNeedle != null)
@@ -76,7 +76,7 @@ public class Dashboard : MonoBehaviour
             // Speed is scaled by 0.001, converted from m/s to km/h by 3.6, then multiplied by 1.5.
             // For example, a raw 20000 gives 20 * 3.6 * 1.5 = 108, which is 108/120 of the 260
             // degree sweep, about 234 degrees.
-            float scaledSpeed = _controller.data.Get(Channel.Vehicle, (int)VehicleData.Speed) * 0.001f * 3.6f * 1.5f;
+            float scaledSpeed = _controller.data.Get(Channel.Vehicle, VehicleData.Speed) * 0.001f * 3.6f * 1.5f;
             RotateObject(SpeedNeedle, originalSpeedLocalRotation, _needleAxis, scaledSpeed, _maxSpeed, _maxSpeedAngle);
         }
 
@@ -84,7 +84,7 @@ public class Dashboard : MonoBehaviour
         {
             // Steer input is scaled by 0.0001 and treated as a fraction of 1, so a raw 10000 turns
             // the wheel the full SteeringWheelAngle.
-            float scaledSteer = _controller.data.Get(Channel.Input, (int)InputData.Steer) * 0.0001f;
+            float scaledSteer = _controller.data.Get(Channel.Input, InputData.Steer) * 0.0001f;
             RotateObject(SteeringWheel, originalSteeringWheelLocalRotation, _steeringWheelAxis, scaledSteer, 1, SteeringWheelAngle);
         }
 
