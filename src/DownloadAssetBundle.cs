@@ -132,7 +132,6 @@ public class DownloadAssetBundle : MonoBehaviour
 
                 // Load and retrieve the AssetBundle
                 var bundle = www.assetBundle;
-                var bundleName = bundle.name;
 
                 // Load the content of the AssetBundle
                 var request = bundle.LoadAllAssetsAsync();
