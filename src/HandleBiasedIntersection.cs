@@ -129,12 +129,7 @@ public class HandleBiasedIntersection : Plan
                     {
                         // Keeps whichever action is more cautious: following the leader or slowing
                         // for the corner.
-                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if(cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
-                        {
-                            routeAction.Throttle = cornerRouteAction.Throttle;
-                            routeAction.Brake = cornerRouteAction.Brake;
-                        }
+                        PlanHelpers.KeepMoreCautiousCornerSpeed(belief, routeAction, speedInCorners, distanceToStopLine);
                     }
                 }
             }
@@ -163,12 +158,7 @@ public class HandleBiasedIntersection : Plan
                     routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront,distanceToOtherBumper);
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if(cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
-                        {
-                            routeAction.Throttle = cornerRouteAction.Throttle;
-                            routeAction.Brake = cornerRouteAction.Brake;
-                        }
+                        PlanHelpers.KeepMoreCautiousCornerSpeed(belief, routeAction, speedInCorners, distanceToStopLine);
                     }
                 }
                 else if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)

@@ -121,13 +121,9 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
 						// Take the corner-speed action only if it is more cautious than the follow
 						// action, so neither limit is lost.
-						if ((cornerRouteAction.Throttle < routeAction.Throttle) || (cornerRouteAction.Brake > routeAction.Brake)) {
-							routeAction.Throttle = cornerRouteAction.Throttle;
-							routeAction.Brake = cornerRouteAction.Brake;
-						}
+						PlanHelpers.KeepMoreCautiousCornerSpeed (belief, routeAction, speedInCorners, distanceToStopLine);
 					}
 				}
 			}
@@ -151,11 +147,7 @@ public class HandleEqualIntersection : Plan {
 					routeAction = PlanHelpers.FollowOther (belief, nearestVehicleInFront, distanceToNearestVehicle);
 
 					if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {
-						Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners (belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-						if ((cornerRouteAction.Throttle < routeAction.Throttle) || (cornerRouteAction.Brake > routeAction.Brake)) {
-							routeAction.Throttle = cornerRouteAction.Throttle;
-							routeAction.Brake = cornerRouteAction.Brake;
-						}
+						PlanHelpers.KeepMoreCautiousCornerSpeed (belief, routeAction, speedInCorners, distanceToStopLine);
 					}
 				}	
 				else if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right) {

@@ -123,14 +123,9 @@ public class HandleRoundabout : Plan
                         routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToOther);
                         if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                         {
-                            Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
                             // Keeps the corner action, worked out on a copy, when it is more
                             // cautious than following.
-                            if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
-                            {
-                                routeAction.Throttle = cornerRouteAction.Throttle;
-                                routeAction.Brake = cornerRouteAction.Brake;
-                            }
+                            PlanHelpers.KeepMoreCautiousCornerSpeed(belief, routeAction, speedInCorners, distanceToStopLine);
                         }
                     }
                 }
@@ -146,12 +141,7 @@ public class HandleRoundabout : Plan
                 if (distanceToOther <= belief.Vehicle.MinBrakingDistance)
                 {
                     routeAction = PlanHelpers.FollowOther(belief, nearestVehicleInFront, distanceToOther);
-                    Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                    if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
-                    {
-                        routeAction.Throttle = cornerRouteAction.Throttle;
-                        routeAction.Brake = cornerRouteAction.Brake;
-                    }
+                    PlanHelpers.KeepMoreCautiousCornerSpeed(belief, routeAction, speedInCorners, distanceToStopLine);
                 }
                 else if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                 {

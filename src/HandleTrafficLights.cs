@@ -88,12 +88,7 @@ public class HandleTrafficLights : Plan
 
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
-                        {
-                            routeAction.Throttle = cornerRouteAction.Throttle;
-                            routeAction.Brake = cornerRouteAction.Brake;
-                        }
+                        PlanHelpers.KeepMoreCautiousCornerSpeed(belief, routeAction, speedInCorners, distanceToStopLine);
                     }
                 }
                 else
@@ -124,12 +119,7 @@ public class HandleTrafficLights : Plan
                         routeAction = PlanHelpers.FollowOther(belief, nearestOtherVehicle, distanceToOther);
                     if (intersectionlane.Direction == Direction.Left || intersectionlane.Direction == Direction.Right)
                     {
-                        Action cornerRouteAction = PlanHelpers.HandleSpeedInRegularCorners(belief, new Action(routeAction.SteerAngle, routeAction.Throttle, routeAction.Brake), speedInCorners, distanceToStopLine);
-                        if (cornerRouteAction.Throttle < routeAction.Throttle || cornerRouteAction.Brake > routeAction.Brake)
-                        {
-                            routeAction.Throttle = cornerRouteAction.Throttle;
-                            routeAction.Brake = cornerRouteAction.Brake;
-                        }
+                        PlanHelpers.KeepMoreCautiousCornerSpeed(belief, routeAction, speedInCorners, distanceToStopLine);
                     }
                 }
             }

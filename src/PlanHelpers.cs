@@ -277,6 +277,21 @@ public class PlanHelpers
     }
 
     /// <summary>
+    /// Slows a following action for the corner ahead only where that is more cautious, comparing
+    /// brake with brake. The corner speed is worked out on a copy, so the following action is
+    /// compared as it was.
+    /// </summary>
+    public static void KeepMoreCautiousCornerSpeed(Belief belief, Action followAction, float speedInCorners, float distanceToStopLine)
+    {
+        Action cornerAction = HandleSpeedInRegularCorners(belief, new Action(followAction.SteerAngle, followAction.Throttle, followAction.Brake), speedInCorners, distanceToStopLine);
+        if (cornerAction.Throttle < followAction.Throttle || cornerAction.Brake > followAction.Brake)
+        {
+            followAction.Throttle = cornerAction.Throttle;
+            followAction.Brake = cornerAction.Brake;
+        }
+    }
+
+    /// <summary>
     /// Finds the intersection lane the other vehicle will probably take, chosen by its indicator
     /// with straight as the default, and reports whether that path crosses or shares an end point
     /// with takenLane.
